@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[ExecuteInEditMode, RequireComponent(typeof(PlacedSignal))]
+public class PlacedSignalDisplay : MonoBehaviour
+{
+}
