@@ -17,7 +17,7 @@ public abstract class AbstractElementDisplay : MonoBehaviour, IElementCollider
 
     public virtual void Shake(){}
 
-    public virtual void ToggleAvailable(bool on, bool available, int index){}
+    public virtual void ToggleAvailable(bool on, bool available, int index = 0){}
 
     public virtual void ToggleSignalNear(bool isNear, ITransmitter transmitter){}
 

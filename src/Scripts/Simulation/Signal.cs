@@ -161,7 +161,7 @@ public class Signal {
     /// <summary>
     /// Determiens if a collision occurred with a specified point
     /// </summary>	
-    public bool HitTestPoint(Vector3 wp, float signalWidth) {
+    public bool HitTestPoint(Vector3 wp, float signalWidth = GameDefs.kSignalHitWidth) {
         Vector3 ori = this.from.transform.position;
         Vector3 ending = this.to.transform.position;
         Vector3 c = Vector3.Lerp(ori, ending, 0.5f);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class UtilsColor
 {
-	public static Color SetAlpha(Color c, float a)
+	public static Color SetAlpha(this Color c, float a)
 	{
 		c.a = a;
 		return c;

@@ -53,7 +53,7 @@ public static class UtilsGeneric
 		SetLayer (t, LayerMask.NameToLayer (layer));
 	}
 
-	public static void SetLayer( Transform t, int layer )
+	public static void SetLayer( this Transform t, int layer )
 	{
 		t.gameObject.layer = layer;
 		for (int i = 0, imax = t.childCount; i < imax; i++) {
@@ -61,14 +61,14 @@ public static class UtilsGeneric
 		}
 	}
 
-	public static Vector3 SnapToPixel( Vector3 v )
+	public static Vector3 SnapToPixel( this Vector3 v )
 	{
 		v.x = Mathf.Round (v.x);
 		v.y = Mathf.Round (v.y);
 		return v;
 	}
 
-	public static Vector3 SetZ (Vector3 v, float z)
+	public static Vector3 SetZ (this Vector3 v, float z)
 	{
 		v.z = z;
 		return v;

@@ -142,7 +142,7 @@ public class OverlayHelp : AbstractTransmissionOverlay {
 	}
 
 	void LateUpdate() {
-		if(_locked || ApplicationController.platform == Platforms.WEB) {
+		if(_locked || ApplicationController.platform == Platform.Web) {
 			_mouseDown = false;
 			return;
 		}

@@ -105,7 +105,7 @@ public class ParticleSignalDrag : MonoBehaviour {
   }
   
   // Move to position
-  public void MoveTo(Vector3 point, Transform target, ITransmitter transmitter, IReceiver receiver, bool forceActive = false) {
+  public void MoveTo(Vector3 point, Transform target = null, ITransmitter transmitter = null, IReceiver receiver = null, bool forceActive = false) {
     if(!_active && !forceActive) {
       _wasActive = false;
       return;

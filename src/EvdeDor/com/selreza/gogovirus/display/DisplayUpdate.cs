@@ -66,7 +66,7 @@ public class DisplayUpdate {
 
 	}
 
-	public enum MoveType { Move, Rotate, Jump }
+	public enum MoveType { Move, Rotate, Jump, Spiral }
 
 	class PacketMoveVO {
 
@@ -280,6 +280,7 @@ public class DisplayUpdate {
 					}
 					float t = 0;
 					switch (move.type) {
+						case MoveType.Spiral:
 						case MoveType.Move:
 							t = pd.MoveTo(move.to, move.from, move.updateIndex, prewarm || _skip, move.angle, move.easeType, move.remove, move.next != null);
 							moveTime = Mathf.Min(moveTime, t);
