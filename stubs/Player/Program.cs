@@ -339,12 +339,36 @@ public static class PlayerHost
     }
 
     /*****************************************************************************************************/
-    // ShowLevel: TO BE FILLED BY THE LEAD.
-    // Only when a level is loaded: each element (type, creation id, group, screen x y, received/target,
-    // packets held), each signal (from -> to, amount) and whether the level is complete. Prints nothing for now.
+    // the level: each element, each signal and whether the network is complete
 
     private static void ShowLevel(StringBuilder sb)
     {
+        GameEngine engine = UnityEngine.Object.FindObjectOfType<GameEngine>();
+        if (engine == null || !engine.IsSetup)
+        {
+            return;
+        }
+
+        Camera camera = engine.GetComponent<GameDisplay>().cameraGame;
+        sb.AppendLine("level: " + engine.level.name + (engine.IsComplete ? " COMPLETE" : ""));
+        foreach (AbstractElement e in engine.elements)
+        {
+            Vector3 p = camera.WorldToScreenPoint(e.transform.position);
+            ITransmitter t = e as ITransmitter;
+            IReceiver r = e as IReceiver;
+            ISignalBlock b = e as ISignalBlock;
+            ElementGroup group = t != null ? t.transmitterGroup : r != null ? r.receiverGroup : b.signalBlockGroup;
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  {0} #{1} {2} at {3:0} {4:0}", e.GetType().Name, e.creationID, group, p.x, p.y);
+            if (r != null)
+            {
+                sb.Append(" received " + r.informationRecieved + "/" + r.informationTarget);
+            }
+            sb.AppendLine(" packets " + engine.GetNumOfPacketsAtElement(e));
+        }
+        foreach (Signal s in engine.signals)
+        {
+            sb.AppendLine("  signal #" + ((AbstractElement)s.from).creationID + " -> #" + ((AbstractElement)s.to).creationID + " " + s.type + " amount " + s.informationAmount);
+        }
     }
 
     /*****************************************************************************************************/

@@ -89,6 +89,7 @@ public interface IReceiver : IElement
 /// An obstacle that stops a signal of its group being dragged across it.
 public interface ISignalBlock
 {
+	ElementGroup signalBlockGroup { get; }
 	bool TestBlock(ElementGroup type, Vector3 start, Vector3 end, out Vector3 blockPoint, GameDisplay display);
 }
 
