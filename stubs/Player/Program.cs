@@ -204,10 +204,18 @@ public static class PlayerHost
         {
             return false;
         }
-        foreach (tk2dButton button in ButtonsOf(target))
+        // as in Unity, the click is taken during a frame, before the destroys at its end
+        IEnumerable<tk2dButton> buttons = ButtonsOf(target);
+        Action<float> click = null;
+        click = dt =>
         {
-            button.SimulatePress();
-        }
+            StandIn.OnFrame -= click;
+            foreach (tk2dButton button in buttons)
+            {
+                button.SimulatePress();
+            }
+        };
+        StandIn.OnFrame += click;
         StandIn.Run(0.1f);
         return true;
     }
@@ -339,7 +347,7 @@ public static class PlayerHost
     }
 
     /*****************************************************************************************************/
-    // the level: each element, each signal and whether the network is complete
+    // the level: each element, each signal, the HUD signal icons and whether the network is complete
 
     private static void ShowLevel(StringBuilder sb)
     {
@@ -369,6 +377,7 @@ public static class PlayerHost
         {
             sb.AppendLine("  signal #" + ((AbstractElement)s.from).creationID + " -> #" + ((AbstractElement)s.to).creationID + " " + s.type + " amount " + s.informationAmount);
         }
+        sb.AppendLine("  HUD signal icons " + UnityEngine.Object.FindObjectsOfType<ComponentSignalIcon>().Length);
     }
 
     /*****************************************************************************************************/
