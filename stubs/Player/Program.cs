@@ -131,6 +131,9 @@ public static class PlayerHost
                 }
                 break;
             case "resize": Resize((int)F(a, 1), (int)F(a, 2)); break;
+            case "session": SaveSession(a[1]); break;
+            case "replay": Replay(a[1]); break;
+            case "encode": Console.WriteLine(Encode()); break;
             case "quit": return false;
             default: Console.WriteLine("unknown command"); break;
         }
@@ -336,6 +339,29 @@ public static class PlayerHost
         sb.AppendLine("sounds: " + string.Join(", ", StandIn.SoundsStarted));
         StandIn.SoundsStarted.Clear();
         return sb.ToString();
+    }
+
+    /*****************************************************************************************************/
+    // the level editor's part: the recorded session to a file, a session replayed into the level, the level as XML
+
+    public static void SaveSession(string file)
+    {
+        GameEngine engine = UnityEngine.Object.FindObjectOfType<GameEngine>();
+        System.IO.File.WriteAllText(file, string.Join(";", engine.actions.Select(action => action.Encode())));
+    }
+
+    public static void Replay(string file)
+    {
+        GameEngine engine = UnityEngine.Object.FindObjectOfType<GameEngine>();
+        SessionReplayer replayer = new GameObject("SessionReplayer").AddComponent<SessionReplayer>();
+        replayer.transform.parent = engine.transform;
+        replayer.Setup(new SessionVO(System.IO.File.ReadAllText(file)));
+    }
+
+    public static string Encode()
+    {
+        GameEngine engine = UnityEngine.Object.FindObjectOfType<GameEngine>();
+        return LevelSerialiser.Encode(engine.sessionId, engine.GetComponent<GameDisplay>().cameraGame.transform.position.z);
     }
 
     /*****************************************************************************************************/

@@ -79,6 +79,8 @@ namespace UnityEngine
 
 		public static void Frame(float dt = 1f / 60f)
 		{
+			// What the Player or a test did between frames happened in the last frame: its destroys are due
+			Engine.DestroyDue();
 			Engine.frame++;
 			Time.s_time += dt;
 			Time.deltaTime = dt;

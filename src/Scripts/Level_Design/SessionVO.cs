@@ -1,15 +1,13 @@
 using System;
 
-/// A recorded play session: the level's session id and its actions, each RecordedAction encoded, joined by ';'.
+/// A recorded play session: its actions, each RecordedAction encoded, joined by ';'.
 [Serializable]
 public class SessionVO
 {
-	public int sessionId;
 	public string actions = string.Empty;
 
-	public SessionVO (int sessionId, string actions)
+	public SessionVO (string actions)
 	{
-		this.sessionId = sessionId;
 		this.actions = actions;
 	}
 

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SessionTests
+{
+	private static GameEngine OpenLevel (int id)
+	{
+		Game.StartReturning();
+		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
+		PlayerHost.Wait(2);
+		return Object.FindObjectOfType<GameEngine>();
+	}
+
+	private static T Element<T> (GameEngine engine, int creationID) where T : class
+	{
+		return engine.elements.First(e => e.creationID == creationID) as T;
+	}
+
+	[Fact]
+	public void RecordedActionsEncodeAndDecode ()
+	{
+		RecordedAction create = new RecordedAction("0,1.25,0:1");
+		RecordedAction remove = new RecordedAction("1,3.5,0:1,1:2");
+
+		Assert.Equal(RecordedActionType.CREATE, create.type);
+		Assert.Equal(1.25f, create.time);
+		Assert.Equal(new List<string> { "0:1" }, create.signals);
+		Assert.Equal(RecordedActionType.REMOVE, remove.type);
+		Assert.Equal(new List<string> { "0:1", "1:2" }, remove.signals);
+		Assert.Equal("1,3.5,0:1,1:2", remove.Encode());
+	}
+
+	[Fact]
+	public void RecordedSessionReplaysIntoTheSameLevel ()
+	{
+		GameEngine engine = OpenLevel(10);
+		engine.CreateSignal(Element<ITransmitter>(engine, 0), Element<IReceiver>(engine, 1));
+		PlayerHost.Wait(1);
+		engine.RemoveSignal(engine.signals[0]);
+		PlayerHost.Wait(1);
+		engine.CreateSignal(Element<ITransmitter>(engine, 0), Element<IReceiver>(engine, 2));
+		string file = Path.GetTempFileName();
+		PlayerHost.SaveSession(file);
+		Assert.Equal(new[] { RecordedActionType.CREATE, RecordedActionType.REMOVE, RecordedActionType.CREATE }, engine.actions.Select(a => a.type));
+
+		PlayerHost.controller.RequestLocation("GameReload", DataController.GetLevelForID(10));
+		PlayerHost.Wait(2);
+		engine = Object.FindObjectOfType<GameEngine>();
+		Assert.Empty(engine.signals);
+		PlayerHost.Replay(file);
+
+		PlayerHost.Wait(1.5f);
+		Assert.Equal("0:1", string.Join(",", engine.signals.Select(s => ((AbstractElement)s.from).creationID + ":" + ((AbstractElement)s.to).creationID)));
+		Assert.Contains("FINISHED", Printed(() => PlayerHost.Wait(3)));
+		Assert.Equal("0:2", string.Join(",", engine.signals.Select(s => ((AbstractElement)s.from).creationID + ":" + ((AbstractElement)s.to).creationID)));
+	}
+
+	[Fact]
+	public void SessionOfAnotherLevelStopsAtTheMissingElement ()
+	{
+		string file = Path.GetTempFileName();
+		File.WriteAllText(file, "0,0,0:1;0,0.5,0:2");
+		GameEngine engine = OpenLevel(0);
+		PlayerHost.Replay(file);
+
+		string printed = Printed(() => PlayerHost.Wait(2));
+		Assert.Single(engine.signals);
+		Assert.Contains("level must have changed", printed);
+	}
+
+	[Fact]
+	public void EncodedLevelDecodesToTheSameElements ()
+	{
+		GameEngine engine = OpenLevel(10);
+		string xml = PlayerHost.Encode();
+		string before = string.Join("\n", engine.elements.Concat(engine.objectives.Values.Cast<AbstractElement>()).OrderBy(e => e.creationID).Select(Describe));
+
+		foreach (AbstractElement e in Object.FindObjectsOfType<AbstractElement>()) {
+			Object.Destroy(e.gameObject);
+		}
+		PlayerHost.Frames(1);
+		Level level = LevelSerialiser.Decode(xml, DataController.resourceLookup, engine.GetComponent<GameDisplay>().cameraGame);
+
+		Assert.Equal(before, string.Join("\n", level.elements.OrderBy(e => e.creationID).Select(Describe)));
+	}
+
+	private static string Printed (System.Action action)
+	{
+		TextWriter console = System.Console.Out;
+		StringWriter printed = new StringWriter();
+		System.Console.SetOut(printed);
+		try {
+			action();
+		} finally {
+			System.Console.SetOut(console);
+		}
+		return printed.ToString();
+	}
+
+	private static string Describe (AbstractElement e)
+	{
+		System.Collections.Hashtable props = e.Serialize();
+		return e.creationID + " " + e.GetType().Name + " " + e.transform.localPosition + " " + string.Join(",", props.Keys.Cast<object>().OrderBy(k => k.ToString()).Select(k => k + "=" + props[k]));
+	}
+}
