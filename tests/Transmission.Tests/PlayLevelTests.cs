@@ -9,7 +9,7 @@ public class PlayLevelTests
 	{
 		Game.StartReturning();
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
-		PlayerHost.Wait(3);
+		PlayerHost.Wait(2);
 		return ((ViewGame)PlayerHost.controller.currentLocation).engine;
 	}
 
@@ -27,7 +27,7 @@ public class PlayLevelTests
 	{
 		Vector3 a = At(engine, from), b = At(engine, to);
 		PlayerHost.Drag(a.x, a.y, b.x, b.y);
-		PlayerHost.Wait(2);
+		PlayerHost.Wait(1);
 	}
 
 	private static int SignalIcons ()
