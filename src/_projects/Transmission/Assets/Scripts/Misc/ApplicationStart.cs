@@ -55,13 +55,14 @@ public static class ApplicationStart
 		foreach (Type type in locations) {
 			StandIn.RegisterPrefab("Prefabs/View/Locations/" + type.GetField("LOCATION").GetValue(null), type);
 		}
-		Type[] overlays = { typeof(OverlayGameGUI), typeof(OverlayResultsWeb), typeof(OverlayStars), typeof(OverlayOptions), typeof(OverlayAbout), typeof(OverlayHelp), typeof(OverlayLevelComplete), typeof(OverlayGameComplete) };
+		Type[] overlays = { typeof(OverlayGameGUI), typeof(OverlayResultsWeb), typeof(OverlayStars), typeof(OverlayOptions), typeof(OverlayAbout), typeof(OverlayHelp), typeof(OverlaySettings), typeof(OverlayLevelComplete), typeof(OverlayGameComplete) };
 		foreach (Type type in overlays) {
 			StandIn.RegisterPrefab("Prefabs/View/Overlays/" + type.GetField("OVERLAY").GetValue(null), type);
 		}
 	}
 
-	/// What the code counts in a prefab: a receiver's model holds one cube per unit it can receive
+	/// What the code counts in a prefab: a receiver's model holds one cube per unit it can receive;
+	/// what it hits: the title's settings collider has a size
 	private static void BuildPrefabs ()
 	{
 		for (int i = 1; i <= 5; i++) {
@@ -70,6 +71,8 @@ public static class ApplicationStart
 				cubes.FindChild("Cube" + j);
 			}
 		}
+		// The title's hidden settings spot: a box in the upper left corner
+		UtilsGeneric.LoadTransform("Prefabs/View/Locations/Title").FindChild("Anchor (UpperLeft)").FindChild("ButtonSettings").gameObject.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
 	}
 
 	/// The element prefabs named in Data/elementPrefabs hold the element's display (which requires the element),
