@@ -396,6 +396,22 @@ public static class PlayerHost
             sb.AppendLine("  signal #" + ((AbstractElement)s.from).creationID + " -> #" + ((AbstractElement)s.to).creationID + " " + s.type + " amount " + s.informationAmount);
         }
         sb.AppendLine("  HUD signal icons " + UnityEngine.Object.FindObjectsOfType<ComponentSignalIcon>().Length);
+
+        // the tutorials: the game locked, the darkened overlay with its spotlights (screen x y), the hints (lone texts and sprites on a tutorial) that show
+        if (engine.GetComponent<GameDisplay>().IsLocked)
+        {
+            sb.AppendLine("  game LOCKED");
+        }
+        foreach (TutorialOverlayRenderer overlay in UnityEngine.Object.FindObjectsOfType<TutorialOverlayRenderer>().Where(o => o.overlayQuad.gameObject.activeInHierarchy && o.materialAlpha > 0))
+        {
+            sb.AppendLine("  darkened" + string.Concat(overlay.masks.Where(m => m.gameObject.activeInHierarchy && m.color.a > 0)
+                .Select(m => string.Format(CultureInfo.InvariantCulture, ", spotlight {0} at {1:0} {2:0}", m.name, overlay.overlayCamera.WorldToScreenPoint(m.transform.position).x, overlay.overlayCamera.WorldToScreenPoint(m.transform.position).y))));
+        }
+        foreach (AbstractTutorialDisplay tutorial in UnityEngine.Object.FindObjectsOfType<AbstractTutorialDisplay>())
+        {
+            sb.AppendLine("  " + tutorial.GetType().Name + " hints: " + string.Join(", ", tutorial.transform.Cast<Transform>()
+                .Where(t => t.gameObject.activeInHierarchy && t.childCount == 0 && Visible(t)).Select(t => t.name)));
+        }
     }
 
     /*****************************************************************************************************/
@@ -441,6 +457,14 @@ public static class PlayerHost
             path = t.name + "/" + path;
         }
         return path;
+    }
+
+    /// A lone hint of a tutorial: its text (or, without one, its sprite) is not faded out
+    private static bool Visible(Transform hint)
+    {
+        tk2dTextMesh[] texts = hint.GetComponentsInChildren<tk2dTextMesh>();
+        tk2dSprite[] sprites = hint.GetComponentsInChildren<tk2dSprite>();
+        return texts.Length > 0 ? texts[0].text.Length > 0 && texts[0].color.a > 0 : sprites.Length > 0 && sprites[0].color.a > 0;
     }
 
     private static string SpriteName(tk2dBaseSprite sprite)

@@ -78,6 +78,12 @@ public class ViewGame : AbstractLocationView
         }
         _engine.sessionId = level.sessionId;
 
+        // The level's tutorial
+        if (!string.IsNullOrEmpty(_level.tutorial))
+        {
+            UtilsGeneric.InstantiateResource("Prefabs/Game/Tutorials/Prefab" + _level.tutorial).parent = _game;
+        }
+
         StartCoroutine(RoutineShow());
     }
 

@@ -16,6 +16,7 @@ public class LevelVO
 	public ObjectiveVO[] objectives { get; private set; }
 	public string helpGroup { get; private set; }
 	public int helpPage { get; private set; }
+	public string tutorial { get; private set; }
 
 	private List<int> _nextLevels = new List<int>();
 	private List<int> _prevLevels = new List<int>();
@@ -38,6 +39,7 @@ public class LevelVO
 		next = Array.ConvertAll(node.Attributes["next"].Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries), int.Parse);
 		helpGroup = node.Attributes["helpGroup"].Value;
 		helpPage = int.Parse(node.Attributes["helpPage"].Value);
+		tutorial = node.Attributes["tutorial"] != null ? node.Attributes["tutorial"].Value : string.Empty;
 
 		XmlNodeList nodes = node.SelectNodes("objective");
 		objectives = new ObjectiveVO[nodes.Count];

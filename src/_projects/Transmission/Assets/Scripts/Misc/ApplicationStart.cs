@@ -11,6 +11,7 @@ public static class ApplicationStart
 	{
 		RegisterViews();
 		BuildPrefabs();
+		BuildTutorials();
 
 		// Main camera (tk2d, pixel units) with the overlay blur
 		GameObject cameraMain = new GameObject("Main Camera");
@@ -73,6 +74,44 @@ public static class ApplicationStart
 		}
 		// The title's hidden settings spot: a box in the upper left corner
 		UtilsGeneric.LoadTransform("Prefabs/View/Locations/Title").FindChild("Anchor (UpperLeft)").FindChild("ButtonSettings").gameObject.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
+	}
+
+	/// The tutorial prefabs (a level names its own in Data/levelStructure, the results overlay opens PrefabTutorialResult):
+	/// the hand hints' sprites, the overlay's masks and tooltips, the copy ids and label set in the inspector
+	private static void BuildTutorials ()
+	{
+		Transform create = BuildTutorial("PrefabTutorialSignalsCreate", typeof(TutorialSignalsCreate));
+		create.FindChild("FingerDrag").gameObject.AddComponent<tk2dSprite>();
+		create.FindChild("MouseDrag").gameObject.AddComponent<tk2dSprite>();
+		Transform remove = BuildTutorial("PrefabTutorialSignalsRemove", typeof(TutorialSignalsRemove));
+		remove.FindChild("FingerTap").gameObject.AddComponent<tk2dSprite>();
+		remove.FindChild("MouseTap").gameObject.AddComponent<tk2dSprite>();
+
+		Type[] overlays = { typeof(TutorialInformation), typeof(TutorialLoop), typeof(TutorialSwapper), typeof(TutorialTransceiver), typeof(TutorialBonus), typeof(TutorialResults) };
+		foreach (Type type in overlays) {
+			Transform prefab = BuildTutorial(type == typeof(TutorialResults) ? "PrefabTutorialResult" : "Prefab" + type.Name, type);
+			string name = type.Name.Substring("Tutorial".Length);
+			TutorialWithOverlay tutorial = (TutorialWithOverlay)prefab.gameObject.GetComponent(type);
+			tutorial.tooltipHeaderID = "tutorial" + name + "Header";
+			tutorial.tooltipBodyID = "tutorial" + name + "Body";
+			tutorial.destroy = type == typeof(TutorialBonus) || type == typeof(TutorialResults);
+			prefab.FindChild("TutorialOverlay").gameObject.AddComponent<TutorialOverlayRenderer>().transform.FindChild("Masks").FindChild("SpriteMask").gameObject.AddComponent<tk2dSprite>();
+			prefab.FindChild("TutorialTooltip").gameObject.AddComponent<TutorialToolip>();
+			// The second stage: its tooltip (found once the first is hidden) and its mask over a HUD button
+			if (type.GetField("tooltip2HeaderID") != null) {
+				type.GetField("tooltip2HeaderID").SetValue(tutorial, "tutorial" + name + "Header2");
+				type.GetField("tooltip2BodyID").SetValue(tutorial, "tutorial" + name + "Body2");
+				prefab.FindChild("TutorialOverlay").FindChild("Masks").FindChild("SpriteMask2").gameObject.AddComponent<tk2dSprite>();
+				prefab.FindChild("TutorialTooltip2").gameObject.AddComponent<TutorialToolip>();
+			}
+		}
+		UtilsGeneric.LoadTransform("Prefabs/Game/Tutorials/PrefabTutorialInformation").FindChild("TextLabelInformation").GetComponent<tk2dTextMesh>().text = "INFORMATION";
+	}
+
+	private static Transform BuildTutorial (string name, Type type)
+	{
+		StandIn.RegisterPrefab("Prefabs/Game/Tutorials/" + name, type);
+		return UtilsGeneric.LoadTransform("Prefabs/Game/Tutorials/" + name);
 	}
 
 	/// The element prefabs named in Data/elementPrefabs hold the element's display (which requires the element),
