@@ -600,6 +600,12 @@ namespace UnityEngine
 			return c._frame < frame;
 		}
 
+		// A request in flight: frames then take real time, as they do in Unity, so simulated time does not outrun it.
+		internal static bool WaitingForWWW()
+		{
+			return coroutines.Exists(c => !c._done && c._wait is WWW && !((WWW)c._wait).isDone);
+		}
+
 		// endOfFrame: only the coroutines waiting for WaitForEndOfFrame.
 		internal static void RunCoroutines(bool endOfFrame)
 		{

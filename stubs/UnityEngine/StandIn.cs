@@ -91,6 +91,7 @@ namespace UnityEngine
 				if (!any) break;
 			}
 			Message("Update");
+			if (Engine.WaitingForWWW()) System.Threading.Thread.Sleep((int)(dt * 1000));
 			Engine.RunCoroutines(false);
 			Engine.RunInvokes();
 			Message("LateUpdate");

@@ -1,4 +1,8 @@
+using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -26,5 +30,45 @@ public static class Game
 		ApplicationController controller = PlayerHost.Start(platform, url, NewPrefs("keyLevelsComplete", completed));
 		PlayerHost.Wait(3);
 		return controller;
+	}
+
+	/// What the game prints from now on (Debug.Log, opened URLs, JavaScript calls, analytics hits)
+	public static StringWriter CaptureOutput ()
+	{
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		return output;
+	}
+}
+
+/// Serves stubs/config/config.xml on loopback as the config server, which makes the game online; disposing ends it.
+public sealed class ConfigServer : IDisposable
+{
+	private HttpListener _listener = new HttpListener();
+
+	public ConfigServer ()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		byte[] config = File.ReadAllBytes(Path.Combine(StandIn.ResourcesPath, "..", "..", "..", "stubs", "config", "config.xml"));
+		_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		_listener.Start();
+		Task.Run(() => {
+			while (_listener.IsListening) {
+				HttpListenerResponse response = _listener.GetContext().Response;
+				response.OutputStream.Write(config, 0, config.Length);
+				response.Close();
+			}
+		});
+		Environment.SetEnvironmentVariable("STANDIN_HOSTS", "game-config.example=127.0.0.1:" + port);
+	}
+
+	public void Dispose ()
+	{
+		Environment.SetEnvironmentVariable("STANDIN_HOSTS", null);
+		_listener.Close();
+		ApplicationController.ParseConfig("<config/>");
 	}
 }
