@@ -49,12 +49,11 @@ public class ComponentLevelButton : MonoBehaviour
 
 	public void Setup(LevelVO level, Color color, bool unlocked, bool available)
 	{
-		Create();
-
 		unlocked = PlayerController.IsCheatAllUnlocked ? true : unlocked;
 
 		this.level = level;
 		this.world = DataController.GetWorldForID(level.worldID);
+		Create();
 		_worldColor = color;
 		connectionColor = UtilsColor.SetBrightness( _worldColor, (unlocked) ? 1.0f : 0.4f);
 

@@ -25,7 +25,9 @@ public static class ApplicationStart
 		blur.blurMaterial = Resources.Load<Material>("Materials/MaterialBlur");
 		blur.renderMaterial = Resources.Load<Material>("Materials/MaterialBlurRender");
 
-		Add<GameDefs>();
+		GameDefs defs = Add<GameDefs>();
+		defs.levelSelect1 = UtilsColor.RGB255(40, 44, 58);
+		defs.levelSelect2 = UtilsColor.RGB255(12, 14, 22);
 		ApplicationController controller = Add<ApplicationController>();
 		Add<DataController>();
 		RegisterElements();
@@ -38,6 +40,7 @@ public static class ApplicationStart
 		Add<GameAudio>();
 		Add<IntroAudio>();
 		Add<BackgroundRenderer>();
+		BuildTrophies();
 
 		controller.RequestLocation("Startup");
 		return controller;
@@ -70,6 +73,41 @@ public static class ApplicationStart
 				cubes.FindChild("Cube" + j);
 			}
 		}
+		// the map's scrollbar sits at the lower left, right of the home button, and is hit through the box collider of its bar;
+		// the trophy panel's labels take the taps on an owned trophy
+		Transform levelSelect = UtilsGeneric.LoadTransform("Prefabs/View/Locations/LevelSelect");
+		Transform lowerLeft = levelSelect.FindChild("Anchor (LowerLeft)");
+		lowerLeft.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.LowerLeft;
+		Transform scrollBar = lowerLeft.FindChild("ContainerScrollBar");
+		scrollBar.localPosition = new Vector3(60, 20, 0);
+		scrollBar.FindChild("SpriteBar").gameObject.AddComponent<BoxCollider>();
+		foreach (string label in new string[] { "TextNetworks", "TextStars" }) {
+			levelSelect.FindChild("prefabTrophies/" + label).gameObject.AddComponent<BoxCollider>().size = new Vector3(400, 200, 1);
+		}
+	}
+
+	/// The map's two trophies (each Off, Appear, Normal) and the camera that renders them, shown by ComponentTrophyPanel
+	private static void BuildTrophies ()
+	{
+		Transform container = new GameObject("ContainerTrophies").transform;
+		foreach (string name in new string[] { "TrophyNetworks", "TrophyStars" }) {
+			Transform trophy = Child(container, name);
+			foreach (string state in new string[] { "Off", "Appear", "Normal" }) {
+				Child(trophy, state);
+			}
+			trophy.gameObject.SetActive(false);
+		}
+		Transform cameraTrophies = Child(container, "CameraTrophies");
+		cameraTrophies.gameObject.AddComponent<Camera>();
+		cameraTrophies.position = new Vector3(0, 0, -10);
+		cameraTrophies.gameObject.SetActive(false);
+	}
+
+	private static Transform Child (Transform parent, string name)
+	{
+		Transform child = new GameObject(name).transform;
+		child.parent = parent;
+		return child;
 	}
 
 	/// The element prefabs named in Data/elementPrefabs hold the element's display (which requires the element),
