@@ -1,0 +1,237 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// The level map (ViewLevelSelect): its worlds, scrolling, unlock rules, world shapes and what it plays after a result.
+public class LevelMapTests
+{
+	/*****************************************************************************************************/
+	// jobs
+
+	[Fact]
+	public void MapShowsEachWorldAndGoesHome ()
+	{
+		ViewLevelSelect map = OpenMap("mobile", "keyLevelsComplete", "0");
+
+		ComponentLevelSet[] sets = map.GetComponentsInChildren<ComponentLevelSet>(true);
+		Assert.Equal(new[] { "Telegraph", "Telephone", "Computer", "Broadcast", "Satellite", "Cellular", "Advanced" }, sets.Select(s => s.transform.FindChild("ContainerTitle/TextWorld").GetComponent<tk2dTextMesh>().text));
+		Assert.Equal(2, sets[1].GetComponentsInChildren<ComponentLock>(true).Single().stars);
+		Assert.Equal("1", Button(10).transform.FindChild("TextNumber").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("LvlBtn_Telegraph_2_0", Sprite(Button(10)));
+		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Button(11)));
+
+		PlayerHost.Press("ButtonHome");
+		PlayerHost.Wait(3);
+		Assert.Equal("Title", PlayerHost.controller.currentLocation.viewName);
+
+		PlayerHost.Press("ButtonPuzzles");
+		PlayerHost.Wait(4);
+		PlayerHost.Press("ButtonOptions");
+		PlayerHost.Wait(1);
+		PlayerHost.Key("escape");
+		PlayerHost.Wait(1);
+		Assert.False(PlayerHost.controller.IsOverlayShowing("Options"));
+		Assert.Equal("LevelSelect", PlayerHost.controller.currentLocation.viewName);
+		PlayerHost.Key("escape");
+		PlayerHost.Wait(3);
+		Assert.Equal("Title", PlayerHost.controller.currentLocation.viewName);
+	}
+
+	[Fact]
+	public void DragsFlicksAndTheWebScrollbarMoveTheMapWithinItsEnds ()
+	{
+		ViewLevelSelect map = OpenMap("web", "keyLevelsComplete", "0");
+
+		PlayerHost.Drag(100, 40, 1000, 40);
+		PlayerHost.Wait(2);
+		Assert.Equal(-map.scrollMax, map.containerPosition.x, 1);
+		PlayerHost.Drag(900, 400, 100, 400);
+		PlayerHost.Wait(2);
+		Assert.Equal(-map.scrollMax, map.containerPosition.x, 1);
+		PlayerHost.Drag(100, 400, 900, 400);
+		PlayerHost.Wait(2);
+		Assert.True(map.containerPosition.x > 800 - map.scrollMax);
+
+		PlayerHost.Drag(1000, 40, 62, 40);
+		PlayerHost.Wait(2);
+		Assert.Equal(map.scrollMin, map.containerPosition.x, 1);
+		PlayerHost.Drag(100, 400, 900, 400);
+		PlayerHost.Wait(2);
+		Assert.Equal(map.scrollMin, map.containerPosition.x, 1);
+	}
+
+	[Fact]
+	public void LockedLevelDoesNothingAndUnlockedOneStarts ()
+	{
+		OpenMap("mobile", "keyLevelsComplete", "0");
+
+		Assert.False(Press(Button(11)));
+		Assert.True(Press(Button(10)));
+		PlayerHost.Wait(4);
+		Assert.Equal(10, ((ViewGame)PlayerHost.controller.currentLocation).level.id);
+	}
+
+	[Fact]
+	public void ShapeIsShownAndSavedBeforeItsWorldsFirstLevel ()
+	{
+		OpenMap("web", "keyLevelsComplete", "0,10,11");
+		Assert.False(Button(20).button.enabled);
+
+		Press(InfoButton(2));
+		PlayerHost.Wait(3);
+		ViewShape shape = (ViewShape)PlayerHost.controller.currentLocation;
+		Assert.Equal("ShapeWeb", shape.viewName);
+		Assert.Equal(CopyController.GetCopy("shapeStarTitle"), shape.transform.FindChild("ContainerContent/TextTitle").GetComponent<tk2dTextMesh>().text);
+		Assert.Contains("star network", shape.transform.FindChild("ContainerContent/TextDescription").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("2", PlayerPrefs.GetString("keyShapes"));
+		PlayerHost.Press("ButtonContinue");
+		PlayerHost.Wait(4);
+		Assert.Equal(20, ((ViewGame)PlayerHost.controller.currentLocation).level.id);
+
+		OpenMap("mobile", "keyLevelsComplete", "0,10,11");
+		Press(InfoButton(2));
+		PlayerHost.Wait(3);
+		Assert.Equal("ShapeMobile", PlayerHost.controller.currentLocation.viewName);
+		PlayerHost.Key("escape");
+		PlayerHost.Wait(4);
+		Assert.Equal("LevelSelect", PlayerHost.controller.currentLocation.viewName);
+		Assert.True(Button(20).button.enabled);
+	}
+
+	[Fact]
+	public void ResultPlaysTheNewlyUnlockedWorldAndLevels ()
+	{
+		OpenMap("mobile", "keyLevelsComplete", "0");
+
+		ReturnFromResult(10, 1, 1);
+		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Button(11)));
+		Assert.False(InfoButton(2).gameObject.activeSelf);
+
+		PlayerHost.Wait(8);
+		Assert.Equal("LvlBtn_Telegraph_2_0", Sprite(Button(11)));
+		Assert.Equal("LvlBtn_Telegraph_3_0", Sprite(Button(12)));
+		Assert.True(InfoButton(2).gameObject.activeSelf);
+		Assert.True(InfoButton(2).transform.parent.parent.FindChild("ContainerTitle/TextWorld").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void WonTrophyUnlocksAndAnOwnedTrophyOpensItsOverlay ()
+	{
+		OpenMap("mobile", "keyLevelsComplete", "0,11,12,20,21,30,31,40,41,50,51,60,61,70,71", "keyObjectives", "2,3,4,5,6,7", "keyShapes", "2,3,6");
+
+		ViewLevelSelect map = ReturnFromResult(10, 8);
+		Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+		Assert.True(GameObject.Find("ContainerTrophies").transform.FindChild("TrophyNetworks/Normal").gameObject.activeSelf);
+
+		PlayerHost.Key("escape");
+		PlayerHost.Wait(2);
+		Assert.False(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+		Vector3 label = Camera.main.WorldToScreenPoint(map.GetComponentInChildren<ComponentTrophyPanel>().transform.FindChild("TextNetworks").position);
+		PlayerHost.Tap(label.x, label.y);
+		PlayerHost.Wait(1);
+		Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+	}
+
+	/*****************************************************************************************************/
+	// rules
+
+	[Fact]
+	public void LevelsOpenAfterAnyPreviousAndWorldsAtTheirStarsOrByCheat ()
+	{
+		Game.StartReturning("0");
+		LevelVO level11 = DataController.GetLevelForID(11);
+		WorldVO world2 = DataController.GetWorldForID(2);
+		Assert.True(PlayerController.IsLevelUnlocked(DataController.GetLevelForID(10)));
+		Assert.False(PlayerController.IsLevelUnlocked(level11));
+
+		Progress("0,10", "");
+		Assert.True(PlayerController.IsLevelUnlocked(level11));
+		Assert.False(PlayerController.IsWorldUnlocked(world2));
+		Assert.False(PlayerController.IsLevelUnlocked(DataController.GetLevelForID(20)));
+
+		Progress("0,10", "1");
+		Assert.True(PlayerController.IsWorldUnlocked(world2));
+		Assert.True(PlayerController.IsLevelUnlocked(DataController.GetLevelForID(20)));
+		Assert.False(PlayerController.IsLevelUnlocked(DataController.GetLevelForID(21)));
+
+		PlayerPrefs.SetInt("keyCheatUnlockAll", 1);
+		Assert.True(PlayerController.IsWorldUnlocked(DataController.GetWorldForID(7)));
+		Assert.True(PlayerController.IsLevelUnlocked(DataController.GetLevelForID(71)));
+		Assert.True(PlayerController.HasSeenShape(6));
+	}
+
+	[Fact]
+	public void AfterAResultTheMapMovesToTheNextLevelToPlay ()
+	{
+		// world 1 still has level 2 to play: the map stays in world 1
+		OpenMap("mobile", "keyLevelsComplete", "0,10", "keyObjectives", "1");
+		ViewLevelSelect map = ReturnFromResult(12, 4);
+		Assert.Equal(ScrollTo(map, Button(12)), map.containerPosition.x, 1);
+
+		// world 1 done: on to the start of world 2
+		OpenMap("mobile", "keyLevelsComplete", "0,10,11");
+		map = ReturnFromResult(12, 4);
+		Assert.Equal(ScrollTo(map, InfoButton(2)), map.containerPosition.x, 1);
+	}
+
+	/*****************************************************************************************************/
+	// helpers
+
+	static ViewLevelSelect OpenMap (string platform, params string[] prefs)
+	{
+		PlayerHost.Start(platform, null, Game.NewPrefs(prefs));
+		PlayerHost.Wait(1.5f);
+		PlayerHost.Press("ButtonPuzzles");
+		PlayerHost.Wait(3);
+		return (ViewLevelSelect)PlayerHost.controller.currentLocation;
+	}
+
+	/// Plays the level from the map and comes back with its result (and the objectives met), as the results' Next does
+	static ViewLevelSelect ReturnFromResult (int levelID, float wait, params int[] objectiveIDs)
+	{
+		Press(Button(levelID));
+		PlayerHost.Wait(2);
+		LevelVO level = DataController.GetLevelForID(levelID);
+		ResultsVO result = new ResultsVO(level, true, level.objectives.Where(o => objectiveIDs.Contains(o.id)).ToArray());
+		PlayerController.CompleteLevel(result);
+		PlayerHost.controller.RequestLocation("LevelSelect", result);
+		PlayerHost.Wait(wait);
+		return (ViewLevelSelect)PlayerHost.controller.currentLocation;
+	}
+
+	static void Progress (string completed, string objectives)
+	{
+		PlayerPrefs.SetString("keyLevelsComplete", completed);
+		PlayerPrefs.SetString("keyObjectives", objectives);
+		PlayerController.Load();
+	}
+
+	static ComponentLevelButtonFlat Button (int levelID)
+	{
+		return PlayerHost.controller.currentLocation.GetComponentsInChildren<ComponentLevelButtonFlat>(true).Single(b => !b.IsShape && b.level.id == levelID);
+	}
+
+	static ComponentLevelButtonFlat InfoButton (int worldID)
+	{
+		return PlayerHost.controller.currentLocation.GetComponentsInChildren<ComponentLevelButtonFlat>(true).Single(b => b.IsShape && b.world.id == worldID);
+	}
+
+	static string Sprite (ComponentLevelButtonFlat button)
+	{
+		return button.transform.FindChild("Sprite").GetComponent<tk2dSprite>().CurrentSprite.name;
+	}
+
+	/// Presses the button as the Player does; false when it takes no press
+	static bool Press (ComponentLevelButtonFlat button)
+	{
+		PlayerHost.Show();
+		return PlayerHost.Press((PlayerHost.Buttons().IndexOf(button.gameObject) + 1).ToString());
+	}
+
+	/// Where the map scrolls to bring the button to the centre, within its ends
+	static float ScrollTo (ViewLevelSelect map, Component button)
+	{
+		float px = map.transform.FindChild("ContainerLevelSets").InverseTransformPoint(button.transform.position).x;
+		return Mathf.Round(Mathf.Clamp(-px, -map.scrollMax, map.scrollMin));
+	}
+}
