@@ -405,7 +405,7 @@ public static class PlayerHost
         foreach (TutorialOverlayRenderer overlay in UnityEngine.Object.FindObjectsOfType<TutorialOverlayRenderer>().Where(o => o.overlayQuad.gameObject.activeInHierarchy && o.materialAlpha > 0))
         {
             sb.AppendLine("  darkened" + string.Concat(overlay.masks.Where(m => m.gameObject.activeInHierarchy && m.color.a > 0)
-                .Select(m => string.Format(CultureInfo.InvariantCulture, ", spotlight {0} at {1:0} {2:0}", m.name, overlay.overlayCamera.WorldToScreenPoint(m.transform.position).x, overlay.overlayCamera.WorldToScreenPoint(m.transform.position).y))));
+                .Select(m => Spotlight(overlay.overlayCamera, m.transform))));
         }
         foreach (AbstractTutorialDisplay tutorial in UnityEngine.Object.FindObjectsOfType<AbstractTutorialDisplay>())
         {
@@ -457,6 +457,13 @@ public static class PlayerHost
             path = t.name + "/" + path;
         }
         return path;
+    }
+
+    /// A mask of the overlay at its place on the screen (the overlay's camera draws into a smaller texture spread over the screen)
+    private static string Spotlight(Camera overlayCamera, Transform mask)
+    {
+        Vector3 at = overlayCamera.WorldToScreenPoint(mask.position) * (Screen.height / overlayCamera.pixelHeight);
+        return string.Format(CultureInfo.InvariantCulture, ", spotlight {0} at {1:0} {2:0}", mask.name, at.x, at.y);
     }
 
     /// A lone hint of a tutorial: its text (or, without one, its sprite) is not faded out

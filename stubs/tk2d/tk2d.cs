@@ -381,6 +381,12 @@ public class tk2dCameraAnchor : MonoBehaviour
 		set { _anchorPoint = value; }
 	}
 
+	// Placed when it starts, then every frame
+	protected void Start()
+	{
+		Update();
+	}
+
 	protected void Update()
 	{
 		if (_anchorCamera == null) return;

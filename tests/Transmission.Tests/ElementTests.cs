@@ -174,11 +174,13 @@ public class ElementTests
 	{
 		Open(71);
 		Drag(0, 2);
+		Game.DismissTutorial();
 		Drag(2, 3);
 		Assert.DoesNotContain(17, Completed());
 
 		Open(71, false);
 		Drag(0, 2);
+		Game.DismissTutorial();
 		Drag(1, 3);
 		Assert.Contains(17, Completed());
 	}
@@ -193,6 +195,7 @@ public class ElementTests
 		}
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
 		PlayerHost.Wait(2);
+		Game.DismissTutorial();
 		_engine = Object.FindObjectOfType<GameEngine>();
 	}
 

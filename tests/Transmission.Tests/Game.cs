@@ -32,6 +32,15 @@ public static class Game
 		return controller;
 	}
 
+	/// Taps away the tutorial that locks a level as it opens (a two-stage one takes a second tap)
+	public static void DismissTutorial ()
+	{
+		for (int i = 0; i < 2 && UnityEngine.Object.FindObjectOfType<GameDisplay>().IsLocked; i++) {
+			PlayerHost.Tap(0, 0);
+			PlayerHost.Wait(0.5f);
+		}
+	}
+
 	/// What the game prints from now on (Debug.Log, opened URLs, JavaScript calls, analytics hits)
 	public static StringWriter CaptureOutput ()
 	{

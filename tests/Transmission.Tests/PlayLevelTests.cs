@@ -10,6 +10,7 @@ public class PlayLevelTests
 		Game.StartReturning();
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
 		PlayerHost.Wait(2);
+		Game.DismissTutorial();
 		return ((ViewGame)PlayerHost.controller.currentLocation).engine;
 	}
 
@@ -169,6 +170,7 @@ public class PlayLevelTests
 
 		PlayerHost.Press("ButtonReplay");
 		PlayerHost.Wait(1);
+		Game.DismissTutorial();
 		ViewGame view = (ViewGame)PlayerHost.controller.currentLocation;
 		Assert.Equal("GameReload", PlayerHost.controller.targetLocation);
 		Assert.NotSame(engine, view.engine);

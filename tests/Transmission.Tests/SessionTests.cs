@@ -11,6 +11,7 @@ public class SessionTests
 		Game.StartReturning();
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
 		PlayerHost.Wait(2);
+		Game.DismissTutorial();
 		return Object.FindObjectOfType<GameEngine>();
 	}
 

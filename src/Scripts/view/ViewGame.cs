@@ -78,12 +78,6 @@ public class ViewGame : AbstractLocationView
         }
         _engine.sessionId = level.sessionId;
 
-        // The level's tutorial
-        if (!string.IsNullOrEmpty(_level.tutorial))
-        {
-            UtilsGeneric.InstantiateResource("Prefabs/Game/Tutorials/Prefab" + _level.tutorial).parent = _game;
-        }
-
         StartCoroutine(RoutineShow());
     }
 
@@ -188,6 +182,12 @@ public class ViewGame : AbstractLocationView
 
         _engine.Load(_level);
         RequestOverlayOpen(OverlayGameGUI.OVERLAY, _level, false);
+
+        // The level's tutorial (it points at the HUD's buttons)
+        if (!string.IsNullOrEmpty(_level.tutorial))
+        {
+            UtilsGeneric.InstantiateResource("Prefabs/Game/Tutorials/Prefab" + _level.tutorial).parent = _game;
+        }
 
         OnShowComplete();
     }

@@ -134,16 +134,23 @@ public static class ApplicationStart
 			tutorial.tooltipBodyID = "tutorial" + name + "Body";
 			tutorial.destroy = type == typeof(TutorialBonus) || type == typeof(TutorialResults);
 			prefab.FindChild("TutorialOverlay").gameObject.AddComponent<TutorialOverlayRenderer>().transform.FindChild("Masks").FindChild("SpriteMask").gameObject.AddComponent<tk2dSprite>();
-			prefab.FindChild("TutorialTooltip").gameObject.AddComponent<TutorialToolip>();
+			BuildTooltip(prefab.FindChild("TutorialTooltip"));
 			// The second stage: its tooltip (found once the first is hidden) and its mask over a HUD button
 			if (type.GetField("tooltip2HeaderID") != null) {
 				type.GetField("tooltip2HeaderID").SetValue(tutorial, "tutorial" + name + "Header2");
 				type.GetField("tooltip2BodyID").SetValue(tutorial, "tutorial" + name + "Body2");
 				prefab.FindChild("TutorialOverlay").FindChild("Masks").FindChild("SpriteMask2").gameObject.AddComponent<tk2dSprite>();
-				prefab.FindChild("TutorialTooltip2").gameObject.AddComponent<TutorialToolip>();
+				BuildTooltip(prefab.FindChild("TutorialTooltip2"));
 			}
 		}
 		UtilsGeneric.LoadTransform("Prefabs/Game/Tutorials/PrefabTutorialInformation").FindChild("TextLabelInformation").GetComponent<tk2dTextMesh>().text = "INFORMATION";
+	}
+
+	/// A tooltip's frame has a box to tap
+	private static void BuildTooltip (Transform tooltip)
+	{
+		tooltip.gameObject.AddComponent<TutorialToolip>();
+		tooltip.FindChild("SpriteFrameFill").gameObject.AddComponent<BoxCollider>();
 	}
 
 	private static Transform BuildTutorial (string name, Type type)
