@@ -138,11 +138,11 @@ public class ViewGame : AbstractLocationView
             return;
         }
 
-        // Objectives met
+        // Objectives met for the first time
         List<ObjectiveVO> objectives = new List<ObjectiveVO>();
         foreach (ObjectiveVO objective in _level.objectives)
         {
-            if (_engine.objectives.ContainsKey(objective.id) && _engine.objectives[objective.id].CheckComplete(_engine))
+            if (!PlayerController.IsObjectiveComplete(objective) && _engine.objectives.ContainsKey(objective.id) && _engine.objectives[objective.id].CheckComplete(_engine))
             {
                 objectives.Add(objective);
             }

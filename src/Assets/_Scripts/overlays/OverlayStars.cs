@@ -44,7 +44,6 @@ public class OverlayStars : AbstractOverlayView
 
 	public void SetStars(int amount, bool animate, float delay)
 	{
-		HOTween.Kill(this);
 		if (animate) {
 			HOTween.To(this, Mathf.Abs(amount - _stars) * 0.2f, new TweenParms().Prop("stars", amount).Delay(delay));
 		} else {

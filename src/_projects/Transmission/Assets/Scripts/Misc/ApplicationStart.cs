@@ -59,6 +59,7 @@ public static class ApplicationStart
 		foreach (Type type in overlays) {
 			StandIn.RegisterPrefab("Prefabs/View/Overlays/" + type.GetField("OVERLAY").GetValue(null), type);
 		}
+		Resources.Load<GameObject>("Prefabs/View/Overlays/" + OverlayLevelComplete.OVERLAY).GetComponent<OverlayComplete>().setStarsText = true;
 	}
 
 	/// What the code counts in a prefab: a receiver's model holds one cube per unit it can receive
