@@ -365,7 +365,7 @@ public static class PlayerHost
     }
 
     /*****************************************************************************************************/
-    // the level: each element, each signal and whether the network is complete
+    // the level: each element, each signal, the HUD signal icons and whether the network is complete
 
     private static void ShowLevel(StringBuilder sb)
     {
@@ -395,6 +395,7 @@ public static class PlayerHost
         {
             sb.AppendLine("  signal #" + ((AbstractElement)s.from).creationID + " -> #" + ((AbstractElement)s.to).creationID + " " + s.type + " amount " + s.informationAmount);
         }
+        sb.AppendLine("  HUD signal icons " + UnityEngine.Object.FindObjectsOfType<ComponentSignalIcon>().Length);
     }
 
     /*****************************************************************************************************/
