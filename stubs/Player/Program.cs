@@ -299,7 +299,7 @@ public static class PlayerHost
     /*****************************************************************************************************/
     // show
 
-    /// The screen as text: location, overlays, numbered buttons, other texts, the level, sounds since the last Show.
+    /// The screen as text: location, overlays, numbered buttons, other texts, the level, sounds since the last Show, the sources playing aloud and their volume.
     public static string Show()
     {
         StringBuilder sb = new StringBuilder();
@@ -335,6 +335,8 @@ public static class PlayerHost
 
         sb.AppendLine("sounds: " + string.Join(", ", StandIn.SoundsStarted));
         StandIn.SoundsStarted.Clear();
+        sb.AppendLine("playing: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<AudioSource>()
+            .Where(s => s.isPlaying && s.volume > 0f).Select(s => s.clip.name + string.Format(CultureInfo.InvariantCulture, " {0:0.00}", s.volume))));
         return sb.ToString();
     }
 

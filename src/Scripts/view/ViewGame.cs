@@ -47,12 +47,16 @@ public class ViewGame : AbstractLocationView
         WorldVO world = DataController.GetWorldForID(_level.worldID);
         FindObjectOfType<BackgroundRenderer>().SetColors(world.colorDark1, world.colorDark2, false, 0.8f);
 
+        // The intro has its own sounds and no loop, so that the title's loop starts after it
         if (_level.worldID == 0)
         {
             IntroAudio.instance.LoadAssets();
         }
-        GameAudio.instance.LoadAssets(_level.worldID, _level.worldID == 0);
-        MenuAudio.instance.FadeGameIn(_level.worldID);
+        else
+        {
+            GameAudio.instance.LoadAssets(_level.worldID);
+            MenuAudio.instance.FadeGameIn(_level.worldID);
+        }
 
         // The game and its cameras
         _game = new GameObject("Game").transform;

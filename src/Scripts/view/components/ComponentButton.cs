@@ -36,7 +36,6 @@ public class ComponentButton : tk2dButton
 
 	public void ToggleActive (bool active, bool animate)
 	{
-		enabled = active;
 		Color tint = active ? Color.white : kColorInactive;
 		HOTween.Kill(this);
 		if (animate) {

@@ -34,8 +34,10 @@ public static class ApplicationStart
 		Add<KongregateAPI>();
 		Add<PlayerController>();
 		Add<AudioController>();
-		Add<MenuAudio>();
-		Add<GameAudio>();
+		AddMenuAudio();
+		GameAudio gameAudio = Add<GameAudio>();
+		gameAudio.taps = new AudioClip[] { Clip("Audio/Events/tap-a"), Clip("Audio/Events/tap-b") };
+		gameAudio.pulses = new AudioClip[] { Clip("Audio/Events/pulse") };
 		Add<IntroAudio>();
 		Add<BackgroundRenderer>();
 
@@ -46,6 +48,36 @@ public static class ApplicationStart
 	private static T Add<T> () where T : Component
 	{
 		return new GameObject(typeof(T).Name).AddComponent<T>();
+	}
+
+	/// MenuAudio with its inspector clips, set before its Awake hands the map loops to their sources
+	private static void AddMenuAudio ()
+	{
+		GameObject go = new GameObject("MenuAudio");
+		go.SetActive(false);
+		MenuAudio menuAudio = go.AddComponent<MenuAudio>();
+		menuAudio.loopTelegraph = Clip(MenuAudio.kMenuLoops + "1 - telegraph");
+		menuAudio.loopTelephone = Clip(MenuAudio.kMenuLoops + "2 - telephone");
+		menuAudio.loopComputer = Clip(MenuAudio.kMenuLoops + "3 - computer");
+		menuAudio.loopBroadcast = Clip(MenuAudio.kMenuLoops + "4 - broadcast");
+		menuAudio.loopSatellite = Clip(MenuAudio.kMenuLoops + "5 - satellite");
+		menuAudio.loopCellular = Clip(MenuAudio.kMenuLoops + "6 - cellular");
+		menuAudio.loopAdvanced = Clip(MenuAudio.kMenuLoops + "7 - advanced");
+		menuAudio.loopTrophy1 = Clip(MenuAudio.kTrophyLoopAssets + "blue-trophy");
+		menuAudio.loopTrophy2 = Clip(MenuAudio.kTrophyLoopAssets + "gold-trophy");
+		menuAudio.loopLocked = Clip(MenuAudio.kMenuLoops + "locked");
+		menuAudio.unlock = Clip("Audio/Events/unlock");
+		menuAudio.starAward = Clip("Audio/Events/star-award");
+		menuAudio.levelStart = Clip("Audio/Events/level-start");
+		menuAudio.prompt = Clip("Audio/Events/prompt");
+		menuAudio.overlayIn = Clip("Audio/Events/overlay-in");
+		menuAudio.swipe = Clip("Audio/Events/swipe");
+		go.SetActive(true);
+	}
+
+	private static AudioClip Clip (string path)
+	{
+		return Resources.Load<AudioClip>(path);
 	}
 
 	/// The component that each view and overlay prefab holds

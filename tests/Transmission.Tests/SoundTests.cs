@@ -1,0 +1,101 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SoundTests
+{
+	[Fact]
+	public void TitleLoopFollowsTheIntroAndTheMapPlaysItsWorldsLoops ()
+	{
+		PlayerHost.Start("mobile", null, Game.NewPrefs());
+		PlayerHost.Wait(2);
+		PlayerHost.Drag(207, 384, 817, 384);
+		Assert.Contains("intro-click", PlayerHost.Show());
+		Assert.DoesNotContain("BGloop", Playing());
+
+		PlayerHost.Wait(5);
+		Assert.Contains("0 - title", Playing());
+
+		PlayerHost.Press("ButtonPuzzles");
+		PlayerHost.Wait(3);
+		Assert.Contains("1 - telegraph", Playing());
+	}
+
+	[Fact]
+	public void LevelPlaysItsWorldsLoopEffectsAndCompletionLoop ()
+	{
+		Game.StartReturning("0,10,11,12,20");
+		PlayerHost.Press("ButtonPuzzles");
+		PlayerHost.Wait(3);
+		PressLevel(21);
+		Assert.Contains("BGloop-phone", Playing());
+
+		PlayerHost.Tap(893, 536);
+		Assert.Contains("negative-NONO", PlayerHost.Show());
+
+		PlayerHost.Drag(131, 536, 893, 536);
+		PlayerHost.Drag(131, 232, 893, 232);
+		PlayerHost.Wait(4);
+		string sounds = PlayerHost.Show();
+		foreach (string sound in new[] { "timbreD_", "signal-cable", "flow-telephone-", "fill-complete", "lv_comp" }) {
+			Assert.Contains(sound, sounds);
+		}
+	}
+
+	[Fact]
+	public void MusicOffStopsTheLoopsAndKeepsThemOffAfterARestart ()
+	{
+		Game.StartReturning();
+		PlayerHost.Press("ButtonOptions");
+		PlayerHost.Wait(1);
+		PlayerHost.Press("ButtonMusic");
+		PlayerHost.Wait(1);
+		Assert.DoesNotContain("0 - title", Playing());
+
+		PlayerHost.Start("mobile", null, StandIn.PrefsFile);
+		PlayerHost.Wait(3);
+		Assert.Equal("playing: ", Playing());
+
+		PlayerHost.Press("ButtonOptions");
+		PlayerHost.Wait(1);
+		PlayerHost.Press("ButtonMusic");
+		Assert.Contains("0 - title", Playing());
+	}
+
+	[Fact]
+	public void FXOffSilencesTheEffectsButNotTheMusic ()
+	{
+		Game.StartReturning();
+		PlayerHost.Press("ButtonOptions");
+		PlayerHost.Wait(1);
+		PlayerHost.Press("ButtonFX");
+		PlayerHost.Start("mobile", null, StandIn.PrefsFile);
+		PlayerHost.Wait(3);
+		PlayerHost.Press("ButtonPuzzles");
+		PlayerHost.Wait(3);
+		PressLevel(10);
+		Assert.Contains("BGloop-telegraph", Playing());
+
+		PlayerHost.Tap(817, 574);
+		PlayerHost.Drag(131, 384, 817, 574);
+		PlayerHost.Wait(2);
+		string shown = PlayerHost.Show();
+		Assert.Contains("signal #0 -> #1", shown);
+		Assert.Contains("sounds: \n", shown);
+	}
+
+	/// The map's button of a level, pressed
+	private static void PressLevel (int id)
+	{
+		PlayerHost.Show();
+		GameObject button = PlayerHost.Buttons().First(go => go.GetComponent<ComponentLevelButtonFlat>() != null && go.GetComponent<ComponentLevelButtonFlat>().level != null && go.GetComponent<ComponentLevelButtonFlat>().level.id == id);
+		PlayerHost.Press((PlayerHost.Buttons().IndexOf(button) + 1).ToString());
+		PlayerHost.Wait(3);
+	}
+
+	/// The sources playing aloud, as the Player shows them
+	private static string Playing ()
+	{
+		return PlayerHost.Show().Split('\n').First(line => line.StartsWith("playing:"));
+	}
+}
