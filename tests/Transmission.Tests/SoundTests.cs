@@ -19,6 +19,10 @@ public class SoundTests
 		PlayerHost.Press("ButtonPuzzles");
 		PlayerHost.Wait(3);
 		Assert.Contains("1 - telegraph", Playing());
+
+		PlayerHost.Press("ButtonHome");
+		PlayerHost.Wait(3);
+		Assert.Equal("playing: 0 - title 0.50", Playing());
 	}
 
 	[Fact]
@@ -35,6 +39,7 @@ public class SoundTests
 
 		PlayerHost.Drag(131, 536, 893, 536);
 		PlayerHost.Drag(131, 232, 893, 232);
+		PlayerHost.Drag(131, 384, 893, 384);
 		PlayerHost.Wait(4);
 		string sounds = PlayerHost.Show();
 		foreach (string sound in new[] { "timbreD_", "signal-cable", "flow-telephone-", "fill-complete", "lv_comp" }) {
