@@ -47,12 +47,16 @@ public class ViewGame : AbstractLocationView
         WorldVO world = DataController.GetWorldForID(_level.worldID);
         FindObjectOfType<BackgroundRenderer>().SetColors(world.colorDark1, world.colorDark2, false, 0.8f);
 
+        // The intro has its own sounds and no loop, so that the title's loop starts after it
         if (_level.worldID == 0)
         {
             IntroAudio.instance.LoadAssets();
         }
-        GameAudio.instance.LoadAssets(_level.worldID, _level.worldID == 0);
-        MenuAudio.instance.FadeGameIn(_level.worldID);
+        else
+        {
+            GameAudio.instance.LoadAssets(_level.worldID);
+            MenuAudio.instance.FadeGameIn(_level.worldID);
+        }
 
         // The game and its cameras
         _game = new GameObject("Game").transform;
@@ -138,11 +142,11 @@ public class ViewGame : AbstractLocationView
             return;
         }
 
-        // Objectives met
+        // Objectives met for the first time
         List<ObjectiveVO> objectives = new List<ObjectiveVO>();
         foreach (ObjectiveVO objective in _level.objectives)
         {
-            if (_engine.objectives.ContainsKey(objective.id) && _engine.objectives[objective.id].CheckComplete(_engine))
+            if (!PlayerController.IsObjectiveComplete(objective) && _engine.objectives.ContainsKey(objective.id) && _engine.objectives[objective.id].CheckComplete(_engine))
             {
                 objectives.Add(objective);
             }
