@@ -7,6 +7,7 @@ public class ResultsTests
 	/// Level 10: Transmitter #0 (3 packets) to Receiver #1 (1) and Receiver #2 (2); two signals meet its objective
 	private static void PlayLevel10 ()
 	{
+		Game.DismissTutorial();
 		PlayerHost.Drag(131, 384, 817, 574);
 		PlayerHost.Wait(1);
 		PlayerHost.Drag(131, 384, 817, 194);
@@ -137,6 +138,7 @@ public class ResultsTests
 
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(10));
 		PlayerHost.Wait(2);
+		Game.DismissTutorial();
 		PlayerHost.Press("ButtonMenu");
 		PlayerHost.Wait(1);
 		Assert.Equal(2, Object.FindObjectsOfType<ComponentStar>().Length);
