@@ -60,11 +60,11 @@ namespace UnityEngine
 			return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets", "Resources");
 		}
 
-		// Every object is destroyed (without messages); time, input, prefs (PrefsFile back to null), prefabs, sounds, quit and caches cleared.
+		// Every object is destroyed (without messages); input, prefs (PrefsFile back to null), prefabs, sounds, quit and caches cleared.
+		// The clock runs on: the game's statics stay, and times they keep (MenuAudio's loop start) must not lie ahead.
 		public static void Reset()
 		{
 			Engine.Clear();
-			Time.s_time = 0;
 			Time.deltaTime = 0f;
 			Input.Clear();
 			s_prefsFile = null;
