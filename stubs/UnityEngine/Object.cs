@@ -415,6 +415,9 @@ namespace UnityEngine
 
 		internal static void Clear()
 		{
+			// As when Unity unloads the scene: OnDisable and OnDestroy, so static event handlers are taken off
+			foreach (GameObject go in objects.ToArray())
+				if (!go._destroyed && go._transform.parent == null) DestroyNow(go);
 			foreach (GameObject go in objects)
 			{
 				go._destroyed = true;

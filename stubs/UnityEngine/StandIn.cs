@@ -60,7 +60,7 @@ namespace UnityEngine
 			return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets", "Resources");
 		}
 
-		// Every object is destroyed (without messages); time, input, prefs (PrefsFile back to null), prefabs, sounds, quit and caches cleared.
+		// Every object is destroyed (with OnDisable/OnDestroy, as when the scene unloads); time, input, prefs (PrefsFile back to null), prefabs, sounds, quit and caches cleared.
 		public static void Reset()
 		{
 			Engine.Clear();
