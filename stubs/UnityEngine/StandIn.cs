@@ -60,7 +60,7 @@ namespace UnityEngine
 			return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets", "Resources");
 		}
 
-		// Every object is destroyed (without messages); input, prefs (PrefsFile back to null), prefabs, sounds, quit and caches cleared.
+		// Every object is destroyed (with OnDisable/OnDestroy, as when the scene unloads); input, prefs (PrefsFile back to null), prefabs, sounds, quit and caches cleared.
 		// The clock runs on: the game's statics stay, and times they keep (MenuAudio's loop start) must not lie ahead.
 		public static void Reset()
 		{
