@@ -33,6 +33,16 @@ public static class Game
 	}
 
 	/// Taps away the tutorial that locks a level as it opens (a two-stage one takes a second tap)
+	/// A returning player who opens the level directly, its tutorial dismissed
+	public static GameEngine OpenLevel (int id)
+	{
+		StartReturning();
+		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
+		PlayerHost.Wait(2);
+		DismissTutorial();
+		return ((ViewGame)PlayerHost.controller.currentLocation).engine;
+	}
+
 	public static void DismissTutorial ()
 	{
 		for (int i = 0; i < 2 && UnityEngine.Object.FindObjectOfType<GameDisplay>().IsLocked; i++) {

@@ -4,16 +4,6 @@ using Xunit;
 
 public class PlayLevelTests
 {
-	/// A returning player who opens the level directly (the map is not part of this)
-	private static GameEngine OpenLevel (int id)
-	{
-		Game.StartReturning();
-		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
-		PlayerHost.Wait(2);
-		Game.DismissTutorial();
-		return ((ViewGame)PlayerHost.controller.currentLocation).engine;
-	}
-
 	private static AbstractElement Element (GameEngine engine, int creationID)
 	{
 		return engine.elements.Find(e => e.creationID == creationID);
@@ -55,7 +45,7 @@ public class PlayLevelTests
 	[Fact]
 	public void DragMakesASignalAndTapRemovesIt ()
 	{
-		GameEngine engine = OpenLevel(11);
+		GameEngine engine = Game.OpenLevel(11);
 		IReceiver receiver = (IReceiver)Element(engine, 2);
 
 		Drag(engine, 1, 2);
@@ -77,7 +67,7 @@ public class PlayLevelTests
 	[Fact]
 	public void InvalidTapsAndDragsMakeNoSignal ()
 	{
-		GameEngine engine = OpenLevel(11);
+		GameEngine engine = Game.OpenLevel(11);
 		Drag(engine, 1, 2);
 		StandIn.SoundsStarted.Clear();
 
@@ -99,7 +89,7 @@ public class PlayLevelTests
 	[Fact]
 	public void CanConnectRules ()
 	{
-		GameEngine engine = OpenLevel(11);
+		GameEngine engine = Game.OpenLevel(11);
 		ITransmitter one = (ITransmitter)Element(engine, 1), two = (ITransmitter)Element(engine, 0);
 		IReceiver target1 = (IReceiver)Element(engine, 2), target2 = (IReceiver)Element(engine, 3);
 
@@ -109,7 +99,7 @@ public class PlayLevelTests
 		engine.CreateSignal(two, target1);
 		Assert.False(engine.CanConnect(one, target1));
 
-		engine = OpenLevel(71);
+		engine = Game.OpenLevel(71);
 		ITransmitter wave = (ITransmitter)Element(engine, 0), exchange = (ITransmitter)Element(engine, 1);
 		IReceiver receiver = (IReceiver)Element(engine, 3);
 		Assert.False(engine.CanConnect(wave, receiver));
@@ -120,7 +110,7 @@ public class PlayLevelTests
 	[Fact]
 	public void RemovingASignalRemovesTheSignalsItFedDeepestFirst ()
 	{
-		GameEngine engine = OpenLevel(12);
+		GameEngine engine = Game.OpenLevel(12);
 		ITransmitter transmitter = (ITransmitter)Element(engine, 1);
 		AbstractTransmitterReceiver transceiver = (AbstractTransmitterReceiver)Element(engine, 2);
 		IReceiver receiver = (IReceiver)Element(engine, 3);
@@ -142,7 +132,7 @@ public class PlayLevelTests
 	[Fact]
 	public void CompletingALevelSavesProgressAndShowsTheResult ()
 	{
-		GameEngine engine = OpenLevel(11);
+		GameEngine engine = Game.OpenLevel(11);
 		Drag(engine, 1, 3);
 		Drag(engine, 0, 2);
 		Drag(engine, 0, 3);
@@ -165,7 +155,7 @@ public class PlayLevelTests
 	[Fact]
 	public void HudReplayReloadsMenuAndHelpOpenWithTheLevel ()
 	{
-		GameEngine engine = OpenLevel(10);
+		GameEngine engine = Game.OpenLevel(10);
 		Drag(engine, 0, 1);
 
 		PlayerHost.Press("ButtonReplay");

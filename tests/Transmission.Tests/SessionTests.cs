@@ -6,15 +6,6 @@ using Xunit;
 
 public class SessionTests
 {
-	private static GameEngine OpenLevel (int id)
-	{
-		Game.StartReturning();
-		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
-		PlayerHost.Wait(2);
-		Game.DismissTutorial();
-		return Object.FindObjectOfType<GameEngine>();
-	}
-
 	private static T Element<T> (GameEngine engine, int creationID) where T : class
 	{
 		return engine.elements.First(e => e.creationID == creationID) as T;
@@ -37,7 +28,7 @@ public class SessionTests
 	[Fact]
 	public void RecordedSessionReplaysIntoTheSameLevel ()
 	{
-		GameEngine engine = OpenLevel(10);
+		GameEngine engine = Game.OpenLevel(10);
 		engine.CreateSignal(Element<ITransmitter>(engine, 0), Element<IReceiver>(engine, 1));
 		PlayerHost.Wait(1);
 		engine.RemoveSignal(engine.signals[0]);
@@ -55,7 +46,9 @@ public class SessionTests
 
 		PlayerHost.Wait(1.5f);
 		Assert.Equal("0:1", string.Join(",", engine.signals.Select(s => ((AbstractElement)s.from).creationID + ":" + ((AbstractElement)s.to).creationID)));
-		Assert.Contains("FINISHED", Printed(() => PlayerHost.Wait(3)));
+		StringWriter output = Game.CaptureOutput();
+		PlayerHost.Wait(3);
+		Assert.Contains("FINISHED", output.ToString());
 		Assert.Equal("0:2", string.Join(",", engine.signals.Select(s => ((AbstractElement)s.from).creationID + ":" + ((AbstractElement)s.to).creationID)));
 	}
 
@@ -64,18 +57,19 @@ public class SessionTests
 	{
 		string file = Path.GetTempFileName();
 		File.WriteAllText(file, "0,0,0:1;0,0.5,0:2");
-		GameEngine engine = OpenLevel(0);
+		GameEngine engine = Game.OpenLevel(0);
 		PlayerHost.Replay(file);
 
-		string printed = Printed(() => PlayerHost.Wait(2));
+		StringWriter output = Game.CaptureOutput();
+		PlayerHost.Wait(2);
 		Assert.Single(engine.signals);
-		Assert.Contains("level must have changed", printed);
+		Assert.Contains("level must have changed", output.ToString());
 	}
 
 	[Fact]
 	public void EncodedLevelDecodesToTheSameElements ()
 	{
-		GameEngine engine = OpenLevel(10);
+		GameEngine engine = Game.OpenLevel(10);
 		string xml = PlayerHost.Encode();
 		string before = string.Join("\n", engine.elements.Concat(engine.objectives.Values.Cast<AbstractElement>()).OrderBy(e => e.creationID).Select(Describe));
 
@@ -86,19 +80,6 @@ public class SessionTests
 		Level level = LevelSerialiser.Decode(xml, DataController.resourceLookup, engine.GetComponent<GameDisplay>().cameraGame);
 
 		Assert.Equal(before, string.Join("\n", level.elements.OrderBy(e => e.creationID).Select(Describe)));
-	}
-
-	private static string Printed (System.Action action)
-	{
-		TextWriter console = System.Console.Out;
-		StringWriter printed = new StringWriter();
-		System.Console.SetOut(printed);
-		try {
-			action();
-		} finally {
-			System.Console.SetOut(console);
-		}
-		return printed.ToString();
 	}
 
 	private static string Describe (AbstractElement e)
