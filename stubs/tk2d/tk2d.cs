@@ -230,21 +230,6 @@ public class tk2dUIMask : MonoBehaviour
 	}
 }
 
-// Not tk2d but the project's own helper: an animated alpha copied onto the sprite or text of its object.
-public class tk2dAlphaAnimation : MonoBehaviour
-{
-	public float alpha = 1f;
-
-	protected void Update()
-	{
-		tk2dColored colored = gameObject.GetComponent(typeof(tk2dColored)) as tk2dColored;
-		if (colored == null) return;
-		Color c = colored.color;
-		c.a = alpha;
-		colored.color = c;
-	}
-}
-
 // Clicks are not traced through colliders here: SimulatePress does what a click on the button does.
 public class tk2dButton : MonoBehaviour
 {
