@@ -43,33 +43,34 @@ public class HaloDisplay : MonoBehaviour
 	private Transform _target;
 	private GameDisplay _display;
 
+	private float _radius;
+	private bool _available;
+	private bool _filled;
+
 	public Color color { get; set; }
-	public float radius { get; private set; }
-	public bool IsAvailable { get; private set; }
-	public bool IsFilled { get; private set; }
 
 	public void Setup (Transform target, Color color, GameDisplay display, bool square)
 	{
 		_target = target;
 		_display = display;
 		this.color = color;
-		IsAvailable = true;
+		_available = true;
 		Rebuild(square);
 	}
 
 	public void Rebuild (bool square)
 	{
-		radius = _display.GetGUILength(square ? GameDefs.kHaloRadiusSquareW : GameDefs.kHaloRadiusW);
+		_radius = _display.GetGUILength(square ? GameDefs.kHaloRadiusSquareW : GameDefs.kHaloRadiusW);
 	}
 
 	public void ToggleAvailable (bool available)
 	{
-		IsAvailable = available;
+		_available = available;
 	}
 
 	public void ToggleFilled (bool filled, bool prewarm = false)
 	{
-		IsFilled = filled;
+		_filled = filled;
 	}
 
 	protected void LateUpdate ()
@@ -84,31 +85,29 @@ public class HaloDisplay : MonoBehaviour
 public class RadiusDisplay : MonoBehaviour
 {
 	private List<Signal> _outgoing = new List<Signal>();
+	private Color _color;
+	private bool _growing;
 
-	public Color color { get; private set; }
 	public float radius { get; set; }
-	public bool IsGrowing { get; private set; }
-	public int pulses { get; private set; }
 
 	public void Setup (GameDisplay display, Color color, float radius)
 	{
-		this.color = color;
+		_color = color;
 		this.radius = radius;
 	}
 
 	public void EnableGrow ()
 	{
-		IsGrowing = true;
+		_growing = true;
 	}
 
 	public void DisableGrow ()
 	{
-		IsGrowing = false;
+		_growing = false;
 	}
 
 	public void Pulse (bool grew, List<Signal> outgoing)
 	{
-		pulses++;
 		SetOutgoing(outgoing);
 	}
 
@@ -121,8 +120,9 @@ public class RadiusDisplay : MonoBehaviour
 /// The model of an information packet, in its group's colour; it flickers while resting at a base station.
 public class InformationPacketModel : MonoBehaviour
 {
+	private bool _flicker;
+
 	public Color32 color { get; set; }
-	public bool IsFlickering { get; private set; }
 
 	public void Setup (GameDisplay display, Color color)
 	{
@@ -131,7 +131,7 @@ public class InformationPacketModel : MonoBehaviour
 
 	public void ToggleFlicker (bool on)
 	{
-		IsFlickering = on;
+		_flicker = on;
 	}
 }
 
