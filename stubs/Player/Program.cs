@@ -83,7 +83,8 @@ public static class PlayerHost
         _mouse = Vector2.zero;
         _mouseHeld = false;
         StandIn.IsWebPlayer = platform == "web";
-        StandIn.AbsoluteURL = url ?? "";
+        // A web player always has its page's address
+        StandIn.AbsoluteURL = url ?? (StandIn.IsWebPlayer ? "http://localhost/transmission.html" : "");
         if (prefs != null)
         {
             StandIn.PrefsFile = prefs;
