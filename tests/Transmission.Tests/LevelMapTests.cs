@@ -83,7 +83,7 @@ public class LevelMapTests
 		Assert.Equal("ShapeWeb", shape.viewName);
 		Assert.Equal(CopyController.GetCopy("shapeStarTitle"), shape.transform.FindChild("ContainerContent/TextTitle").GetComponent<tk2dTextMesh>().text);
 		Assert.Contains("star network", shape.transform.FindChild("ContainerContent/TextDescription").GetComponent<tk2dTextMesh>().text);
-		Assert.Equal("2", PlayerPrefs.GetString("keyShapes"));
+		Assert.Equal("1,2", PlayerPrefs.GetString("keyShapes"));
 		PlayerHost.Press("ButtonContinue");
 		PlayerHost.Wait(4);
 		Assert.Equal(20, ((ViewGame)PlayerHost.controller.currentLocation).level.id);
@@ -117,7 +117,7 @@ public class LevelMapTests
 	[Fact]
 	public void WonTrophyUnlocksAndAnOwnedTrophyOpensItsOverlay ()
 	{
-		OpenMap("mobile", "keyLevelsComplete", "0,11,12,20,21,30,31,40,41,50,51,60,61,70,71", "keyObjectives", "2,3,4,5,6,7", "keyShapes", "2,3,6");
+		OpenMap("mobile", "keyLevelsComplete", "0,11,12,20,21,30,31,40,41,50,51,60,61,70,71", "keyObjectives", "2,3,4,5,6,7", "keyShapes", "1,2,3,6");
 
 		ViewLevelSelect map = ReturnFromResult(10, 8);
 		Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
@@ -179,7 +179,8 @@ public class LevelMapTests
 
 	static ViewLevelSelect OpenMap (string platform, params string[] prefs)
 	{
-		PlayerHost.Start(platform, null, Game.NewPrefs(prefs));
+		// The first world's shape is seen (as after its first level), unless the prefs say otherwise
+		PlayerHost.Start(platform, null, Game.NewPrefs(new[] { "keyShapes", "1" }.Concat(prefs).ToArray()));
 		PlayerHost.Wait(1.5f);
 		PlayerHost.Press("ButtonPuzzles");
 		PlayerHost.Wait(3);

@@ -70,7 +70,8 @@ public class SoundTests
 	[Fact]
 	public void FXOffSilencesTheEffectsButNotTheMusic ()
 	{
-		Game.StartReturning();
+		PlayerHost.Start("mobile", null, Game.NewPrefs("keyLevelsComplete", "0", "keyShapes", "1"));
+		PlayerHost.Wait(3);
 		PlayerHost.Press("ButtonOptions");
 		PlayerHost.Wait(1);
 		PlayerHost.Press("ButtonFX");
