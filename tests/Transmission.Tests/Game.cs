@@ -40,7 +40,13 @@ public static class Game
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
 		PlayerHost.Wait(2);
 		DismissTutorial();
-		return ((ViewGame)PlayerHost.controller.currentLocation).engine;
+		return Engine();
+	}
+
+	/// The engine of the level the game shows
+	public static GameEngine Engine ()
+	{
+		return ((ViewGame)PlayerHost.controller.currentLocation).GetComponentInChildren<GameEngine>();
 	}
 
 	public static void DismissTutorial ()

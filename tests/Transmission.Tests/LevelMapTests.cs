@@ -68,7 +68,7 @@ public class LevelMapTests
 		Assert.False(Press(Button(11)));
 		Assert.True(Press(Button(10)));
 		PlayerHost.Wait(4);
-		Assert.Equal(10, ((ViewGame)PlayerHost.controller.currentLocation).level.id);
+		Assert.Equal(10, Game.Engine().level.id);
 	}
 
 	[Fact]
@@ -86,7 +86,7 @@ public class LevelMapTests
 		Assert.Equal("1,2", PlayerPrefs.GetString("keyShapes"));
 		PlayerHost.Press("ButtonContinue");
 		PlayerHost.Wait(4);
-		Assert.Equal(20, ((ViewGame)PlayerHost.controller.currentLocation).level.id);
+		Assert.Equal(20, Game.Engine().level.id);
 
 		OpenMap("mobile", "keyLevelsComplete", "0,10,11");
 		Press(InfoButton(2));

@@ -32,7 +32,7 @@ public class MenuTests
 		Assert.Equal("", PlayerPrefs.GetString("keyLevelsComplete"));
 		Assert.False(AchievementController.HasTrophyStars);
 		Assert.Equal("Level", controller.currentLocation.viewName);
-		Assert.Equal(0, ((ViewGame)controller.currentLocation).level.id);
+		Assert.Equal(0, Game.Engine().level.id);
 	}
 
 	[Fact]

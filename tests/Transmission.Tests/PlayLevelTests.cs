@@ -31,7 +31,7 @@ public class PlayLevelTests
 	{
 		ApplicationController controller = PlayerHost.Start("mobile", null, Game.NewPrefs());
 		PlayerHost.Wait(2);
-		GameEngine engine = ((ViewGame)controller.currentLocation).engine;
+		GameEngine engine = Game.Engine();
 
 		Drag(engine, 0, 1);
 		Assert.True(engine.IsComplete);
@@ -161,11 +161,11 @@ public class PlayLevelTests
 		PlayerHost.Press("ButtonReplay");
 		PlayerHost.Wait(1);
 		Game.DismissTutorial();
-		ViewGame view = (ViewGame)PlayerHost.controller.currentLocation;
+		GameEngine reloaded = Game.Engine();
 		Assert.Equal("GameReload", PlayerHost.controller.targetLocation);
-		Assert.NotSame(engine, view.engine);
-		Assert.Empty(view.engine.signals);
-		Assert.Equal(10, view.level.id);
+		Assert.NotSame(engine, reloaded);
+		Assert.Empty(reloaded.signals);
+		Assert.Equal(10, reloaded.level.id);
 		Assert.Equal(0, SignalIcons());
 
 		PlayerHost.Press("ButtonMenu");

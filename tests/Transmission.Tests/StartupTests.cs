@@ -27,7 +27,7 @@ public class StartupTests
 		PlayerHost.Wait(2);
 
 		Assert.Equal("Level", controller.currentLocation.viewName);
-		Assert.Equal(0, ((ViewGame)controller.currentLocation).level.id);
+		Assert.Equal(0, Game.Engine().level.id);
 	}
 
 	[Fact]

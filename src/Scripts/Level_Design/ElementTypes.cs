@@ -34,10 +34,8 @@ public enum RecordedActionType
 
 public enum SessionState
 {
-	Started,
 	Restarted,
-	Completed,
-	Quit
+	Completed
 }
 
 public delegate void TransmitterEvent(ITransmitter sender);

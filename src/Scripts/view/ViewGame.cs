@@ -26,16 +26,6 @@ public class ViewGame : AbstractLocationView
     {
     }
 
-    public LevelVO level
-    {
-        get { return _level; }
-    }
-
-    public GameEngine engine
-    {
-        get { return _engine; }
-    }
-
     /*****************************************************************************************************/
 
     protected override void OnShowStart(object data)
