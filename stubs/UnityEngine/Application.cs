@@ -20,6 +20,8 @@ namespace UnityEngine
 		public static void ExternalCall(string functionName, params object[] args) { Console.Out.WriteLine("[ExternalCall] " + functionName + "(" + string.Join(", ", args) + ")"); }
 		public static void OpenURL(string url) { Console.Out.WriteLine("[OpenURL] " + url); }
 		public static void Quit() { StandIn.QuitRequested = true; }
+		// Scenes are built in code, so the loaded scene adds nothing: the current one unloads.
+		public static void LoadLevel(string name) { Engine.Unload(); }
 	}
 
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }

@@ -55,8 +55,8 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-		// There is a single scene that is never unloaded, so every object already survives.
-		public static void DontDestroyOnLoad(Object target) { }
+		// The object (a root) stays when a scene is loaded (Application.LoadLevel).
+		public static void DontDestroyOnLoad(Object target) { (target as GameObject ?? ((Component)target)._go)._keep = true; }
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectOfType(typeof(T)) as T; }
 		public static Object FindObjectOfType(Type type) { foreach (Object o in Engine.FindAll(type)) return o; return null; }
@@ -72,7 +72,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> _components = new List<Component>();
 		internal Transform _transform;
-		internal bool _activeSelf = true, _scene, _placeholder;
+		internal bool _activeSelf = true, _scene, _placeholder, _keep;
 
 		public GameObject(string name) : this(name, true) { }
 		internal GameObject(string name, bool scene)
@@ -537,6 +537,13 @@ namespace UnityEngine
 			c._destroyed = true;
 			StopCoroutines(r => r._owner == c);
 			invokes.RemoveAll(i => i.owner == c);
+		}
+
+		// Loading a scene: the root objects not kept with DontDestroyOnLoad go at the end of the frame.
+		internal static void Unload()
+		{
+			foreach (GameObject go in objects.ToArray())
+				if (go._scene && !go._keep && (object)go._transform._parent == null) Object.Destroy(go);
 		}
 
 		// Runs the timed and end-of-frame destroys that are due.

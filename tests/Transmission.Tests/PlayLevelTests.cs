@@ -167,6 +167,9 @@ public class PlayLevelTests
 		Assert.Empty(reloaded.signals);
 		Assert.Equal(10, reloaded.level.id);
 		Assert.Equal(0, SignalIcons());
+		// only the reloaded level's display objects are left
+		Assert.Equal(3, Object.FindObjectsOfType<InformationPacketDisplay>().Length);
+		Assert.Single(Object.FindObjectsOfType<GamePrompts>());
 
 		PlayerHost.Press("ButtonMenu");
 		PlayerHost.Press("ButtonHelp");

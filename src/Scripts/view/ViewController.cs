@@ -53,6 +53,11 @@ public class ViewController : MonoBehaviour
     private void ShowLocation()
     {
         string name = targetLocation;
+        // Leaving or reloading the level changes the scene: what the level made goes, the views stay
+        if (currentLocation is ViewGame)
+        {
+            Application.LoadLevel(name);
+        }
         AbstractLocationView view = CreateView<AbstractLocationView>(locationPath + (name == "GameReload" ? "Level" : name), GameDefs.kLayerView);
         if (view == null)
         {
@@ -163,6 +168,7 @@ public class ViewController : MonoBehaviour
 
         Transform view = Instantiate(prefab.transform) as Transform;
         view.SetLayer(layer);
+        DontDestroyOnLoad(view.gameObject);
         return view.GetComponent<T>();
     }
 }

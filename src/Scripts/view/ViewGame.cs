@@ -157,6 +157,7 @@ public class ViewGame : AbstractLocationView
             // Hand the logo over to the title
             Transform logo = UtilsGeneric.InstantiateResource("Prefabs/View/Components/PrefabIntroLogo");
             logo.gameObject.tag = "Intro2";
+            DontDestroyOnLoad(logo.gameObject);
             RequestLocation("Title", null);
         }
         else

@@ -45,6 +45,13 @@ public static class ApplicationStart
 		Add<BackgroundRenderer>();
 		BuildTrophies();
 
+		// The start-up scene stays through the level's scene changes
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()) {
+			if (t.parent == null) {
+				UnityEngine.Object.DontDestroyOnLoad(t.gameObject);
+			}
+		}
+
 		controller.RequestLocation("Startup");
 		return controller;
 	}
