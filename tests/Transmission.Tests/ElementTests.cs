@@ -125,6 +125,7 @@ public class ElementTests
 		Assert.Equal("0:1", Signals());
 		Assert.Equal(2, Element<SwapperTransmitter>(1).informationRecieved);
 		Assert.Empty(Object.FindObjectsOfType<PlacedSignal>());
+		Assert.Single(Object.FindObjectsOfType<ComponentSignalIcon>());
 	}
 
 	/*****************************************************************************************************/

@@ -175,8 +175,14 @@ public class ViewGame : AbstractLocationView
         // Wait for the display to find its cameras
         yield return null;
 
-        _engine.Load(_level);
+        // The HUD listens to the engine once it shows: the level's placed signals get their icons too
         RequestOverlayOpen(OverlayGameGUI.OVERLAY, _level, false);
+        AbstractOverlayView gui = System.Array.Find(_controller.showingOverlays, o => o.viewName == OverlayGameGUI.OVERLAY);
+        while (!gui.IsShowing)
+        {
+            yield return null;
+        }
+        _engine.Load(_level);
 
         // The level's tutorial (it points at the HUD's buttons)
         if (!string.IsNullOrEmpty(_level.tutorial))
