@@ -116,6 +116,7 @@ public class StartupTests
 		ApplicationController.EventResolutionChanged -= count;
 
 		Assert.Equal(1, raised);
+		Assert.Equal(300, Camera.main.orthographicSize);
 		Assert.NotEqual(before, PlayerHost.Show().Split('\n').First(line => line.Contains("Receiver #1")));
 	}
 

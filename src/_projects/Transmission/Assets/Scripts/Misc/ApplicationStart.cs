@@ -20,7 +20,7 @@ public static class ApplicationStart
 		camera.orthographic = true;
 		camera.orthographicSize = Screen.height * 0.5f;
 		camera.transform.position = new Vector3(0, 0, -10);
-		cameraMain.AddComponent<tk2dCamera>();
+		cameraMain.AddComponent<tk2dCamera>().CameraSettings.orthographicType = tk2dCameraSettings.OrthographicType.PixelsPerMeter;
 		ScreenBlur blur = cameraMain.AddComponent<ScreenBlur>();
 		blur.renderCameras = new Camera[] { camera };
 		blur.blurMaterial = Resources.Load<Material>("Materials/MaterialBlur");
