@@ -79,10 +79,10 @@ public sealed class GoogleUniversalAnalytics
 		Add("title", title);
 	}
 
+	// With no connection (and no offline cache) the hit is dropped.
 	public void sendHit()
 	{
-		if (_hit == null) return;
-		Console.Out.WriteLine(_hit.ToString());
+		if (_hit != null && Application.internetReachability != NetworkReachability.NotReachable) Console.Out.WriteLine(_hit.ToString());
 		_hit = null;
 	}
 

@@ -29,7 +29,7 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void NothingIsSentWithTrackingOffOrOffline ()
+	public void NothingIsSentOfflineAndWithTrackingOffOnlyTheStart ()
 	{
 		StringWriter output = Game.CaptureOutput();
 		Game.StartReturning("0", "web", "http://www.example.com/game.html");
@@ -41,14 +41,15 @@ public class OnlineTests
 			PlayerHost.Start("web", "http://www.example.com/game.html", prefs);
 			PlayerHost.Wait(3);
 			AnalyticsController.analyticsTrackingEnabled = false;
-			int sent = Count(output, "[Analytics]");
 			PlayerHost.Press("ButtonAppStore");
-			Assert.Equal(sent, Count(output, "[Analytics]"));
 
 			PlayerHost.Start("web", "http://www.example.com/game.html", prefs);
 			PlayerHost.Wait(3);
 			PlayerHost.Press("ButtonAppStore");
-			Assert.Equal(sent, Count(output, "[Analytics]"));
+			Assert.Equal(2, Count(output, "path=\"/Init\""));
+			Assert.Equal(2, Count(output, "action=\"ScreenDPI\""));
+			Assert.Equal(1, Count(output, "path=\"/Title\""));
+			Assert.Equal(0, Count(output, "action=\"App Store\""));
 		}
 	}
 
