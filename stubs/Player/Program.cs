@@ -104,6 +104,11 @@ public static class PlayerHost
         {
             return true;
         }
+        if (Array.IndexOf(new[] { "session", "replay", "encode" }, a[0].ToLowerInvariant()) >= 0 && UnityEngine.Object.FindObjectOfType<GameEngine>() == null)
+        {
+            Console.WriteLine("no level");
+            return true;
+        }
         switch (a[0].ToLowerInvariant())
         {
             case "wait": Wait(F(a, 1)); break;
