@@ -13,16 +13,9 @@ namespace Holoville.HOTween
 	public enum EaseType
 	{
 		Linear,
-		EaseInSine, EaseOutSine, EaseInOutSine,
 		EaseInQuad, EaseOutQuad, EaseInOutQuad,
-		EaseInCubic, EaseOutCubic, EaseInOutCubic,
-		EaseInQuart, EaseOutQuart, EaseInOutQuart,
-		EaseInQuint, EaseOutQuint, EaseInOutQuint,
-		EaseInExpo, EaseOutExpo, EaseInOutExpo,
-		EaseInCirc, EaseOutCirc, EaseInOutCirc,
-		EaseInElastic, EaseOutElastic, EaseInOutElastic,
-		EaseInBack, EaseOutBack, EaseInOutBack,
-		EaseInBounce, EaseOutBounce, EaseInOutBounce
+		EaseInCubic, EaseOutCubic,
+		EaseInBack = 7, EaseOutBack
 	}
 
 	public enum LoopType
@@ -33,8 +26,7 @@ namespace Holoville.HOTween
 
 	public enum PathType
 	{
-		Linear,
-		Curved
+		Linear
 	}
 
 	// The tween manager: every live tween, advanced once a frame by StandIn.OnFrame; cleared by StandIn.Reset.
@@ -338,7 +330,7 @@ namespace Holoville.HOTween
 			return null;
 		}
 
-		// Unclamped interpolation (Back and Elastic eases overshoot).
+		// Unclamped interpolation (Back eases overshoot).
 		private static object Lerp(object a, object b, float t)
 		{
 			if (a is float) return (float)a + ((float)b - (float)a) * t;
@@ -373,7 +365,8 @@ namespace Holoville.HOTween.Core
 
 namespace Holoville.HOTween.Core.Easing
 {
-	// Robert Penner's equations, as HOTween uses them, on a normalised time 0..1 -> 0..1.
+	// Robert Penner's equations, as HOTween uses them, on a normalised time 0..1 -> 0..1. After Linear each family of
+	// ease types (Quad, Cubic, Back) takes three places, In, Out and InOut, whether it has all three or not.
 	public static class Equations
 	{
 		public static float Evaluate(EaseType ease, float t)
@@ -381,82 +374,43 @@ namespace Holoville.HOTween.Core.Easing
 			if (ease == EaseType.Linear) return t;
 			int family = ((int)ease - 1) / 3;
 			int kind = ((int)ease - 1) % 3;
-			if (kind == 0) return In(family, t, false);
-			if (kind == 1) return 1f - In(family, 1f - t, false);
-			return t < 0.5f ? In(family, 2f * t, true) * 0.5f : 1f - In(family, 2f - 2f * t, true) * 0.5f;
+			if (kind == 0) return In(family, t);
+			if (kind == 1) return 1f - In(family, 1f - t);
+			return t < 0.5f ? In(family, 2f * t) * 0.5f : 1f - In(family, 2f - 2f * t) * 0.5f;
 		}
 
-		// The "in" curve of a family; Out(t) = 1 - In(1 - t), InOut joins both halves (Back and Elastic stretch for it).
-		private static float In(int family, float t, bool inOut)
+		// The "in" curve of a family; Out(t) = 1 - In(1 - t), InOut joins both halves.
+		private static float In(int family, float t)
 		{
-			switch (family)
-			{
-				case 0: return 1f - (float)Math.Cos(t * Math.PI / 2);
-				case 1: case 2: case 3: case 4: return (float)Math.Pow(t, family + 1);
-				case 5: return t <= 0f ? 0f : (float)Math.Pow(2, 10 * (t - 1));
-				case 6: return 1f - (float)Math.Sqrt(Math.Max(0f, 1f - t * t));
-				case 7:
-					if (t <= 0f || t >= 1f) return t;
-					float period = inOut ? 0.45f : 0.3f;
-					return -(float)(Math.Pow(2, 10 * (t - 1)) * Math.Sin((t - 1 - period / 4) * 2 * Math.PI / period));
-				case 8:
-					float s = inOut ? 1.70158f * 1.525f : 1.70158f;
-					return t * t * ((s + 1) * t - s);
-				default: return 1f - BounceOut(1f - t);
-			}
-		}
-
-		private static float BounceOut(float t)
-		{
-			if (t < 1 / 2.75f) return 7.5625f * t * t;
-			if (t < 2 / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
-			if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
-			t -= 2.625f / 2.75f;
-			return 7.5625f * t * t + 0.984375f;
+			if (family < 2) return (float)Math.Pow(t, family + 2);
+			float s = 1.70158f;
+			return t * t * ((s + 1) * t - s);
 		}
 	}
 }
 
 namespace Holoville.HOTween.Plugins
 {
-	// A Vector3 moved along a path at constant speed; the path starts from the current value (added unless it is
-	// the first point). Linear: straight segments; Curved: a Catmull-Rom spline through the points.
+	// A Vector3 moved along a path of straight segments at constant speed; the path starts from the current value
+	// (added unless it is the first point).
 	public class PlugVector3Path
 	{
-		private const int kCurveSteps = 16;
-
 		internal readonly EaseType easeType;
 		private readonly Vector3[] _points;
-		private readonly PathType _type;
 		private Vector3[] _polyline;
 		private float[] _lengths;
 
-		public PlugVector3Path(Vector3[] p_path, EaseType p_easeType, PathType p_type = PathType.Curved)
+		public PlugVector3Path(Vector3[] p_path, EaseType p_easeType, PathType p_type)
 		{
 			_points = p_path;
 			easeType = p_easeType;
-			_type = p_type;
 		}
 
 		internal void Startup(Vector3 start)
 		{
 			List<Vector3> points = new List<Vector3>(_points);
 			if (points.Count == 0 || points[0] != start) points.Insert(0, start);
-			List<Vector3> polyline = points;
-			if (_type == PathType.Curved && points.Count > 2)
-			{
-				polyline = new List<Vector3> { points[0] };
-				for (int i = 0; i < points.Count - 1; i++)
-				{
-					Vector3 a = points[Math.Max(i - 1, 0)], b = points[i], c = points[i + 1], d = points[Math.Min(i + 2, points.Count - 1)];
-					for (int step = 1; step <= kCurveSteps; step++)
-					{
-						float u = step / (float)kCurveSteps;
-						polyline.Add(0.5f * ((-a + 3f * b - 3f * c + d) * (u * u * u) + (2f * a - 5f * b + 4f * c - d) * (u * u) + (-a + c) * u + 2f * b));
-					}
-				}
-			}
-			_polyline = polyline.ToArray();
+			_polyline = points.ToArray();
 			_lengths = new float[_polyline.Length];
 			for (int i = 1; i < _polyline.Length; i++) _lengths[i] = _lengths[i - 1] + Vector3.Distance(_polyline[i - 1], _polyline[i]);
 		}

@@ -27,7 +27,6 @@ namespace UnityEngine
 		public string name { get; private set; }
 		public float length { get { return clip != null ? clip.length : 0f; } }
 		public float speed { get; set; } = 1f;
-		public float weight { get; set; } = 1f;
 
 		public bool enabled
 		{
@@ -113,7 +112,6 @@ namespace UnityEngine
 			AnimationState s = this[animation];
 			if (s == null) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!"); return false; }
 			foreach (AnimationState o in _states) if (o != s) o.Rewind();
-			s.weight = 1f;
 			s.Start();
 			return true;
 		}
@@ -123,7 +121,6 @@ namespace UnityEngine
 			AnimationState s = this[animation];
 			if (s == null) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!"); return; }
 			foreach (AnimationState o in _states) if (o != s) o.StopAfter(fadeLength);
-			s.weight = 1f;
 			s.Start();
 		}
 
@@ -132,7 +129,6 @@ namespace UnityEngine
 		{
 			AnimationState s = this[animation];
 			if (s == null) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!"); return; }
-			s.weight = targetWeight;
 			s.Start();
 		}
 

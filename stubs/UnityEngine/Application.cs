@@ -50,41 +50,38 @@ namespace UnityEngine
 		public Vector2 position { get { return _position; } }
 	}
 
-	// Set by StandIn.SetMouse / PressKey; the down/up flags hold for the one frame that follows the change.
+	// Set by StandIn.SetMouse / PressKey; the up flag and the keys hold for the one frame that follows the change.
 	public static class Input
 	{
 		internal static Vector3 s_mouse;
-		internal static bool s_held, s_down, s_up, s_nextDown, s_nextUp;
+		internal static bool s_held, s_up, s_nextUp;
 		internal static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_nextKeys = new HashSet<KeyCode>();
 
 		public static Vector3 mousePosition { get { return s_mouse; } }
 		public static bool GetMouseButton(int button) { return button == 0 && s_held; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
-		public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_keys.Contains(key); }
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 
 		internal static void BeginFrame()
 		{
-			s_down = s_nextDown;
 			s_up = s_nextUp;
-			s_nextDown = s_nextUp = false;
+			s_nextUp = false;
 			s_keys.UnionWith(s_nextKeys);
 			s_nextKeys.Clear();
 		}
 
 		internal static void EndFrame()
 		{
-			s_down = s_up = false;
+			s_up = false;
 			s_keys.Clear();
 		}
 
 		internal static void Clear()
 		{
 			EndFrame();
-			s_nextDown = s_nextUp = s_held = false;
+			s_nextUp = s_held = false;
 			s_nextKeys.Clear();
 			s_mouse = Vector3.zero;
 		}
@@ -94,7 +91,6 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	public static class Screen
@@ -103,7 +99,7 @@ namespace UnityEngine
 		public static int width { get { return s_width; } }
 		public static int height { get { return s_height; } }
 		public static float dpi { get { return 96f; } }
-		public static Resolution currentResolution { get { return new Resolution { width = s_width, height = s_height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = s_width, height = s_height }; } }
 	}
 
 	// Kept in memory and, when StandIn.PrefsFile is set, in that file (written on every change).

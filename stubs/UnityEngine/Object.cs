@@ -19,7 +19,6 @@ namespace UnityEngine
 			set { Component c = this as Component; if (c != null) c._go._name = value; else _name = value; }
 		}
 
-		public int GetInstanceID() { return _id; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override bool Equals(object o) { return base.Equals(o); }
 		public override int GetHashCode() { return _id; }

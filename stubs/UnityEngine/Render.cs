@@ -22,7 +22,6 @@ namespace UnityEngine
 	public class RenderTexture : Texture
 	{
 		private static readonly List<RenderTexture> _pool = new List<RenderTexture>();
-		private bool _created;
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
@@ -36,9 +35,8 @@ namespace UnityEngine
 		public bool useMipMap { get; set; }
 		public bool generateMips { get; set; } = true;
 
-		public bool Create() { _created = true; return true; }
-		public bool IsCreated() { return _created; }
-		public void Release() { _created = false; }
+		public bool Create() { return true; }
+		public void Release() { }
 		public void DiscardContents() { }
 		public void MarkRestoreExpected() { }
 
@@ -60,23 +58,17 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		private readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 		internal Renderer _owner;
 
 		public Material() { }
 		public Material(Material source)
 		{
 			name = source.name;
-			foreach (KeyValuePair<string, object> p in source._props) _props[p.Key] = p.Value;
 		}
 
-		private T Get<T>(string key) { object v; return _props.TryGetValue(key, out v) && v is T ? (T)v : default(T); }
-		public void SetColor(string propertyName, Color color) { _props[propertyName] = color; }
-		public Color GetColor(string propertyName) { return Get<Color>(propertyName); }
-		public void SetFloat(string propertyName, float value) { _props[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get<float>(propertyName); }
-		public void SetTexture(string propertyName, Texture texture) { _props[propertyName] = texture; }
-		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName); }
+		public void SetColor(string propertyName, Color color) { }
+		public void SetFloat(string propertyName, float value) { }
+		public void SetTexture(string propertyName, Texture texture) { }
 	}
 
 	public class Mesh : Object
@@ -87,7 +79,6 @@ namespace UnityEngine
 		private Color32[] _colors32 = new Color32[0];
 		internal MeshFilter _owner;
 
-		public bool isDynamic { get; private set; }
 		public Bounds bounds { get; set; }
 
 		// As in Unity, the arrays are copied in and out.
@@ -125,7 +116,7 @@ namespace UnityEngine
 			bounds = b;
 		}
 
-		public void MarkDynamic() { isDynamic = true; }
+		public void MarkDynamic() { }
 
 		internal void CopyTo(Mesh m)
 		{
@@ -203,8 +194,6 @@ namespace UnityEngine
 
 	public class SkinnedMeshRenderer : Renderer
 	{
-		private readonly Dictionary<int, float> _blendWeights = new Dictionary<int, float>();
-
 		private Mesh _mesh;
 
 		// On a placeholder the mesh the prefab would have held is a blank one.
@@ -216,8 +205,7 @@ namespace UnityEngine
 
 		internal override Mesh boundsMesh { get { return sharedMesh; } }
 
-		public void SetBlendShapeWeight(int index, float value) { _blendWeights[index] = value; }
-		public float GetBlendShapeWeight(int index) { float w; return _blendWeights.TryGetValue(index, out w) ? w : 0f; }
+		public void SetBlendShapeWeight(int index, float value) { }
 
 		// No skinning here: the baked mesh is the shared mesh as it stands.
 		public void BakeMesh(Mesh mesh)

@@ -132,7 +132,6 @@ namespace UnityEngine
 		public static void SetMouse(float x, float y, bool held)
 		{
 			Input.s_mouse = new Vector3(x, y, 0f);
-			if (held && !Input.s_held) Input.s_nextDown = true;
 			if (!held && Input.s_held) Input.s_nextUp = true;
 			Input.s_held = held;
 		}

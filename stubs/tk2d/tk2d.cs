@@ -1,6 +1,6 @@
 // Stand-in for 2D Toolkit (tk2d): sprites, sliced sprites, text meshes and masks keep their data and build a quad mesh
-// of their size (so Renderer.bounds measures them); buttons, cameras, camera anchors and sprite animators do their
-// work. Nothing is drawn and there is no art. Not tk2d; a small working replacement.
+// of their size (so Renderer.bounds measures them); buttons, cameras and camera anchors do their work. Nothing is
+// drawn and there is no art. Not tk2d; a small working replacement.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -244,18 +244,14 @@ public class tk2dButton : MonoBehaviour
 	public float targetScale = 1.1f;
 	private const float kPressedWaitTime = 0.3f;
 
-	public event ButtonHandlerDelegate ButtonDownEvent;
-	public event ButtonHandlerDelegate ButtonUpEvent;
 	public event ButtonHandlerDelegate ButtonPressedEvent;
 
-	// A click on the button: down, up, pressed (and the message to targetObject); the sprite shows the down, then
+	// A click on the button: pressed (and the message to targetObject); the sprite shows the down, then
 	// the pressed sprite, and the up one 0.3 s later. A disabled or inactive button takes no click.
 	public void SimulatePress()
 	{
 		if (!enabled || !gameObject.activeInHierarchy) return;
 		ShowSprite(buttonDownSprite);
-		if (ButtonDownEvent != null) ButtonDownEvent(this);
-		if (ButtonUpEvent != null) ButtonUpEvent(this);
 		ShowSprite(buttonPressedSprite);
 		if (ButtonPressedEvent != null) ButtonPressedEvent(this);
 		if (targetObject != null && !string.IsNullOrEmpty(messageName)) targetObject.SendMessage(messageName);
@@ -382,92 +378,24 @@ public class tk2dCameraAnchor : MonoBehaviour
 	}
 }
 
-public class tk2dSpriteAnimation : MonoBehaviour
-{
-	public tk2dSpriteAnimationClip[] clips;
-}
-
-[Serializable]
 public class tk2dSpriteAnimationClip
 {
-	public enum WrapMode { Loop, Once }
-
-	public string name = string.Empty;
-	public tk2dSpriteAnimationFrame[] frames = new tk2dSpriteAnimationFrame[0];
-	public float fps = 30f;
-	public WrapMode wrapMode = WrapMode.Loop;
+	public tk2dSpriteAnimationFrame[] frames;
 }
 
-[Serializable]
 public class tk2dSpriteAnimationFrame
 {
-	public int spriteId;
 }
 
-// Plays a clip of its library on the sprite of its object: the frame's sprite is set as the clip's time goes on.
+// No clip is ever set (there is no art): CurrentClip stays null and there is nothing to play.
 public class tk2dSpriteAnimator : MonoBehaviour
 {
-	public tk2dSpriteAnimation Library;
-	public int DefaultClipId;
-	public bool playAutomatically;
-
-	private tk2dSpriteAnimationClip _currentClip;
-	private float _clipTime;
-	private bool _playing;
-
 	public tk2dSpriteAnimationClip CurrentClip
 	{
-		get { return _currentClip; }
+		get { return null; }
 	}
 
-	private tk2dSpriteAnimationClip DefaultClip
-	{
-		get { return Library != null && Library.clips != null && DefaultClipId >= 0 && DefaultClipId < Library.clips.Length ? Library.clips[DefaultClipId] : null; }
-	}
-
-	protected void Start()
-	{
-		if (playAutomatically) Play();
-	}
-
-	// Plays the current clip (the default one if none) on from its current frame.
-	public void Play()
-	{
-		if (_currentClip == null) _currentClip = DefaultClip;
-		_playing = _currentClip != null;
-		ShowFrame();
-	}
-
-	public void Stop()
-	{
-		_playing = false;
-	}
-
-	public void SetFrame(int currFrame)
-	{
-		if (_currentClip == null) return;
-		_clipTime = currFrame;
-		ShowFrame();
-	}
-
-	protected void Update()
-	{
-		if (!_playing) return;
-		_clipTime += Time.deltaTime * _currentClip.fps;
-		if (_currentClip.wrapMode == tk2dSpriteAnimationClip.WrapMode.Once && _clipTime >= _currentClip.frames.Length)
-		{
-			_clipTime = _currentClip.frames.Length - 1;
-			_playing = false;
-		}
-		ShowFrame();
-	}
-
-	private void ShowFrame()
-	{
-		int count = _currentClip != null ? _currentClip.frames.Length : 0;
-		tk2dBaseSprite sprite = GetComponent<tk2dBaseSprite>();
-		if (count == 0 || sprite == null) return;
-		int frame = (int)_clipTime % count;
-		if (sprite.spriteId != _currentClip.frames[frame].spriteId) sprite.spriteId = _currentClip.frames[frame].spriteId;
-	}
+	public void Play() { }
+	public void Stop() { }
+	public void SetFrame(int currFrame) { }
 }
