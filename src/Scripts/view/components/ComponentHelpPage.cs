@@ -7,8 +7,6 @@ public class ComponentHelpPage : MonoBehaviour
 	private tk2dTextMesh _textBody;
 	private tk2dSprite _spriteImage;
 
-	public HelpVO page { get; private set; }
-
 	public void Setup (HelpVO page)
 	{
 		if (_textTitle == null) {
@@ -17,7 +15,6 @@ public class ComponentHelpPage : MonoBehaviour
 			_spriteImage = transform.FindChild("SpriteImage").GetComponent<tk2dSprite>();
 		}
 
-		this.page = page;
 		gameObject.SetActive(page != null);
 		if (page != null) {
 			_textTitle.text = page.title;
