@@ -57,7 +57,8 @@ namespace UnityEngine
 		}
 	}
 
-	// DESIGN "Scenes and prefabs" 2-3: what a prefab or its inspector would have held, made blank on demand.
+	// Blank objects, made on demand, for what is not written: a prefab (holding the component registered for its path),
+	// art, a missing child of a placeholder, and the null inspector references of the game's components on a placeholder.
 	internal static class Placeholders
 	{
 		static readonly Type[] s_art = { typeof(AudioClip), typeof(Material), typeof(Texture), typeof(Texture2D), typeof(AnimationClip), typeof(Mesh) };
