@@ -16,9 +16,9 @@ public class LevelMapTests
 		ComponentLevelSet[] sets = map.GetComponentsInChildren<ComponentLevelSet>(true);
 		Assert.Equal(new[] { "Telegraph", "Telephone", "Computer", "Broadcast", "Satellite", "Cellular", "Advanced" }, sets.Select(s => s.transform.FindChild("ContainerTitle/TextWorld").GetComponent<tk2dTextMesh>().text));
 		Assert.Equal(2, sets[1].GetComponentsInChildren<ComponentLock>(true).Single().stars);
-		Assert.Equal("1", Button(10).transform.FindChild("TextNumber").GetComponent<tk2dTextMesh>().text);
-		Assert.Equal("LvlBtn_Telegraph_2_0", Sprite(Button(10)));
-		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Button(11)));
+		Assert.Equal("1", Game.LevelButton(10).transform.FindChild("TextNumber").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("LvlBtn_Telegraph_2_0", Sprite(Game.LevelButton(10)));
+		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Game.LevelButton(11)));
 
 		PlayerHost.Press("ButtonHome");
 		PlayerHost.Wait(3);
@@ -65,8 +65,8 @@ public class LevelMapTests
 	{
 		OpenMap("mobile", "keyLevelsComplete", "0");
 
-		Assert.False(Press(Button(11)));
-		Assert.True(Press(Button(10)));
+		Assert.False(Game.Press(Game.LevelButton(11)));
+		Assert.True(Game.Press(Game.LevelButton(10)));
 		PlayerHost.Wait(4);
 		Assert.Equal(10, Game.Engine().level.id);
 	}
@@ -75,9 +75,9 @@ public class LevelMapTests
 	public void ShapeIsShownAndSavedBeforeItsWorldsFirstLevel ()
 	{
 		OpenMap("web", "keyLevelsComplete", "0,10,11");
-		Assert.False(Button(20).button.enabled);
+		Assert.False(Game.LevelButton(20).button.enabled);
 
-		Press(InfoButton(2));
+		Game.Press(InfoButton(2));
 		PlayerHost.Wait(3);
 		ViewShape shape = (ViewShape)PlayerHost.controller.currentLocation;
 		Assert.Equal("ShapeWeb", shape.viewName);
@@ -89,13 +89,13 @@ public class LevelMapTests
 		Assert.Equal(20, Game.Engine().level.id);
 
 		OpenMap("mobile", "keyLevelsComplete", "0,10,11");
-		Press(InfoButton(2));
+		Game.Press(InfoButton(2));
 		PlayerHost.Wait(3);
 		Assert.Equal("ShapeMobile", PlayerHost.controller.currentLocation.viewName);
 		PlayerHost.Key("escape");
 		PlayerHost.Wait(4);
 		Assert.Equal("LevelSelect", PlayerHost.controller.currentLocation.viewName);
-		Assert.True(Button(20).button.enabled);
+		Assert.True(Game.LevelButton(20).button.enabled);
 	}
 
 	[Fact]
@@ -104,12 +104,12 @@ public class LevelMapTests
 		OpenMap("mobile", "keyLevelsComplete", "0");
 
 		ReturnFromResult(10, 1, 1);
-		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Button(11)));
+		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Game.LevelButton(11)));
 		Assert.False(InfoButton(2).gameObject.activeSelf);
 
 		PlayerHost.Wait(8);
-		Assert.Equal("LvlBtn_Telegraph_2_0", Sprite(Button(11)));
-		Assert.Equal("LvlBtn_Telegraph_3_0", Sprite(Button(12)));
+		Assert.Equal("LvlBtn_Telegraph_2_0", Sprite(Game.LevelButton(11)));
+		Assert.Equal("LvlBtn_Telegraph_3_0", Sprite(Game.LevelButton(12)));
 		Assert.True(InfoButton(2).gameObject.activeSelf);
 		Assert.True(InfoButton(2).transform.parent.parent.FindChild("ContainerTitle/TextWorld").gameObject.activeSelf);
 	}
@@ -166,7 +166,7 @@ public class LevelMapTests
 		// world 1 still has level 2 to play: the map stays in world 1
 		OpenMap("mobile", "keyLevelsComplete", "0,10", "keyObjectives", "1");
 		ViewLevelSelect map = ReturnFromResult(12, 4);
-		Assert.Equal(ScrollTo(map, Button(12)), map.containerPosition.x, 1);
+		Assert.Equal(ScrollTo(map, Game.LevelButton(12)), map.containerPosition.x, 1);
 
 		// world 1 done: on to the start of world 2
 		OpenMap("mobile", "keyLevelsComplete", "0,10,11");
@@ -190,7 +190,7 @@ public class LevelMapTests
 	/// Plays the level from the map and comes back with its result (and the objectives met), as the results' Next does
 	static ViewLevelSelect ReturnFromResult (int levelID, float wait, params int[] objectiveIDs)
 	{
-		Press(Button(levelID));
+		Game.Press(Game.LevelButton(levelID));
 		PlayerHost.Wait(2);
 		LevelVO level = DataController.GetLevelForID(levelID);
 		ResultsVO result = new ResultsVO(level, true, level.objectives.Where(o => objectiveIDs.Contains(o.id)).ToArray());
@@ -207,11 +207,6 @@ public class LevelMapTests
 		PlayerController.Load();
 	}
 
-	static ComponentLevelButtonFlat Button (int levelID)
-	{
-		return PlayerHost.controller.currentLocation.GetComponentsInChildren<ComponentLevelButtonFlat>(true).Single(b => !b.IsShape && b.level.id == levelID);
-	}
-
 	static ComponentLevelButtonFlat InfoButton (int worldID)
 	{
 		return PlayerHost.controller.currentLocation.GetComponentsInChildren<ComponentLevelButtonFlat>(true).Single(b => b.IsShape && b.world.id == worldID);
@@ -220,13 +215,6 @@ public class LevelMapTests
 	static string Sprite (ComponentLevelButtonFlat button)
 	{
 		return button.transform.FindChild("Sprite").GetComponent<tk2dSprite>().CurrentSprite.name;
-	}
-
-	/// Presses the button as the Player does; false when it takes no press
-	static bool Press (ComponentLevelButtonFlat button)
-	{
-		PlayerHost.Show();
-		return PlayerHost.Press((PlayerHost.Buttons().IndexOf(button.gameObject) + 1).ToString());
 	}
 
 	/// Where the map scrolls to bring the button to the centre, within its ends

@@ -4,23 +4,6 @@ using Xunit;
 
 public class PlayLevelTests
 {
-	private static AbstractElement Element (GameEngine engine, int creationID)
-	{
-		return engine.elements.Find(e => e.creationID == creationID);
-	}
-
-	private static Vector3 At (GameEngine engine, int creationID)
-	{
-		return engine.GetComponent<GameDisplay>().cameraGame.WorldToScreenPoint(Element(engine, creationID).transform.position);
-	}
-
-	private static void Drag (GameEngine engine, int from, int to)
-	{
-		Vector3 a = At(engine, from), b = At(engine, to);
-		PlayerHost.Drag(a.x, a.y, b.x, b.y);
-		PlayerHost.Wait(1);
-	}
-
 	private static int SignalIcons ()
 	{
 		return Object.FindObjectsOfType<ComponentSignalIcon>().Length;
@@ -33,7 +16,7 @@ public class PlayLevelTests
 		PlayerHost.Wait(2);
 		GameEngine engine = Game.Engine();
 
-		Drag(engine, 0, 1);
+		Game.Drag(0, 1);
 		Assert.True(engine.IsComplete);
 		PlayerHost.Wait(4);
 
@@ -46,21 +29,20 @@ public class PlayLevelTests
 	public void DragMakesASignalAndTapRemovesIt ()
 	{
 		GameEngine engine = Game.OpenLevel(11);
-		IReceiver receiver = (IReceiver)Element(engine, 2);
+		IReceiver receiver = Game.Element<IReceiver>(2);
 
-		Drag(engine, 1, 2);
+		Game.Drag(1, 2);
 		Assert.Single(engine.signals);
 		Assert.Equal(1, receiver.informationRecieved);
-		Assert.Equal(0, engine.GetNumOfPacketsAtElement(Element(engine, 1)));
-		Assert.Equal(1, engine.GetNumOfPacketsAtElement(Element(engine, 2)));
+		Assert.Equal(0, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(1)));
+		Assert.Equal(1, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(2)));
 		Assert.Equal(1, SignalIcons());
 
-		Vector3 middle = Vector3.Lerp(At(engine, 1), At(engine, 2), 0.5f);
-		PlayerHost.Tap(middle.x, middle.y);
+		Game.TapSignal(1, 2);
 		PlayerHost.Wait(1);
 		Assert.Empty(engine.signals);
 		Assert.Equal(0, receiver.informationRecieved);
-		Assert.Equal(1, engine.GetNumOfPacketsAtElement(Element(engine, 1)));
+		Assert.Equal(1, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(1)));
 		Assert.Equal(0, SignalIcons());
 	}
 
@@ -68,21 +50,20 @@ public class PlayLevelTests
 	public void InvalidTapsAndDragsMakeNoSignal ()
 	{
 		GameEngine engine = Game.OpenLevel(11);
-		Drag(engine, 1, 2);
+		Game.Drag(1, 2);
 		StandIn.SoundsStarted.Clear();
 
 		// the emptied transmitter: shakes, plays the negative sound, prompts on the third tap
-		Vector3 empty = At(engine, 1);
 		for (int i = 0; i < 3; i++)
 		{
-			PlayerHost.Tap(empty.x, empty.y);
+			Game.Tap(1);
 		}
-		Assert.True(Element(engine, 1).transform.FindChild("AnimTarget").animation["AnimShake"].enabled);
+		Assert.True(Game.Element<AbstractElement>(1).transform.FindChild("AnimTarget").animation["AnimShake"].enabled);
 		Assert.Contains("negative-NONO", StandIn.SoundsStarted);
 		Assert.Contains(CopyController.GetCopy("promptTransmitterTap"), PlayerHost.Show());
 
 		// onto the full receiver
-		Drag(engine, 0, 2);
+		Game.Drag(0, 2);
 		Assert.Single(engine.signals);
 	}
 
@@ -90,8 +71,8 @@ public class PlayLevelTests
 	public void CanConnectRules ()
 	{
 		GameEngine engine = Game.OpenLevel(11);
-		ITransmitter one = (ITransmitter)Element(engine, 1), two = (ITransmitter)Element(engine, 0);
-		IReceiver target1 = (IReceiver)Element(engine, 2), target2 = (IReceiver)Element(engine, 3);
+		ITransmitter one = Game.Element<ITransmitter>(1), two = Game.Element<ITransmitter>(0);
+		IReceiver target1 = Game.Element<IReceiver>(2), target2 = Game.Element<IReceiver>(3);
 
 		engine.CreateSignal(one, target2);
 		Assert.False(engine.CanConnect(one, target2));
@@ -100,24 +81,24 @@ public class PlayLevelTests
 		Assert.False(engine.CanConnect(one, target1));
 
 		engine = Game.OpenLevel(71);
-		ITransmitter wave = (ITransmitter)Element(engine, 0), exchange = (ITransmitter)Element(engine, 1);
-		IReceiver receiver = (IReceiver)Element(engine, 3);
+		ITransmitter wave = Game.Element<ITransmitter>(0), exchange = Game.Element<ITransmitter>(1);
+		IReceiver receiver = Game.Element<IReceiver>(3);
 		Assert.False(engine.CanConnect(wave, receiver));
 		Assert.True(engine.CanConnect(exchange, receiver));
-		Assert.False(engine.CanConnect((ITransmitter)Element(engine, 2), (IReceiver)Element(engine, 2)));
+		Assert.False(engine.CanConnect(Game.Element<ITransmitter>(2), Game.Element<IReceiver>(2)));
 	}
 
 	[Fact]
 	public void RemovingASignalRemovesTheSignalsItFedDeepestFirst ()
 	{
 		GameEngine engine = Game.OpenLevel(12);
-		ITransmitter transmitter = (ITransmitter)Element(engine, 1);
-		AbstractTransmitterReceiver transceiver = (AbstractTransmitterReceiver)Element(engine, 2);
-		IReceiver receiver = (IReceiver)Element(engine, 3);
+		ITransmitter transmitter = Game.Element<ITransmitter>(1);
+		AbstractTransmitterReceiver transceiver = Game.Element<AbstractTransmitterReceiver>(2);
+		IReceiver receiver = Game.Element<IReceiver>(3);
 		Signal first = engine.CreateSignal(transmitter, transceiver);
 		Signal second = engine.CreateSignal(transceiver, receiver);
 		Assert.Equal(2, receiver.informationRecieved);
-		Assert.Equal(2, engine.GetNumOfPacketsAtElement(Element(engine, 1)));
+		Assert.Equal(2, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(1)));
 
 		List<Signal> removed = new List<Signal>();
 		engine.EventSignalRemoved += (sender, signal) => removed.Add(signal);
@@ -126,22 +107,21 @@ public class PlayLevelTests
 		Assert.Equal(new[] { second, first }, removed);
 		Assert.Empty(engine.signals);
 		Assert.Equal(0, receiver.informationRecieved);
-		Assert.Equal(4, engine.GetNumOfPacketsAtElement(Element(engine, 1)));
+		Assert.Equal(4, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(1)));
 	}
 
 	[Fact]
 	public void CompletingALevelSavesProgressAndShowsTheResult ()
 	{
 		GameEngine engine = Game.OpenLevel(11);
-		Drag(engine, 1, 3);
-		Drag(engine, 0, 2);
-		Drag(engine, 0, 3);
+		Game.Drag(1, 3);
+		Game.Drag(0, 2);
+		Game.Drag(0, 3);
 		Assert.True(engine.IsComplete);
 		PlayerHost.Wait(2);
 
 		// input stops
-		Vector3 middle = Vector3.Lerp(At(engine, 0), At(engine, 2), 0.5f);
-		PlayerHost.Tap(middle.x, middle.y);
+		Game.TapSignal(0, 2);
 		Assert.Equal(3, engine.signals.Count);
 
 		LevelVO level = DataController.GetLevelForID(11);
@@ -156,7 +136,7 @@ public class PlayLevelTests
 	public void HudReplayReloadsMenuAndHelpOpenWithTheLevel ()
 	{
 		GameEngine engine = Game.OpenLevel(10);
-		Drag(engine, 0, 1);
+		Game.Drag(0, 1);
 
 		PlayerHost.Press("ButtonReplay");
 		PlayerHost.Wait(1);

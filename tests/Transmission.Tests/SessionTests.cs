@@ -6,11 +6,6 @@ using Xunit;
 
 public class SessionTests
 {
-	private static T Element<T> (GameEngine engine, int creationID) where T : class
-	{
-		return engine.elements.First(e => e.creationID == creationID) as T;
-	}
-
 	[Fact]
 	public void RecordedActionsEncodeAndDecode ()
 	{
@@ -29,11 +24,11 @@ public class SessionTests
 	public void RecordedSessionReplaysIntoTheSameLevel ()
 	{
 		GameEngine engine = Game.OpenLevel(10);
-		engine.CreateSignal(Element<ITransmitter>(engine, 0), Element<IReceiver>(engine, 1));
+		engine.CreateSignal(Game.Element<ITransmitter>(0), Game.Element<IReceiver>(1));
 		PlayerHost.Wait(1);
 		engine.RemoveSignal(engine.signals[0]);
 		PlayerHost.Wait(1);
-		engine.CreateSignal(Element<ITransmitter>(engine, 0), Element<IReceiver>(engine, 2));
+		engine.CreateSignal(Game.Element<ITransmitter>(0), Game.Element<IReceiver>(2));
 		string file = Path.GetTempFileName();
 		PlayerHost.SaveSession(file);
 		Assert.Equal(new[] { RecordedActionType.CREATE, RecordedActionType.REMOVE, RecordedActionType.CREATE }, engine.actions.Select(a => a.type));

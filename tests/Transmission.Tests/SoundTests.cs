@@ -9,7 +9,7 @@ public class SoundTests
 	{
 		PlayerHost.Start("mobile", null, Game.NewPrefs());
 		PlayerHost.Wait(2);
-		PlayerHost.Drag(207, 384, 817, 384);
+		Game.Drag(0, 1);
 		Assert.Contains("intro-click", PlayerHost.Show());
 		Assert.DoesNotContain("BGloop", Playing());
 
@@ -31,15 +31,16 @@ public class SoundTests
 		Game.StartReturning("0,10,11,12,20");
 		PlayerHost.Press("ButtonPuzzles");
 		PlayerHost.Wait(3);
-		PressLevel(21);
+		Game.Press(Game.LevelButton(21));
+		PlayerHost.Wait(3);
 		Assert.Contains("BGloop-phone", Playing());
 
-		PlayerHost.Tap(893, 536);
+		Game.Tap(2);
 		Assert.Contains("negative-NONO", PlayerHost.Show());
 
-		PlayerHost.Drag(131, 536, 893, 536);
-		PlayerHost.Drag(131, 232, 893, 232);
-		PlayerHost.Drag(131, 384, 893, 384);
+		Game.Drag(0, 2);
+		Game.Drag(1, 3);
+		Game.Drag(6, 7);
 		PlayerHost.Wait(4);
 		string sounds = PlayerHost.Show();
 		foreach (string sound in new[] { "timbreD_", "signal-cable", "flow-telephone-", "fill-complete", "lv_comp" }) {
@@ -79,24 +80,16 @@ public class SoundTests
 		PlayerHost.Wait(3);
 		PlayerHost.Press("ButtonPuzzles");
 		PlayerHost.Wait(3);
-		PressLevel(10);
+		Game.Press(Game.LevelButton(10));
+		PlayerHost.Wait(3);
 		Assert.Contains("BGloop-telegraph", Playing());
 
-		PlayerHost.Tap(817, 574);
-		PlayerHost.Drag(131, 384, 817, 574);
+		Game.Tap(1);
+		Game.Drag(0, 1);
 		PlayerHost.Wait(2);
 		string shown = PlayerHost.Show();
 		Assert.Contains("signal #0 -> #1", shown);
 		Assert.Contains("sounds: \n", shown);
-	}
-
-	/// The map's button of a level, pressed
-	private static void PressLevel (int id)
-	{
-		PlayerHost.Show();
-		GameObject button = PlayerHost.Buttons().First(go => go.GetComponent<ComponentLevelButtonFlat>() != null && go.GetComponent<ComponentLevelButtonFlat>().level != null && go.GetComponent<ComponentLevelButtonFlat>().level.id == id);
-		PlayerHost.Press((PlayerHost.Buttons().IndexOf(button) + 1).ToString());
-		PlayerHost.Wait(3);
 	}
 
 	/// The sources playing aloud, as the Player shows them

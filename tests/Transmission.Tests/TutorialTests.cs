@@ -4,33 +4,6 @@ using Xunit;
 /// The tutorials each level names, and the prompts after repeated invalid taps.
 public class TutorialTests
 {
-	private static GameEngine _engine;
-
-	private static void Open (int id)
-	{
-		Game.StartReturning();
-		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(id));
-		PlayerHost.Wait(2);
-		_engine = Object.FindObjectOfType<GameEngine>();
-	}
-
-	private static Vector3 At (int creationID)
-	{
-		return _engine.GetComponent<GameDisplay>().cameraGame.WorldToScreenPoint(_engine.elements.Find(e => e.creationID == creationID).transform.position);
-	}
-
-	private static void Drag (int from, int to)
-	{
-		Vector3 a = At(from), b = At(to);
-		PlayerHost.Drag(a.x, a.y, b.x, b.y);
-		PlayerHost.Wait(0.5f);
-	}
-
-	private static void Tap (Vector3 at)
-	{
-		PlayerHost.Tap(at.x, at.y);
-	}
-
 	/// Whether a tutorial's child is active and not faded out (its text, else its sprite)
 	private static bool Shows<T> (string child) where T : AbstractTutorialDisplay
 	{
@@ -41,7 +14,7 @@ public class TutorialTests
 
 	private static bool Locked
 	{
-		get { return _engine.GetComponent<GameDisplay>().IsLocked; }
+		get { return Object.FindObjectOfType<GameDisplay>().IsLocked; }
 	}
 
 	[Fact]
@@ -50,8 +23,8 @@ public class TutorialTests
 		Assert.Equal("TutorialLoop", DataController.GetLevelForID(31).tutorial);
 		Assert.Equal("", DataController.GetLevelForID(30).tutorial);
 
-		Open(31);
-		Assert.Same(_engine.transform, Object.FindObjectOfType<TutorialLoop>().transform.parent);
+		Game.OpenLevel(31, dismissTutorial: false);
+		Assert.Same(Game.Engine().transform, Object.FindObjectOfType<TutorialLoop>().transform.parent);
 		Assert.Equal(CopyController.GetCopy("tutorialLoopHeader"), Object.FindObjectOfType<TutorialLoop>().GetComponentInChildren<TutorialToolip>().transform.FindChild("TextHeader").GetComponent<tk2dTextMesh>().text);
 
 		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(30));
@@ -65,13 +38,12 @@ public class TutorialTests
 		// a new player's intro level, on mobile the finger
 		PlayerHost.Start("mobile", null, Game.NewPrefs());
 		PlayerHost.Wait(3);
-		_engine = Object.FindObjectOfType<GameEngine>();
 		Assert.False(Shows<TutorialSignalsCreate>("FingerDrag"));
 		Assert.False(Object.FindObjectOfType<TutorialSignalsCreate>().transform.FindChild("MouseDrag").gameObject.activeSelf);
 		PlayerHost.Wait(8);
 		Assert.True(Shows<TutorialSignalsCreate>("FingerDrag"));
 
-		Vector3 from = At(0);
+		Vector3 from = Game.ScreenPosition(0);
 		PlayerHost.Down(from.x, from.y);
 		PlayerHost.Move(from.x, from.y + 200);
 		PlayerHost.Wait(0.5f);
@@ -80,9 +52,9 @@ public class TutorialTests
 		PlayerHost.Wait(0.5f);
 		Assert.True(Shows<TutorialSignalsCreate>("FingerDrag"));
 
-		Drag(0, 1);
+		Game.Drag(0, 1);
 		PlayerHost.Wait(0.5f);
-		Assert.Single(_engine.signals);
+		Assert.Single(Game.Engine().signals);
 		Assert.False(Shows<TutorialSignalsCreate>("FingerDrag"));
 
 		// on the web the mouse
@@ -95,21 +67,20 @@ public class TutorialTests
 	[Fact]
 	public void RemovingTextGoesAfterTheFirstRemovalInformationLabelAfterTheFirstSignal ()
 	{
-		Open(11);
+		Game.OpenLevel(11);
 		Assert.Equal(CopyController.GetCopy("tutorialSignalRemove"), Object.FindObjectOfType<TutorialSignalsRemove>().transform.FindChild("TextLabel").GetComponent<tk2dTextMesh>().text);
 		Assert.True(Shows<TutorialSignalsRemove>("TextLabel"));
-		Drag(0, 2);
+		Game.Drag(0, 2);
 		Assert.True(Shows<TutorialSignalsRemove>("TextLabel"));
-		Tap(Vector3.Lerp(At(0), At(2), 0.5f));
+		Game.TapSignal(0, 2);
 		PlayerHost.Wait(0.5f);
-		Assert.Empty(_engine.signals);
+		Assert.Empty(Game.Engine().signals);
 		Assert.False(Shows<TutorialSignalsRemove>("TextLabel"));
 		Assert.False(Shows<TutorialSignalsRemove>("FingerTap"));
 
-		Open(10);
-		Game.DismissTutorial();
+		Game.OpenLevel(10);
 		Assert.True(Shows<TutorialInformation>("TextLabelInformation"));
-		Drag(0, 1);
+		Game.Drag(0, 1);
 		Assert.False(Shows<TutorialInformation>("TextLabelInformation"));
 	}
 
@@ -117,26 +88,26 @@ public class TutorialTests
 	public void OverlayTutorialLocksTheGameUntilATapOrContinue ()
 	{
 		// the loop's tooltip over the darkened game: the game takes no drag, whose release closes it
-		Open(31);
+		Game.OpenLevel(31, dismissTutorial: false);
 		TutorialOverlayRenderer overlay = Object.FindObjectOfType<TutorialOverlayRenderer>();
 		Assert.True(Locked);
 		Assert.True(overlay.overlayQuad.gameObject.activeSelf);
-		Drag(0, 1);
-		Assert.Empty(_engine.signals);
+		Game.Drag(0, 1);
+		Assert.Empty(Game.Engine().signals);
 		Assert.False(Locked);
 		PlayerHost.Wait(1);
 		Assert.False(overlay.overlayQuad.gameObject.activeSelf);
-		Drag(0, 1);
-		Assert.Single(_engine.signals);
+		Game.Drag(0, 1);
+		Assert.Single(Game.Engine().signals);
 		Assert.False(Object.FindObjectOfType<TutorialLoop>().transform.FindChild("SpriteArrow1").gameObject.activeSelf);
 
 		// the transceiver's Continue leads to its second stage, which spotlights the HUD's Help, then a tap frees the game
-		Open(12);
+		Game.OpenLevel(12, dismissTutorial: false);
 		PlayerHost.Press("ButtonContinue");
 		PlayerHost.Wait(1);
 		Assert.True(Locked);
 		Assert.Contains(CopyController.GetCopy("tutorialTransceiverBody2"), PlayerHost.Show());
-		Vector3 help = _engine.GetComponent<GameDisplay>().cameraGameGUIFront.WorldToScreenPoint(Object.FindObjectOfType<OverlayGameGUI>().buttonHelp.transform.position);
+		Vector3 help = Game.Engine().GetComponent<GameDisplay>().cameraGameGUIFront.WorldToScreenPoint(Object.FindObjectOfType<OverlayGameGUI>().buttonHelp.transform.position);
 		Assert.Contains(string.Format(", spotlight SpriteMask2 at {0:0} {1:0}", help.x, help.y), PlayerHost.Show());
 		PlayerHost.Tap(20, 20);
 		Assert.False(Locked);
@@ -147,11 +118,10 @@ public class TutorialTests
 	{
 		TutorialResults.HasSeen = false;
 		for (int i = 0; i < 2; i++) {
-			Open(12);
-			Game.DismissTutorial();
-			Drag(0, 2);
-			Drag(2, 3);
-			Drag(1, 4);
+			Game.OpenLevel(12);
+			Game.Drag(0, 2);
+			Game.Drag(2, 3);
+			Game.Drag(1, 4);
 			PlayerHost.Wait(3);
 			Assert.True(PlayerHost.controller.IsOverlayShowing("ResultsWeb"));
 			Assert.Equal(i == 0, Object.FindObjectOfType<TutorialResults>() != null);
@@ -161,12 +131,12 @@ public class TutorialTests
 	[Fact]
 	public void ThirdInvalidTapOfAKindShowsItsPromptForFourSeconds ()
 	{
-		Open(11);
-		GameObject tooltip = _engine.GetComponent<GameDisplay>().prompts.transform.FindChild("TutorialTooltip").gameObject;
-		Tap(At(2));
-		Tap(At(2));
+		Game.OpenLevel(11);
+		GameObject tooltip = Game.Engine().GetComponent<GameDisplay>().prompts.transform.FindChild("TutorialTooltip").gameObject;
+		Game.Tap(2);
+		Game.Tap(2);
 		Assert.False(tooltip.activeSelf);
-		Tap(At(3));
+		Game.Tap(3);
 		Assert.True(tooltip.activeSelf);
 		Assert.Contains(CopyController.GetCopy("promptReceiverTap"), PlayerHost.Show());
 		PlayerHost.Wait(3.7f);
@@ -176,9 +146,9 @@ public class TutorialTests
 		PlayerHost.Wait(1);
 		Assert.False(tooltip.activeSelf);
 
-		Tap(At(2));
-		Tap(At(2));
-		Tap(At(2));
+		Game.Tap(2);
+		Game.Tap(2);
+		Game.Tap(2);
 		Assert.True(tooltip.activeSelf);
 		PlayerHost.Press("SpriteFrameFill");
 		PlayerHost.Wait(0.5f);
