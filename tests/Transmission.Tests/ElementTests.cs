@@ -142,12 +142,6 @@ public class ElementTests
 		Game.Drag(0, 1);
 		Game.Drag(0, 2);
 		Assert.Contains(7, Completed());
-
-		Game.OpenLevel(40);
-		Game.Drag(0, 7);
-		Game.Drag(0, 1);
-		Game.Drag(6, 5);
-		Assert.Contains(10, Completed());
 	}
 
 	[Fact]

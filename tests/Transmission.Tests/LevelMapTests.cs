@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -103,7 +105,8 @@ public class LevelMapTests
 	{
 		OpenMap("mobile", "keyLevelsComplete", "0");
 
-		ReturnFromResult(10, 1, 1);
+		// two signals: the first star, and with it world 2
+		ReturnFromResult(10, 1, 0, 1, 0, 2);
 		Assert.Equal("LvlBtn_Telegraph_2_locked", Sprite(Game.LevelButton(11)));
 		Assert.False(InfoButton(2).gameObject.activeSelf);
 
@@ -115,21 +118,45 @@ public class LevelMapTests
 	}
 
 	[Fact]
-	public void WonTrophyUnlocksAndAnOwnedTrophyOpensItsOverlay ()
+	public void TrophiesAreWonByTheLastNetworkAndTheLastStar ()
 	{
-		OpenMap("mobile", "keyLevelsComplete", "0,11,12,20,21,30,31,40,41,50,51,60,61,70,71", "keyObjectives", "2,3,4,5,6,7", "keyShapes", "1,2,3,6");
+		using (new ConfigServer()) {
+			// every network and star but level 2 and its objective
+			OpenMap("mobile", "keyLevelsComplete", "0,10,12,20,21,30,31,40,41,50,51,60,61,70,71", "keyObjectives", "1,3,4,5,6,7,8,9,10,11,12,13,14,15,16,17,18", "keyShapes", "1,2,3,6");
+			StringWriter output = Game.CaptureOutput();
 
-		ViewLevelSelect map = ReturnFromResult(10, 8);
-		Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
-		Assert.True(GameObject.Find("ContainerTrophies").transform.FindChild("TrophyNetworks/Normal").gameObject.activeSelf);
+			// the last network, its signals crossed: the networks trophy unlocks, one star is left
+			ViewLevelSelect map = ReturnFromResult(11, 8, 1, 2, 0, 3);
+			Assert.True(AchievementController.HasTrophyNetworks);
+			Assert.False(AchievementController.HasTrophyStars);
+			Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+			Assert.Contains("\"YOU HAVE 1 STAR\n LEFT TO EARN\"", PlayerHost.Show());
+			Assert.True(GameObject.Find("ContainerTrophies").transform.FindChild("TrophyNetworks/Normal").gameObject.activeSelf);
 
-		PlayerHost.Key("escape");
-		PlayerHost.Wait(2);
-		Assert.False(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
-		Vector3 label = Camera.main.WorldToScreenPoint(map.GetComponentInChildren<ComponentTrophyPanel>().transform.FindChild("TextNetworks").position);
-		PlayerHost.Tap(label.x, label.y);
-		PlayerHost.Wait(1);
-		Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+			// an owned trophy opens its overlay
+			PlayerHost.Key("escape");
+			PlayerHost.Wait(2);
+			Assert.False(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+			Vector3 label = Camera.main.WorldToScreenPoint(map.GetComponentInChildren<ComponentTrophyPanel>().transform.FindChild("TextNetworks").position);
+			PlayerHost.Tap(label.x, label.y);
+			PlayerHost.Wait(1);
+			Assert.True(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
+			PlayerHost.Key("escape");
+			PlayerHost.Wait(2);
+
+			// back to the map's start, and again without crossing: the last star
+			PlayerHost.Press("ButtonHome");
+			PlayerHost.Wait(3);
+			PlayerHost.Press("ButtonPuzzles");
+			PlayerHost.Wait(3);
+			ReturnFromResult(11, 8, 1, 3, 0, 2, 0, 3);
+			Assert.True(AchievementController.HasTrophyStars);
+			Assert.True(PlayerHost.controller.IsOverlayShowing("GameComplete"));
+			Assert.DoesNotContain("LEFT TO EARN", PlayerHost.Show());
+			foreach (string hit in new[] { "\"Objective\" action=\"Complete\" label=\"2\"", "\"World\" action=\"Complete\" label=\"1\"", "label=\"All Networks\"", "label=\"All Stars\"" }) {
+				Assert.Single(Regex.Matches(output.ToString(), Regex.Escape(hit)));
+			}
+		}
 	}
 
 	/*****************************************************************************************************/
@@ -163,14 +190,14 @@ public class LevelMapTests
 	[Fact]
 	public void AfterAResultTheMapMovesToTheNextLevelToPlay ()
 	{
-		// world 1 still has level 2 to play: the map stays in world 1
+		// world 1 still has level 3 to play: the map stays in world 1
 		OpenMap("mobile", "keyLevelsComplete", "0,10", "keyObjectives", "1");
-		ViewLevelSelect map = ReturnFromResult(12, 4);
+		ViewLevelSelect map = ReturnFromResult(11, 4, 1, 3, 0, 2, 0, 3);
 		Assert.Equal(ScrollTo(map, Game.LevelButton(12)), map.containerPosition.x, 1);
 
 		// world 1 done: on to the start of world 2
-		OpenMap("mobile", "keyLevelsComplete", "0,10,11");
-		map = ReturnFromResult(12, 4);
+		OpenMap("mobile", "keyLevelsComplete", "0,10,12");
+		map = ReturnFromResult(11, 4, 1, 3, 0, 2, 0, 3);
 		Assert.Equal(ScrollTo(map, InfoButton(2)), map.containerPosition.x, 1);
 	}
 
@@ -187,15 +214,17 @@ public class LevelMapTests
 		return (ViewLevelSelect)PlayerHost.controller.currentLocation;
 	}
 
-	/// Plays the level from the map and comes back with its result (and the objectives met), as the results' Next does
-	static ViewLevelSelect ReturnFromResult (int levelID, float wait, params int[] objectiveIDs)
+	/// Plays the level from the map with the drags given (from, to, from, to...) and comes back with its result, as the results' Next does
+	static ViewLevelSelect ReturnFromResult (int levelID, float wait, params int[] drags)
 	{
 		Game.Press(Game.LevelButton(levelID));
-		PlayerHost.Wait(2);
-		LevelVO level = DataController.GetLevelForID(levelID);
-		ResultsVO result = new ResultsVO(level, true, level.objectives.Where(o => objectiveIDs.Contains(o.id)).ToArray());
-		PlayerController.CompleteLevel(result);
-		PlayerHost.controller.RequestLocation("LevelSelect", result);
+		PlayerHost.Wait(3);
+		for (int i = 0; i < drags.Length; i += 2) {
+			Game.DismissTutorial();
+			Game.Drag(drags[i], drags[i + 1]);
+		}
+		PlayerHost.Wait(3);
+		PlayerHost.Key("escape");
 		PlayerHost.Wait(wait);
 		return (ViewLevelSelect)PlayerHost.controller.currentLocation;
 	}

@@ -1,38 +1,47 @@
+using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
 public class MenuTests
 {
 	[Fact]
-	public void OptionsToggleMusicAndClearDataResetsProgressAndTrophiesAfterConfirming ()
+	public void OptionsToggleMusicAndClearDataResetsProgressTrophiesAndClientIdAfterConfirming ()
 	{
-		ApplicationController controller = Game.StartReturning("0,10,11");
-		PlayerPrefs.SetInt(AchievementController.kAchievement_AllStars, 1);
-		PlayerHost.Press("ButtonOptions");
-		PlayerHost.Wait(1);
+		using (new ConfigServer()) {
+			ApplicationController controller = Game.StartReturning("0,10,11");
+			string id = PlayerPrefs.GetString("keyAnalyticsClientID");
+			PlayerPrefs.SetInt(AchievementController.kAchievement_AllStars, 1);
+			PlayerHost.Press("ButtonOptions");
+			PlayerHost.Wait(1);
 
-		PlayerHost.Press("ButtonMusic");
-		Assert.Equal(0, PlayerPrefs.GetInt("keyAudioMusic"));
-		PlayerHost.Press("ButtonMusic");
-		Assert.True(AudioController.IsMusicEnabled);
+			PlayerHost.Press("ButtonMusic");
+			Assert.Equal(0, PlayerPrefs.GetInt("keyAudioMusic"));
+			PlayerHost.Press("ButtonMusic");
+			Assert.True(AudioController.IsMusicEnabled);
 
-		PlayerHost.Press("ButtonClear");
-		PlayerHost.Press("ButtonCancel");
-		PlayerHost.Press("ButtonClose");
-		PlayerHost.Wait(1);
-		Assert.Equal(3, PlayerController.GetLevelCompleteCount());
+			PlayerHost.Press("ButtonClear");
+			PlayerHost.Press("ButtonCancel");
+			PlayerHost.Press("ButtonClose");
+			PlayerHost.Wait(1);
+			Assert.Equal(3, PlayerController.GetLevelCompleteCount());
 
-		PlayerHost.Press("ButtonOptions");
-		PlayerHost.Wait(1);
-		PlayerHost.Press("ButtonClear");
-		PlayerHost.Press("ButtonAccept");
-		PlayerHost.Wait(3);
+			StringWriter output = Game.CaptureOutput();
+			PlayerHost.Press("ButtonOptions");
+			PlayerHost.Wait(1);
+			PlayerHost.Press("ButtonClear");
+			PlayerHost.Press("ButtonAccept");
+			PlayerHost.Wait(3);
 
-		Assert.Equal(0, PlayerController.GetLevelCompleteCount());
-		Assert.Equal("", PlayerPrefs.GetString("keyLevelsComplete"));
-		Assert.False(AchievementController.HasTrophyStars);
-		Assert.Equal("Level", controller.currentLocation.viewName);
-		Assert.Equal(0, Game.Engine().level.id);
+			Assert.Equal(0, PlayerController.GetLevelCompleteCount());
+			Assert.Equal("", PlayerPrefs.GetString("keyLevelsComplete"));
+			Assert.False(AchievementController.HasTrophyStars);
+			Assert.Equal("Level", controller.currentLocation.viewName);
+			Assert.Equal(0, Game.Engine().level.id);
+			string renewed = PlayerPrefs.GetString("keyAnalyticsClientID");
+			Assert.NotEqual(id, renewed);
+			Assert.Single(Regex.Matches(output.ToString(), Regex.Escape("cid=\"" + renewed + "\" app=\" 1.2.1\" screen=\"Init\"")));
+		}
 	}
 
 	[Fact]

@@ -54,7 +54,7 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void ClientIdIsKeptAndRenewedByClearData ()
+	public void ClientIdIsKeptAcrossARestart ()
 	{
 		using (new ConfigServer()) {
 			string prefs = Game.NewPrefs("keyLevelsComplete", "0");
@@ -63,39 +63,6 @@ public class OnlineTests
 			PlayerHost.Start("mobile", null, prefs);
 			PlayerHost.Wait(3);
 			Assert.Equal(id, PlayerPrefs.GetString("keyAnalyticsClientID"));
-
-			StringWriter output = Game.CaptureOutput();
-			foreach (string button in new[] { "ButtonOptions", "ButtonClear", "ButtonAccept" }) {
-				PlayerHost.Press(button);
-				PlayerHost.Wait(1);
-			}
-
-			string renewed = PlayerPrefs.GetString("keyAnalyticsClientID");
-			Assert.NotEqual(id, renewed);
-			Assert.Equal(1, Count(output, "cid=\"" + renewed + "\" app=\" 1.2.1\" screen=\"Init\""));
-		}
-	}
-
-	[Fact]
-	public void AllNetworksAndAllStarsSetTheirTrophiesOnce ()
-	{
-		using (new ConfigServer()) {
-			PlayerHost.Start("mobile", null, Game.NewPrefs("keyLevelsComplete", "0,10,11,12,20,21,30,31,40,41,50,51,60,61,70", "keyObjectives", "1,2,3,4,5,6,7,8,9,10,11,12,13,14,15,16"));
-			StringWriter output = Game.CaptureOutput();
-			LevelVO last = DataController.GetLevelForID(71);
-			ResultsVO result = new ResultsVO(last, true, last.objectives);
-			PlayerController.CompleteLevel(result);
-
-			Assert.True(result.trophyNetworks && result.trophyStars);
-			Assert.True(AchievementController.HasTrophyNetworks && AchievementController.HasTrophyStars);
-			Assert.Equal(1, Count(output, "category=\"Objective\" action=\"Complete\" label=\"18\""));
-			Assert.Equal(1, Count(output, "category=\"World\" action=\"Complete\" label=\"7\""));
-
-			result = new ResultsVO(last, true, last.objectives);
-			PlayerController.CompleteLevel(result);
-			Assert.False(result.trophyNetworks || result.trophyStars);
-			Assert.Equal(1, Count(output, "category=\"Achievement\" action=\"Complete\" label=\"All Networks\""));
-			Assert.Equal(1, Count(output, "category=\"Achievement\" action=\"Complete\" label=\"All Stars\""));
 		}
 	}
 

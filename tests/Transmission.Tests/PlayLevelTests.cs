@@ -15,6 +15,7 @@ public class PlayLevelTests
 		ApplicationController controller = PlayerHost.Start("mobile", null, Game.NewPrefs());
 		PlayerHost.Wait(2);
 		GameEngine engine = Game.Engine();
+		Assert.Equal(0, engine.level.id);
 
 		Game.Drag(0, 1);
 		Assert.True(engine.IsComplete);
@@ -44,27 +45,6 @@ public class PlayLevelTests
 		Assert.Equal(0, receiver.informationRecieved);
 		Assert.Equal(1, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(1)));
 		Assert.Equal(0, SignalIcons());
-	}
-
-	[Fact]
-	public void InvalidTapsAndDragsMakeNoSignal ()
-	{
-		GameEngine engine = Game.OpenLevel(11);
-		Game.Drag(1, 2);
-		StandIn.SoundsStarted.Clear();
-
-		// the emptied transmitter: shakes, plays the negative sound, prompts on the third tap
-		for (int i = 0; i < 3; i++)
-		{
-			Game.Tap(1);
-		}
-		Assert.True(Game.Element<AbstractElement>(1).transform.FindChild("AnimTarget").animation["AnimShake"].enabled);
-		Assert.Contains("negative-NONO", StandIn.SoundsStarted);
-		Assert.Contains(CopyController.GetCopy("promptTransmitterTap"), PlayerHost.Show());
-
-		// onto the full receiver
-		Game.Drag(0, 2);
-		Assert.Single(engine.signals);
 	}
 
 	[Fact]
@@ -108,28 +88,6 @@ public class PlayLevelTests
 		Assert.Empty(engine.signals);
 		Assert.Equal(0, receiver.informationRecieved);
 		Assert.Equal(4, engine.GetNumOfPacketsAtElement(Game.Element<AbstractElement>(1)));
-	}
-
-	[Fact]
-	public void CompletingALevelSavesProgressAndShowsTheResult ()
-	{
-		GameEngine engine = Game.OpenLevel(11);
-		Game.Drag(1, 3);
-		Game.Drag(0, 2);
-		Game.Drag(0, 3);
-		Assert.True(engine.IsComplete);
-		PlayerHost.Wait(2);
-
-		// input stops
-		Game.TapSignal(0, 2);
-		Assert.Equal(3, engine.signals.Count);
-
-		LevelVO level = DataController.GetLevelForID(11);
-		Assert.True(PlayerController.IsLevelComplete(level));
-		Assert.True(PlayerController.IsObjectiveComplete(level.objectives[0]));
-		Assert.Equal("0,11", PlayerPrefs.GetString("keyLevelsComplete"));
-		Assert.True(PlayerHost.controller.IsOverlayShowing("ResultsWeb"));
-		Assert.Contains("NETWORK COMPLETE", PlayerHost.Show());
 	}
 
 	[Fact]

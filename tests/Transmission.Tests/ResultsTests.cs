@@ -8,9 +8,8 @@ public class ResultsTests
 	private static void PlayLevel10 ()
 	{
 		Game.DismissTutorial();
-		PlayerHost.Drag(131, 384, 817, 574);
-		PlayerHost.Wait(1);
-		PlayerHost.Drag(131, 384, 817, 194);
+		Game.Drag(0, 1);
+		Game.Drag(0, 2);
 		for (int i = 0; i < 100 && !PlayerHost.controller.IsOverlayShowing("ResultsWeb"); i++) {
 			PlayerHost.Wait(0.1f);
 		}
@@ -23,20 +22,10 @@ public class ResultsTests
 		PlayerHost.Wait(0.5f);
 	}
 
-	private static ResultsVO Complete (int id, params int[] objectives)
-	{
-		LevelVO level = DataController.GetLevelForID(id);
-		ResultsVO result = new ResultsVO(level, true, level.objectives.Where(o => objectives.Contains(o.id)).ToArray());
-		PlayerController.CompleteLevel(result);
-		return result;
-	}
-
 	[Fact]
 	public void CompletingALevelShowsTheResultAndAwardsItsStarsOnce ()
 	{
-		Game.StartReturning();
-		PlayerHost.controller.RequestLocation("Level", DataController.GetLevelForID(10));
-		PlayerHost.Wait(2);
+		Game.OpenLevel(10);
 		PlayLevel10();
 
 		Assert.Contains("\"NETWORK COMPLETE\"", PlayerHost.Show());
@@ -47,6 +36,9 @@ public class ResultsTests
 		Assert.Contains("TextStars: \"02/33\"", PlayerHost.Show());
 		Assert.Equal("0,10", PlayerPrefs.GetString("keyLevelsComplete"));
 		Assert.Equal("1", PlayerPrefs.GetString("keyObjectives"));
+		// input stops
+		Game.TapSignal(0, 1);
+		Assert.Equal(2, Game.Engine().signals.Count);
 		Assert.DoesNotContain("ButtonClose", PlayerHost.Show());
 		PlayerHost.Tap(20, 20);
 		Assert.True(PlayerHost.controller.IsOverlayShowing("ResultsWeb"));
@@ -62,51 +54,6 @@ public class ResultsTests
 		PlayerHost.Wait(1);
 		Assert.Equal("LevelSelect", PlayerHost.controller.currentLocation.viewName);
 		Assert.False(PlayerHost.controller.IsOverlayShowing("ResultsWeb"));
-	}
-
-	[Fact]
-	public void CompleteLevelCountsStarsAndWhatItUnlocked ()
-	{
-		Game.StartReturning();
-
-		ResultsVO first = Complete(10, 1);
-		ResultsVO again = Complete(10, 1);
-		ResultsVO other = Complete(11);
-
-		Assert.Equal(new[] { 0, 2, 2, 2, 2, 3 }, new[] { first.starsPrevious, first.stars, again.starsPrevious, again.stars, other.starsPrevious, other.stars });
-		Assert.Equal(2, first.unlockedWorld.id);
-		Assert.Equal(new[] { 11, 12 }, first.unlockedLevels.Select(l => l.id));
-		Assert.False(first.wasComplete);
-		Assert.Null(again.unlockedWorld);
-		Assert.Empty(again.unlockedLevels);
-		Assert.True(again.wasComplete);
-		Assert.Equal("0,10,11", PlayerPrefs.GetString("keyLevelsComplete"));
-		Assert.Equal("1", PlayerPrefs.GetString("keyObjectives"));
-	}
-
-	[Fact]
-	public void TrophiesAreWonByTheLastNetworkAndTheLastStar ()
-	{
-		PlayerHost.Start("mobile", null, Game.NewPrefs("keyLevelsComplete", "0,11,12,20,21,30,31,40,41,50,51,60,61,70,71", "keyObjectives", "2,3,4,5,6,7,8,9,10,11,12,13,14,15,16,17,18"));
-		PlayerHost.Wait(3);
-
-		ResultsVO networks = Complete(10);
-		Assert.True(networks.trophyNetworks && AchievementController.HasTrophyNetworks);
-		Assert.False(networks.trophyStars || AchievementController.HasTrophyStars);
-		PlayerHost.controller.RequestOverlayOpen("LevelComplete");
-		PlayerHost.Wait(1.5f);
-		Assert.Contains("\"YOU HAVE 1 STAR\n LEFT TO EARN\"", PlayerHost.Show());
-		PlayerHost.Press("ButtonContinue");
-		PlayerHost.Wait(1);
-		Assert.False(PlayerHost.controller.IsOverlayShowing("LevelComplete"));
-
-		ResultsVO stars = Complete(10, 1);
-		Assert.True(stars.trophyStars && AchievementController.HasTrophyStars);
-		Assert.False(stars.trophyNetworks);
-		PlayerHost.controller.RequestOverlayOpen("GameComplete");
-		PlayerHost.Wait(1.5f);
-		Assert.DoesNotContain("LEFT TO EARN", PlayerHost.Show());
-		Assert.Contains("ButtonContinue", PlayerHost.Show());
 	}
 
 	[Fact]

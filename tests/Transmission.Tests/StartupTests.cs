@@ -21,16 +21,6 @@ public class StartupTests
 	}
 
 	[Fact]
-	public void FirstTimePlayerStartsInTheIntroLevel ()
-	{
-		ApplicationController controller = PlayerHost.Start("mobile", null, Game.NewPrefs());
-		PlayerHost.Wait(2);
-
-		Assert.Equal("Level", controller.currentLocation.viewName);
-		Assert.Equal(0, Game.Engine().level.id);
-	}
-
-	[Fact]
 	public void WebTitleShowsTheConfigsBannerAndStoreButtons ()
 	{
 		using (new ConfigServer()) {
@@ -138,15 +128,16 @@ public class StartupTests
 	[Fact]
 	public void SavedProgressComesBackAfterARestart ()
 	{
-		string prefs = Game.NewPrefs("keyLevelsComplete", "0");
-		PlayerHost.Start("mobile", null, prefs);
-		LevelVO level = DataController.GetLevelForID(12);
-		PlayerController.PlayLevel(level);
-		PlayerController.CompleteLevel(new ResultsVO(level, true, new[] { level.objectives[1] }));
+		// level 3 with three signals, its transceiver emptied: the second objective only
+		Game.OpenLevel(12);
+		Game.Drag(0, 2);
+		Game.Drag(2, 3);
+		Game.Drag(1, 4);
+		PlayerHost.Wait(3);
 		PlayerController.SeenShape(2);
 
-		PlayerHost.Start("mobile", null, prefs);
-		level = DataController.GetLevelForID(12);
+		PlayerHost.Start("mobile", null, StandIn.PrefsFile);
+		LevelVO level = DataController.GetLevelForID(12);
 		Assert.True(PlayerController.IsLevelComplete(level));
 		Assert.False(PlayerController.IsObjectiveComplete(level.objectives[0]));
 		Assert.True(PlayerController.IsObjectiveComplete(level.objectives[1]));

@@ -146,12 +146,21 @@ public class TutorialTests
 		PlayerHost.Wait(1);
 		Assert.False(tooltip.activeSelf);
 
-		Game.Tap(2);
-		Game.Tap(2);
-		Game.Tap(2);
-		Assert.True(tooltip.activeSelf);
+		// the emptied transmitter shakes, sounds its refusal and has its own prompt
+		Game.Drag(1, 2);
+		StandIn.SoundsStarted.Clear();
+		Game.Tap(1);
+		Game.Tap(1);
+		Game.Tap(1);
+		Assert.True(Game.Element<AbstractElement>(1).transform.FindChild("AnimTarget").animation["AnimShake"].enabled);
+		Assert.Contains("negative-NONO", StandIn.SoundsStarted);
+		Assert.Contains(CopyController.GetCopy("promptTransmitterTap"), PlayerHost.Show());
 		PlayerHost.Press("SpriteFrameFill");
 		PlayerHost.Wait(0.5f);
 		Assert.False(tooltip.activeSelf);
+
+		// no signal onto the full receiver
+		Game.Drag(0, 2);
+		Assert.Single(Game.Engine().signals);
 	}
 }
