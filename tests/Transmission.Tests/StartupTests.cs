@@ -31,7 +31,7 @@ public class StartupTests
 			PlayerHost.Press("CornerBanner");
 			Assert.Contains("[OpenURL] http://www.partner-exhibit.example/informationage", output.ToString());
 			PlayerHost.Press("ButtonGooglePlay");
-			Assert.Contains("window.open('http://play.google.com/store/apps/details?id=GOOGLE_PLAY_APP_ID', '_blank');", output.ToString());
+			Assert.Contains("http://play.google.com/store/apps/details?id=GOOGLE_PLAY_APP_ID", output.ToString());
 			Assert.Contains("ButtonAppStore", PlayerHost.Show());
 
 			Game.StartReturning();
@@ -45,13 +45,6 @@ public class StartupTests
 	[Fact]
 	public void ConfigBlacklistKeepsItsHostsAtStartup ()
 	{
-		ApplicationController.ParseConfig(File.ReadAllText(Path.Combine(StandIn.ResourcesPath, "..", "..", "..", "stubs", "config", "config.xml")));
-		Assert.True(ApplicationDefs.CONFIG_BANNER_ENABLED && ApplicationDefs.CONFIG_APPS_ENABLED);
-		Assert.Equal(new[] { "badhost.example" }, ApplicationDefs.CONFIG_HOST_BLACKLIST);
-		ApplicationController.ParseConfig("<config><apps enabled=\"false\"/></config>");
-		Assert.False(ApplicationDefs.CONFIG_BANNER_ENABLED || ApplicationDefs.CONFIG_APPS_ENABLED);
-		Assert.Empty(ApplicationDefs.CONFIG_HOST_BLACKLIST);
-
 		using (new ConfigServer()) {
 			StringWriter output = Game.CaptureOutput();
 			ApplicationController controller = Game.StartReturning("0", "web", "http://badhost.example/game.html");

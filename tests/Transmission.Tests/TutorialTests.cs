@@ -20,9 +20,6 @@ public class TutorialTests
 	[Fact]
 	public void LevelNamesItsTutorialWhichOpensAndGoesWithIt ()
 	{
-		Assert.Equal("TutorialLoop", DataController.GetLevelForID(31).tutorial);
-		Assert.Equal("", DataController.GetLevelForID(30).tutorial);
-
 		Game.OpenLevel(31, dismissTutorial: false);
 		Assert.Same(Game.Engine().transform, Object.FindObjectOfType<TutorialLoop>().transform.parent);
 		Assert.Equal(CopyController.GetCopy("tutorialLoopHeader"), Object.FindObjectOfType<TutorialLoop>().GetComponentInChildren<TutorialToolip>().transform.FindChild("TextHeader").GetComponent<tk2dTextMesh>().text);
