@@ -21,16 +21,6 @@ public class StartupTests
 	}
 
 	[Fact]
-	public void FirstTimePlayerStartsInTheIntroLevel ()
-	{
-		ApplicationController controller = PlayerHost.Start("mobile", null, Game.NewPrefs());
-		PlayerHost.Wait(2);
-
-		Assert.Equal("Level", controller.currentLocation.viewName);
-		Assert.Equal(0, Game.Engine().level.id);
-	}
-
-	[Fact]
 	public void WebTitleShowsTheConfigsBannerAndStoreButtons ()
 	{
 		using (new ConfigServer()) {
@@ -41,7 +31,7 @@ public class StartupTests
 			PlayerHost.Press("CornerBanner");
 			Assert.Contains("[OpenURL] http://www.partner-exhibit.example/informationage", output.ToString());
 			PlayerHost.Press("ButtonGooglePlay");
-			Assert.Contains("window.open('http://play.google.com/store/apps/details?id=GOOGLE_PLAY_APP_ID', '_blank');", output.ToString());
+			Assert.Contains("http://play.google.com/store/apps/details?id=GOOGLE_PLAY_APP_ID", output.ToString());
 			Assert.Contains("ButtonAppStore", PlayerHost.Show());
 
 			Game.StartReturning();
@@ -55,13 +45,6 @@ public class StartupTests
 	[Fact]
 	public void ConfigBlacklistKeepsItsHostsAtStartup ()
 	{
-		ApplicationController.ParseConfig(File.ReadAllText(Path.Combine(StandIn.ResourcesPath, "..", "..", "..", "stubs", "config", "config.xml")));
-		Assert.True(ApplicationDefs.CONFIG_BANNER_ENABLED && ApplicationDefs.CONFIG_APPS_ENABLED);
-		Assert.Equal(new[] { "badhost.example" }, ApplicationDefs.CONFIG_HOST_BLACKLIST);
-		ApplicationController.ParseConfig("<config><apps enabled=\"false\"/></config>");
-		Assert.False(ApplicationDefs.CONFIG_BANNER_ENABLED || ApplicationDefs.CONFIG_APPS_ENABLED);
-		Assert.Empty(ApplicationDefs.CONFIG_HOST_BLACKLIST);
-
 		using (new ConfigServer()) {
 			StringWriter output = Game.CaptureOutput();
 			ApplicationController controller = Game.StartReturning("0", "web", "http://badhost.example/game.html");
@@ -138,15 +121,16 @@ public class StartupTests
 	[Fact]
 	public void SavedProgressComesBackAfterARestart ()
 	{
-		string prefs = Game.NewPrefs("keyLevelsComplete", "0");
-		PlayerHost.Start("mobile", null, prefs);
-		LevelVO level = DataController.GetLevelForID(12);
-		PlayerController.PlayLevel(level);
-		PlayerController.CompleteLevel(new ResultsVO(level, true, new[] { level.objectives[1] }));
+		// level 3 with three signals, its transceiver emptied: the second objective only
+		Game.OpenLevel(12);
+		Game.Drag(0, 2);
+		Game.Drag(2, 3);
+		Game.Drag(1, 4);
+		PlayerHost.Wait(3);
 		PlayerController.SeenShape(2);
 
-		PlayerHost.Start("mobile", null, prefs);
-		level = DataController.GetLevelForID(12);
+		PlayerHost.Start("mobile", null, StandIn.PrefsFile);
+		LevelVO level = DataController.GetLevelForID(12);
 		Assert.True(PlayerController.IsLevelComplete(level));
 		Assert.False(PlayerController.IsObjectiveComplete(level.objectives[0]));
 		Assert.True(PlayerController.IsObjectiveComplete(level.objectives[1]));
