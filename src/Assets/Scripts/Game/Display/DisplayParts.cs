@@ -76,7 +76,6 @@ public class RadiusDisplay : MonoBehaviour {
 	}
 
 	public void Pulse(bool grew, List<Signal> outgoing) {
-		SetOutgoing(outgoing);
 	}
 
 	public void SetOutgoing(List<Signal> outgoing) {
