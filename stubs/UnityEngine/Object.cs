@@ -225,11 +225,14 @@ namespace UnityEngine
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
 
-		public Coroutine StartCoroutine(string methodName)
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+
+		// By name, with one argument for the method (or none)
+		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			MethodInfo m = Engine.FindMethod(GetType(), methodName, false);
+			MethodInfo m = Engine.FindMethod(GetType(), methodName, value != null);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, m, null), methodName);
+			return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, m, m.GetParameters().Length == 1 ? new object[] { value } : null), methodName);
 		}
 
 		// As in Unity 4: by name stops only the coroutines started by name; by IEnumerator only that very enumerator.

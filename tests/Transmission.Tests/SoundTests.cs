@@ -69,6 +69,27 @@ public class SoundTests
 	}
 
 	[Fact]
+	public void MusicBackOnInALevelResumesTheGameLoopWhereItRuns ()
+	{
+		Game.StartReturning("0,10,11,12,20");
+		PlayerHost.Press("ButtonPuzzles");
+		PlayerHost.Wait(3);
+		// The level opens 0.75 s later: its loop starts a quarter of a second in (a blank clip lasts a second)
+		while (MenuAudio.loopTime < 27.5f) {
+			PlayerHost.Frames(1);
+		}
+		Game.Press(Game.LevelButton(21));
+		PlayerHost.Wait(3);
+		PlayerHost.Press("ButtonMenu");
+		PlayerHost.Wait(1);
+		PlayerHost.Press("ButtonMusic");
+		PlayerHost.Press("ButtonMusic");
+		AudioSource loop = MenuAudio.instance.transform.FindChild("Title").GetComponent<AudioSource>();
+		Assert.Contains("BGloop-phone", Playing());
+		Assert.Equal(MenuAudio.loopTime % loop.clip.length, loop.time, 0.05f);
+	}
+
+	[Fact]
 	public void FXOffSilencesTheEffectsButNotTheMusic ()
 	{
 		PlayerHost.Start("mobile", null, Game.NewPrefs("keyLevelsComplete", "0", "keyShapes", "1"));

@@ -112,7 +112,7 @@ public class GameAudio : MonoBehaviour
 		else
 		{
 			_advancedWorldID = UnityEngine.Random.Range (1, 7);
-			StartCoroutine (RoutineLoadAssets (worldID));
+			StartCoroutine ("RoutineLoadAssets", worldID);
 		}
 	}
 
@@ -168,6 +168,8 @@ public class GameAudio : MonoBehaviour
 
 	public void UnloadAssets(bool intro = false)
 	{
+		StopCoroutine ("RoutineLoadAssets");
+
 		if (_signalDragCable == null)
 		{
 			return;
@@ -180,8 +182,6 @@ public class GameAudio : MonoBehaviour
 		}
 		else
 		{
-			StopCoroutine ("RoutineLoadAssets");
-
 			Resources.UnloadAsset (_broadcast);
 			Resources.UnloadAsset (_baseStation);
 			Resources.UnloadAsset (_repeater);
@@ -196,13 +196,16 @@ public class GameAudio : MonoBehaviour
 			Resources.UnloadAsset (_fills [0]);
 			Resources.UnloadAsset (_fills [1]);
 			Resources.UnloadAsset (_fills [2]);
-			Resources.UnloadAsset (_signalFlows [0]);
-			Resources.UnloadAsset (_signalFlows [1]);
-			Resources.UnloadAsset (_signalFlows [2]);
-			Resources.UnloadAsset (_signalFlows [3]);
+			if (_signalFlows != null)
+			{
+				Resources.UnloadAsset (_signalFlows [0]);
+				Resources.UnloadAsset (_signalFlows [1]);
+				Resources.UnloadAsset (_signalFlows [2]);
+				Resources.UnloadAsset (_signalFlows [3]);
+			}
 			Resources.UnloadAsset (_nonReceptiveLoop);
 			Resources.UnloadAsset (_receptiveLoop);
-			for (int i = 0, l = _timbres.Length; i < l; i++) 
+			for (int i = 0, l = _timbres != null ? _timbres.Length : 0; i < l; i++) 
 			{
 				Resources.UnloadAsset (_timbres [i]);
 			}

@@ -20,7 +20,7 @@ public class AudioController : MonoBehaviour
 			return !PlayerPrefs.HasKey("keyAudioMusic") || PlayerPrefs.GetInt("keyAudioMusic") == 1;
 		}
 		set {
-			bool changed = PlayerPrefs.GetInt("keyAudioMusic") == 1;
+			bool changed = IsMusicEnabled;
 			PlayerPrefs.SetInt("keyAudioMusic", (value) ? 1 : 0);
 
 			if (value != changed) {
@@ -150,6 +150,7 @@ public class AudioController : MonoBehaviour
 		AudioSource source = go.GetComponent<AudioSource>();
 		source.playOnAwake = false;
 		source.loop = loop;
+		source.volume = volume;
 
 		return source;
 	}
@@ -159,8 +160,6 @@ public class AudioController : MonoBehaviour
 		// Create an AudioController instance on a separate GameObject
 		GameObject go = new GameObject("AudioController");
 		go.AddComponent<AudioController>();
-		IsFXEnabled = false;
-		IsMusicEnabled = false;
 
 		// Add an AudioListener to the scene
 		if (FindObjectOfType<AudioListener>() == null) {

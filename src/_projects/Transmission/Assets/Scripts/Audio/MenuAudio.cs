@@ -347,7 +347,7 @@ public class MenuAudio : MonoBehaviour {
 			                         new TweenParms()
 			                         .Prop( "volumeScaleTitles",0 )
 			                         .Ease(EaseType.Linear)
-			                         .OnComplete( HandleTitleComplete )
+			                         .OnComplete( HandleTrophyOverlayComplete )
 			                         );
 			
 			_timeOffset = Time.time - _sourceTitle.time;
@@ -698,7 +698,7 @@ public class MenuAudio : MonoBehaviour {
 			}
 		}
 		if ( !_playing.ContainsKey(source) ) {
-			_playing.Add(source, new SourceCache(source,Time.time + delay + source.time,useLoopTime));
+			_playing.Add(source, new SourceCache(source,Time.time + delay - source.time,useLoopTime));
 		}
 	}
 
