@@ -89,7 +89,7 @@ public class DisplayUpdate {
 			this.updateIndex = updateIndex;
 			this.from = from;
 			this.to = to;
-			this.delay = 0;
+			this.delay = delay;
 			this.remove = remove;
 		}
 
@@ -115,6 +115,7 @@ public class DisplayUpdate {
 			DepthVO.Release(_depths[i]);
 		}
 		_depths.Clear();
+		_skip = false;
 		_depth = 0;
 		_currentDepth = DepthVO.Retrieve(0);
 		_depths.Add(_currentDepth);
@@ -157,7 +158,7 @@ public class DisplayUpdate {
 				move.type = type;
 			}
 		} else{
-			_currentDepth.packetMoves.Add(packet, new PacketMoveVO(packet, type, targetAngle, _currentDepth.signalUpdateIndex[signal], from, to, delay, isRemove));
+			_currentDepth.packetMoves.Add(packet, new PacketMoveVO(packet, type, targetAngle, _currentDepth.signalUpdateIndex.ContainsKey(signal) ? _currentDepth.signalUpdateIndex[signal] : 0, from, to, delay, isRemove));
 		}
 	}
 
