@@ -28,6 +28,7 @@ public class MeshTopology
 
 		triangles.Clear ();
 		edges.Clear ();
+		edgeLookup.Clear ();
 		faces.Clear ();
 		
 		Vector3[] vertices = mesh.vertices;
