@@ -140,7 +140,7 @@ public class GameDisplayInput {
 					}
 				}
 
-				Vector3 rspoint = _lastActivated != null ? _display.GetGUIPosition(active.transform.position, false) : _dragEndPoint;
+				Vector3 rspoint = _lastActivated != null ? _display.GetGUIPosition(_lastActivated.transform.position, false) : _dragEndPoint;
 				Vector3 connectedAt = _display.signalDrawLine.Draw(fromDist, rspoint, GameDefs.GetColorForGroup(_dragOrigin.transmitterGroup), _lastActivated != null, false);
 
 				if (_display.signalDrawLine.length > _display.GetGUILength(1.1f)) {
@@ -213,7 +213,6 @@ public class GameDisplayInput {
 						if (dist <= sizeRadius && dist < minDist && _engine.CanConnect(_dragOrigin, rr)) {
 							minDist = dist;
 							connected = rr;
-							break;
 						}
 					}
 
