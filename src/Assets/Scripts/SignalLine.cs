@@ -132,6 +132,18 @@ public class SignalLine
 			UnityEngine.Object.Destroy(_mesh);
 			_mesh = null;
 		}
+
+		HOTween.Kill(this);
+
+		for (int i = 0, count = _points.Count; i < count; i++)
+		{
+			if (_points[i] != null) { UnityEngine.Object.Destroy(_points[i].gameObject); }
+		}
+
+		if (particlesDrag != null)
+		{
+			UnityEngine.Object.Destroy(particlesDrag.gameObject);
+		}
 	}
 
 	public Vector3 Draw(Vector3 from, Vector3 to, Color color, bool hasTarget, bool recoiling = false)
