@@ -180,7 +180,7 @@ public class SignalRenderer : AbstractRenderer
 			float offsetPosition = -s.position;
 			for (int i = 0, iend = s.segments.Length; i < iend; i++)
 			{
-				if (s.released)
+				if (s.released || distanceInFull == 0)
 				{
 					_vertices[triangleIndex] = zero;
 					_vertices[triangleIndex + 1] = zero;
