@@ -44,6 +44,11 @@ public class ScreenBlur : MonoBehaviour
 		ApplicationController.EventResolutionChanged += HandleEventResolutionChanged;
     }
 
+	protected void OnDestroy()
+	{
+		ApplicationController.EventResolutionChanged -= HandleEventResolutionChanged;
+	}
+
     void HandleEventResolutionChanged(ApplicationController sender)
     {
         StartCoroutine(RoutineResize());
@@ -194,7 +199,10 @@ public class ScreenBlur : MonoBehaviour
 				blurMaterial.SetTexture("_BlendTex", _screenRender);
 				blurMaterial.SetFloat("_BlendAmount", blendAmount);
 
-				Graphics.Blit(buffer, _screenRender, blurMaterial, 1);
+				RenderTexture blended = RenderTexture.GetTemporary((int)width, (int)height, 0);
+				Graphics.Blit(buffer, blended, blurMaterial, 1);
+				Graphics.Blit(blended, _screenRender);
+				RenderTexture.ReleaseTemporary(blended);
 			}
 			
 			RenderTexture.ReleaseTemporary(buffer);
