@@ -54,7 +54,7 @@ public static class UtilsCamera
 	{
 		Vector3 clip = new Vector3 (screenPoint.x / cam.pixelWidth * 2 - 1, screenPoint.y / cam.pixelHeight * 2 - 1, screenPoint.z);
 		Matrix4x4 mvpi = MVPi (cam, worldToLocal);
-		return mvpi * clip;
+		return mvpi.MultiplyPoint (clip);
 	}
 
 	public static Vector3 SwapPointSpace( Camera from, Camera to, Vector3 point, Matrix4x4 localToWorld, Matrix4x4 worldToLocal )
@@ -63,6 +63,6 @@ public static class UtilsCamera
 		Matrix4x4 _1 = MVP (from, localToWorld);
 		Matrix4x4 _2 = MVPi (to, worldToLocal);
 		point = _1.MultiplyPoint( point );
-		return _2 * point;
+		return _2.MultiplyPoint( point );
 	}
 }
