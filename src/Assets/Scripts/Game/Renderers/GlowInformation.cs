@@ -33,7 +33,7 @@ public class GlowInformation : MonoBehaviour {
   
   // Toggle active
   public void ToggleActive(bool active) {
-    if(_active == active) {
+    if(_active == active && _animator != null) {
       return;
     }
     

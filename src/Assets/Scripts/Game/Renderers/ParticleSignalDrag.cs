@@ -67,7 +67,7 @@ public class ParticleSignalDrag : MonoBehaviour {
     _active = active;
     
     if(_active) {
-      if(_wasActive) {
+      if(!_wasActive) {
         // Stop trying to shrink!
         HOTween.Kill(transform);
         HOTween.Kill(_sprite.transform);
