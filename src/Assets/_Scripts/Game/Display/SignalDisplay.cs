@@ -36,6 +36,7 @@ public class SignalDisplay
 	private int _highlightedFrame;
 
 	private Tweener _tweenInfoTarget;
+	private IEnumerator _routineFlicker;
 
 	public float animationTime
 	{
@@ -167,8 +168,10 @@ public class SignalDisplay
 		
 		_highlighted = active;
 		
-		_display.StopCoroutine(RoutineFlicker(delay));
-		_display.StartCoroutine(RoutineFlicker(delay));
+		if(_routineFlicker != null)
+			_display.StopCoroutine(_routineFlicker);
+		_routineFlicker = RoutineFlicker(delay);
+		_display.StartCoroutine(_routineFlicker);
 	}
 
 	public void Reanimate()
