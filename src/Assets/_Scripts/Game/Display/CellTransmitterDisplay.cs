@@ -82,6 +82,7 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
         if (_cell != null)
             _cell.EventActivated -= HandleActivated;
 
+        Destroy(_mesh);
         _mesh = null;
     }
 

@@ -148,6 +148,7 @@ public class RadialTransmitterDisplay : AbstractElementDisplay, IOutlineTarget {
 		if (gameDisplay != null && gameDisplay.outlinesThreaded != null) {
 			gameDisplay.outlinesThreaded.RemoveTarget( this ); 
 		}
+		Destroy(_mesh);
 		_mesh = null;
 	}
 
