@@ -81,11 +81,11 @@ public class SignalBoosterDisplay : AbstractElementDisplay, IOutlineTarget {
 			if (_topology != null) {
 				_topology.UpdateMesh(_mesh);
 			}
-		}
 
-		if (_display != null) {
-			_viewDir = _model.transform.InverseTransformPoint(_model.transform.position-Vector3.forward);
-			_matrixCache = _renderer.localToWorldMatrix * Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * 0.935f);
+			if (_display != null) {
+				_viewDir = _model.transform.InverseTransformPoint(_model.transform.position-Vector3.forward);
+				_matrixCache = _renderer.localToWorldMatrix * Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * 0.935f);
+			}
 		}
 	}
 
@@ -113,7 +113,9 @@ public class SignalBoosterDisplay : AbstractElementDisplay, IOutlineTarget {
 	}
 
 	public Matrix4x4 GetMatrix(int id) {
-		return _matrixCache;
+		lock (_syncLock) {
+			return _matrixCache;
+		}
 	}
 
 	public void UpdateOutline() {
