@@ -159,5 +159,17 @@ public class TutorialTests
 		// no signal onto the full receiver
 		Game.Drag(0, 2);
 		Assert.Single(Game.Engine().signals);
+
+		// a prompt that comes while a tapped-away one fades out stays
+		Game.Tap(3);
+		Game.Tap(3);
+		Game.Tap(1);
+		Game.Tap(1);
+		Game.Tap(1);
+		PlayerHost.Press("SpriteFrameFill");
+		Game.Tap(3);
+		PlayerHost.Wait(1.5f);
+		Assert.True(tooltip.activeSelf);
+		Assert.Contains(CopyController.GetCopy("promptReceiverTap"), PlayerHost.Show());
 	}
 }

@@ -247,6 +247,7 @@ public class TutorialToolip : MonoBehaviour
         transform.localPosition = new Vector3(1000000, 1000000, 0);
         transform.localScale = Vector3.one;
 
+        CancelInvoke("OnHideComplete");
         gameObject.SetActive(true);
 
         StartCoroutine(RoutineShow(lp, delay));

@@ -273,6 +273,7 @@ public class GamePrompts : MonoBehaviour {
 			_tooltip.transform.position = tooltipContainsCheck.SnapToPixel ();
 			_tooltip.align = align;
 			_tooltip.SetupBody (string.Format (CopyController.GetCopy (copyID), st1, st2));
+			CancelInvoke ("HandleHideComplete");
 			_tooltip.Show ();
 
 			Invoke ("HandleShowComplete", tooltipShowTime);
