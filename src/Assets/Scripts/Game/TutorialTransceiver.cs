@@ -131,7 +131,7 @@ public class TutorialTransceiver : TutorialWithOverlay
 		
 		if(_tooltip2 != null)
 		{
-			Vector3 p = _gui.buttonMenu.transform.position;
+			Vector3 p = _gui.buttonHelp.transform.position;
 			Vector3 cp = _display.cameraGameGUIFront.WorldToScreenPoint(p);
 			Vector3 wp = _overlay.overlayCamera.ScreenToWorldPoint(cp);
 			_mask2.transform.position = wp.SetZ(_mask2.transform.position.z);
