@@ -61,7 +61,7 @@ public class TutorialSignalsCreate : AbstractTutorialDisplay
         _fingerAnimation.gameObject.SetActive(false);
         _fingerAnimation.Stop();
 
-        StartCoroutine(RoutineStart());
+        StartCoroutine("RoutineStart");
     }   
 
     void HandleStart()
@@ -125,6 +125,7 @@ public class TutorialSignalsCreate : AbstractTutorialDisplay
     void HandleEventSignalCreated(GameEngine sender, Signal signal)
     {
         CancelInvoke("HandleStart");
+        StopCoroutine("RoutineStart");
         _engine.EventSignalCreated -=
             new GameEngine.GameEngineEvent(HandleEventSignalCreated);
 
