@@ -56,7 +56,7 @@ public class ViewController : MonoBehaviour
         // Leaving or reloading the level changes the scene: what the level made goes, the views stay
         if (currentLocation is ViewGame)
         {
-            Application.LoadLevel(name);
+            Application.LoadLevel(name == "GameReload" ? "Level" : name);
         }
         AbstractLocationView view = CreateView<AbstractLocationView>(locationPath + (name == "GameReload" ? "Level" : name), GameDefs.kLayerView);
         if (view == null)
