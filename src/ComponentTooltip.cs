@@ -65,7 +65,7 @@ public class ComponentTooltip : MonoBehaviour
 		Holoville.HOTween.HOTween.To(_textTooltip,
 			0.3f,
 			new Holoville.HOTween.TweenParms()
-				.Prop("color", targetOutlineColor)
+				.Prop("color", targetTextColor)
 				.Ease(Holoville.HOTween.EaseType.EaseOutQuad)
 				.OnUpdate(_textTooltip.Commit));
 	}
@@ -102,7 +102,7 @@ public class ComponentTooltip : MonoBehaviour
 		Holoville.HOTween.HOTween.To(_textTooltip,
 		                             0.3f,
 		                             new Holoville.HOTween.TweenParms()
-		                             .Prop("color", startOutlineColor.SetAlpha(0))
+		                             .Prop("color", _textTooltip.color.SetAlpha(0))
 		                             .Ease(Holoville.HOTween.EaseType.EaseInQuad)
 		                             .OnUpdate(_textTooltip.Commit));
 	}
