@@ -831,7 +831,7 @@ public class ViewLevelSelect : AbstractLocationView
 		{
 			return _scrollLocked ||
 				_controller.showingOverlays.Length > 1 ||
-				HOTween.IsTweening(containerPosition) ||
+				HOTween.IsTweening(this) ||
 				IsHiding || 
 				!IsShowing;
 		}
@@ -914,6 +914,11 @@ public class ViewLevelSelect : AbstractLocationView
 	
 	void HandleEventResolutionChanged(ApplicationController sender)
 	{
+		if (_trophies == null)
+		{
+			return;
+		}
+		
 		_trophies.Resize();
 		
 		scrollMin = float.MaxValue;
