@@ -95,7 +95,7 @@ public class ViewTitle : AbstractLocationView
             {
                 _mouseStage = 1;
             }
-            else if (_mouseStage == 1 && Time.time - _mouseTime <= 6)
+            else if (_mouseStage == 1 && Time.realtimeSinceStartup - _mouseTime <= 6)
             {
                 RequestOverlayOpen("Settings");
                 _mouseStage = 0;
@@ -194,7 +194,7 @@ public class ViewTitle : AbstractLocationView
         // Instant reveal if we are not trasitioning from level select
         if (_controller.lastLocation != "LevelSelect")
         {
-            _spriteAchievements.color.SetAlpha(1f);
+            _spriteAchievements.color = _spriteAchievements.color.SetAlpha(1f);
             Invoke("ConnectAchievements", 1f);
             MenuAudio.instance.FadeTitleIn(-1f, false);
             OnShowComplete();
