@@ -14,6 +14,7 @@ public class ComponentResultsGameContent : MonoBehaviour
         int stars = result != null ? result.starsPrevious : 0;
         int i = 0, l = level.objectives.Length + 1;
         int particleIndex = 0;
+        bool cached = _objectives != null;
 
         if(_objectives == null)
         {
@@ -63,7 +64,7 @@ public class ComponentResultsGameContent : MonoBehaviour
             }
 
             // divider
-            if(i < l - 1 && l > 1) 
+            if(i < l - 1 && l > 1 && !cached) 
             {
                 Transform divider = UtilsGeneric.InstantiateResource("Prefabs/View/Components/PrefabResultsDivider" + platform);
                 divider.parent = transform;
