@@ -123,7 +123,7 @@ public class GamePrompts : MonoBehaviour {
 
 				if (to is Transmitter)
 				{
-					ShowMessage (to, "promptTransmitterDrag", ref _promptReceiverDrag);
+					ShowMessage (to, "promptTransmitterDrag", ref _promptTransmitterDrag);
 				}
 				else if (_display.engine.HasSignal (from as ITransmitter, to as IReceiver))
 				{
