@@ -177,7 +177,7 @@ public class TutorialOverlayRenderer : MonoBehaviour
 			materialAlpha = 0;
 
 			HOTween.Kill(this);
-			HOTween.To(this, tweenOutTime, new TweenParms().Prop("materialAlpha", fillAlpha).Ease(EaseType.EaseOutQuad));
+			HOTween.To(this, tweenInTime, new TweenParms().Prop("materialAlpha", fillAlpha).Ease(tweenInEase));
 			
 			for(int i = 0, ct = _sprites.Length; i < ct; i++)
 			{
@@ -242,6 +242,7 @@ public class TutorialOverlayRenderer : MonoBehaviour
 		{
 			_renderTexture.Release();
 			_renderTexture.DiscardContents();
+			Destroy(_renderTexture);
 			_renderTexture = null;
 		}
 	}
@@ -252,6 +253,7 @@ public class TutorialOverlayRenderer : MonoBehaviour
 		{
 			_renderTexture.Release();
 			_renderTexture.DiscardContents();
+			Destroy(_renderTexture);
 			_renderTexture = null;
 		}
 
