@@ -60,6 +60,7 @@ public class TutorialToolip : MonoBehaviour
     //endregion ---------------------------------------------------------
     private float _alpha;
     private Animation _anim;
+    private Vector3 _showPosition;
 
     protected void Awake()
     {
@@ -243,7 +244,8 @@ public class TutorialToolip : MonoBehaviour
     #region SHOW_HIDE =======================================================
     public void Show(bool force = false, float delay = 0)
     {
-        Vector3 lp = transform.localPosition;
+        Vector3 lp = transform.localPosition == new Vector3(1000000, 1000000, 0) ? _showPosition : transform.localPosition;
+        _showPosition = lp;
         transform.localPosition = new Vector3(1000000, 1000000, 0);
         transform.localScale = Vector3.one;
 
