@@ -123,7 +123,7 @@ public class GamePrompts : MonoBehaviour {
 
 				if (to is Transmitter)
 				{
-					ShowMessage (to, "promptTransmitterDrag", ref _promptReceiverDrag);
+					ShowMessage (to, "promptTransmitterDrag", ref _promptTransmitterDrag);
 				}
 				else if (_display.engine.HasSignal (from as ITransmitter, to as IReceiver))
 				{
@@ -273,6 +273,7 @@ public class GamePrompts : MonoBehaviour {
 			_tooltip.transform.position = tooltipContainsCheck.SnapToPixel ();
 			_tooltip.align = align;
 			_tooltip.SetupBody (string.Format (CopyController.GetCopy (copyID), st1, st2));
+			CancelInvoke ("HandleHideComplete");
 			_tooltip.Show ();
 
 			Invoke ("HandleShowComplete", tooltipShowTime);
