@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -75,6 +76,24 @@ public class SessionTests
 		Level level = LevelSerialiser.Decode(xml, DataController.resourceLookup, engine.GetComponent<GameDisplay>().cameraGame);
 
 		Assert.Equal(before, string.Join("\n", level.elements.OrderBy(e => e.creationID).Select(Describe)));
+	}
+
+	[Fact]
+	public void LevelReadsAndWritesItsDecimalsOnACommaDecimalSystem ()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			Game.OpenLevel(40);
+			Assert.Equal(new Vector3(2.5f, -2.5f, 0), Game.Element<Receiver>(3).transform.localPosition);
+			Assert.Equal(4.5f, Game.Element<RadialTransmitter>(1).minRadius);
+			Assert.Equal(0.5f, DataController.GetSignalForType("Cable").speedChangeTime);
+			string xml = PlayerHost.Encode();
+			Assert.Contains("position=\"2.5,-2.5,0\"", xml);
+			Assert.Contains("minRadius=\"4.5\"", xml);
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	private static string Describe (AbstractElement e)

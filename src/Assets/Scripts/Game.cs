@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 [System.Serializable]
@@ -457,7 +458,7 @@ public static class LevelSerialiser {
     //Encode the current level in the scene as XML. Include some info on the session (ID), and camera (Z for unified zoom level) 
     public static string Encode(int sessionId, float cameraZ){
         int nextCreationID = 0;
-        string xml = "<level version=\""+LevelEditorDefs.kVersion+"\" sessionId=\""+sessionId+"\" cameraZ=\""+cameraZ+"\" >";
+        string xml = "<level version=\""+LevelEditorDefs.kVersion+"\" sessionId=\""+sessionId+"\" cameraZ=\""+cameraZ.ToString(CultureInfo.InvariantCulture)+"\" >";
 
         List<AbstractElement> elements = new List<AbstractElement>(GameObject.FindObjectsOfType<AbstractElement>());
 
@@ -487,15 +488,15 @@ public static class LevelSerialiser {
             Vector3 pos = e.transform.localPosition;
             Vector3 scale = e.transform.localScale;
             Vector3 rot = e.transform.localEulerAngles;
-            string positionStr = pos.x+","+pos.y+","+pos.z;
-            string scaleStr = scale.x+","+scale.y+","+scale.z;
-            string rotationStr = rot.x+","+rot.y+","+rot.z;
+            string positionStr = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", pos.x, pos.y, pos.z);
+            string scaleStr = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", scale.x, scale.y, scale.z);
+            string rotationStr = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", rot.x, rot.y, rot.z);
 
             //basic element properties
             string elementStr = "\n\t<element id=\""+e.creationID+"\" type=\"" + e.GetType() + "\" position=\"" + positionStr + "\" scale=\"" + scaleStr + "\" rotation=\"" + rotationStr + "\" ";
             //add element specific props
             foreach (DictionaryEntry kvp in ht){
-                elementStr += kvp.Key + "=\"" + kvp.Value + "\" ";
+                elementStr += kvp.Key + "=\"" + System.Convert.ToString(kvp.Value, CultureInfo.InvariantCulture) + "\" ";
             }
             xml += elementStr + "/>";
         }
@@ -515,10 +516,10 @@ public static class LevelSerialiser {
         Dictionary<int, AbstractElement> idToElement = new Dictionary<int, AbstractElement>();
         Dictionary<AbstractElement, XmlNode> idToxmlNode = new Dictionary<AbstractElement, XmlNode>();
 
-        float version = float.Parse(levelNode.Attributes["version"].InnerText);
+        float version = float.Parse(levelNode.Attributes["version"].InnerText, CultureInfo.InvariantCulture);
 
         //use the camera z if it exists
-        float zoomZ = levelNode.Attributes["cameraZ"] != null ? float.Parse(levelNode.Attributes["cameraZ"].InnerText) : -10f;
+        float zoomZ = levelNode.Attributes["cameraZ"] != null ? float.Parse(levelNode.Attributes["cameraZ"].InnerText, CultureInfo.InvariantCulture) : -10f;
         tk2dCamera cam = cameraGame.GetComponent<tk2dCamera>();
         float ortho = Mathf.Abs(zoomZ * 0.36f);
         //ensure it is apllied
@@ -556,9 +557,9 @@ public static class LevelSerialiser {
             idToxmlNode.Add(element, node);
 
             //set position, rotatation and scale. set the global so that all are at the same zoom (assume project set to same resolution)
-            element.transform.localPosition = new Vector3(float.Parse(position[0]), float.Parse(position[1]), float.Parse(position[2]));
-            element.transform.localScale = new Vector3(float.Parse(scale[0]), float.Parse(scale[1]), float.Parse(scale[2]));
-            element.transform.localEulerAngles = new Vector3(float.Parse(rotation[0]), float.Parse(rotation[1]), float.Parse(rotation[2]));
+            element.transform.localPosition = new Vector3(float.Parse(position[0], CultureInfo.InvariantCulture), float.Parse(position[1], CultureInfo.InvariantCulture), float.Parse(position[2], CultureInfo.InvariantCulture));
+            element.transform.localScale = new Vector3(float.Parse(scale[0], CultureInfo.InvariantCulture), float.Parse(scale[1], CultureInfo.InvariantCulture), float.Parse(scale[2], CultureInfo.InvariantCulture));
+            element.transform.localEulerAngles = new Vector3(float.Parse(rotation[0], CultureInfo.InvariantCulture), float.Parse(rotation[1], CultureInfo.InvariantCulture), float.Parse(rotation[2], CultureInfo.InvariantCulture));
 
             //for old levels update positions and assume zero zoom so all levels look the same.
             if (updateScaling){

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Xml;
 
 /*
@@ -102,7 +103,7 @@ public class Transmitter : AbstractElement, IElement, ITransmitter
 	{
 		startAmount = int.Parse(node.Attributes["amount"].InnerText);
 		groupTransmitter = (ElementGroup)Enum.Parse(typeof(ElementGroup), node.Attributes["elementGroup"].InnerText);
-		angleOffset = node.Attributes["angleOffset"] != null ? float.Parse(node.Attributes["angleOffset"].InnerText) : 0f;
+		angleOffset = node.Attributes["angleOffset"] != null ? float.Parse(node.Attributes["angleOffset"].InnerText, CultureInfo.InvariantCulture) : 0f;
 	}
 	
 	public void SetActivated(bool activated)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,8 +35,8 @@ public class SignalBlock : AbstractElement, ISignalBlock
     public override void Deserialize(XmlNode node, Dictionary<int, AbstractElement> elementLookup)
     {
         blockGroup = (ElementGroup)System.Enum.Parse(typeof(ElementGroup), node.Attributes["blockGroup"].InnerText);
-        start = new Vector2(float.Parse(node.Attributes["sx"].InnerText), float.Parse(node.Attributes["sy"].InnerText));
-        end = new Vector2(float.Parse(node.Attributes["ex"].InnerText), float.Parse(node.Attributes["ey"].InnerText));
+        start = new Vector2(float.Parse(node.Attributes["sx"].InnerText, CultureInfo.InvariantCulture), float.Parse(node.Attributes["sy"].InnerText, CultureInfo.InvariantCulture));
+        end = new Vector2(float.Parse(node.Attributes["ex"].InnerText, CultureInfo.InvariantCulture), float.Parse(node.Attributes["ey"].InnerText, CultureInfo.InvariantCulture));
     }
 
     public bool TestBlock(ElementGroup type, Vector3 signalStart, Vector3 signalEnd, out Vector3 blockPoint, GameDisplay display)

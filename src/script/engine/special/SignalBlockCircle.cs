@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
@@ -36,7 +37,7 @@ public class SignalBlockCircle : AbstractElement, ISignalBlock
     public override void Deserialize(XmlNode node, Dictionary<int, AbstractElement> elementLookup)
     {
         blockGroup = (ElementGroup)System.Enum.Parse(typeof(ElementGroup), node.Attributes["blockGroup"].InnerText);
-        radius = float.Parse(node.Attributes["radius"].InnerText);
+        radius = float.Parse(node.Attributes["radius"].InnerText, CultureInfo.InvariantCulture);
     }
 
     public bool TestBlock(ElementGroup type, Vector3 A, Vector3 B, out Vector3 blockPoint, GameDisplay display)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
@@ -44,7 +45,7 @@ public class SignalBlockHexagon : AbstractElement, ISignalBlock
     public override void Deserialize(XmlNode node, Dictionary<int, AbstractElement> elementLookup)
     {
         blockGroup = (ElementGroup)System.Enum.Parse(typeof(ElementGroup), node.Attributes["blockGroup"].InnerText);
-        radius = float.Parse(node.Attributes["radius"].InnerText);
+        radius = float.Parse(node.Attributes["radius"].InnerText, CultureInfo.InvariantCulture);
         flip = node.Attributes["flip"] != null ? bool.Parse(node.Attributes["flip"].InnerText) : false;
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.Collections;
 using UnityEngine;
@@ -52,8 +53,8 @@ public class RadialTransmitter : AbstractTransmitterReceiver
     public override void Deserialize(XmlNode node, Dictionary<int, AbstractElement> elementLookup)
     {
         base.Deserialize(node, elementLookup);
-        minRadius = float.Parse(node.Attributes["minRadius"].InnerText);
-        meterAngle = node.Attributes["meterAngle"] != null ? float.Parse(node.Attributes["meterAngle"].InnerText) : 45f;
+        minRadius = float.Parse(node.Attributes["minRadius"].InnerText, CultureInfo.InvariantCulture);
+        meterAngle = node.Attributes["meterAngle"] != null ? float.Parse(node.Attributes["meterAngle"].InnerText, CultureInfo.InvariantCulture) : 45f;
     }
     public bool IsInRange(IReceiver receiver)
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 /// How a signal type is drawn: the frames (rows of Textures/Game/Signals) along its line, and their speeds.
@@ -20,9 +21,9 @@ public class SignalTypeVO
 		matchVisibleWidth = Array.ConvertAll(node.Attributes["matchVisibleWidth"].Value.Split(','), bool.Parse);
 		finishFrameIndex = int.Parse(node.Attributes["finishFrameIndex"].Value);
 		hasOffset = bool.Parse(node.Attributes["hasOffset"].Value);
-		speedStart = float.Parse(node.Attributes["speedStart"].Value);
-		speedNormal = float.Parse(node.Attributes["speedNormal"].Value);
-		speedChangeTime = float.Parse(node.Attributes["speedChangeTime"].Value);
+		speedStart = float.Parse(node.Attributes["speedStart"].Value, CultureInfo.InvariantCulture);
+		speedNormal = float.Parse(node.Attributes["speedNormal"].Value, CultureInfo.InvariantCulture);
+		speedChangeTime = float.Parse(node.Attributes["speedChangeTime"].Value, CultureInfo.InvariantCulture);
 	}
 }
 
