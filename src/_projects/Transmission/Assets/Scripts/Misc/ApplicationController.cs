@@ -124,8 +124,15 @@ public class ApplicationController : ViewController
 		}
 		else
 		{
-			ParseConfig(www.text);
-			IsConfigLoaded = true;
+			try
+			{
+				ParseConfig(www.text);
+				IsConfigLoaded = true;
+			}
+			catch (XmlException e)
+			{
+				Debug.LogWarning("Config not loaded: " + e.Message);
+			}
 		}
 		if (EventConfigLoaded != null)
 		{
