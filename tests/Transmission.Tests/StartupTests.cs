@@ -119,6 +119,15 @@ public class StartupTests
 	}
 
 	[Fact]
+	public void PlayerWhoCompletedLevel90KeepsTheStructureThatHoldsIt ()
+	{
+		Game.StartReturning("0,90");
+
+		Assert.Equal("levelStructure2", PlayerPrefs.GetString("keyLevelStructure"));
+		Assert.Equal(new[] { 70, 71, 90 }, DataController.GetWorldForID(7).levels);
+	}
+
+	[Fact]
 	public void SavedProgressComesBackAfterARestart ()
 	{
 		// level 3 with three signals, its transceiver emptied: the second objective only

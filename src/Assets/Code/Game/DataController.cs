@@ -64,6 +64,7 @@ public class DataController : MonoBehaviour
 				i++;
 			}
 
+			Array.Resize(ref wLevels, i);
 			world.levels = wLevels;
 		}
 
@@ -110,7 +111,7 @@ public class DataController : MonoBehaviour
 		}
 		
 		// Get levels and build level structure
-		LoadLevelData("levelStructure");
+		LoadLevelData(levelStructure);
 
 		// Signals
 		_signalFrames = new Dictionary<int, SignalFrameVO>();
