@@ -29,7 +29,7 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void NothingIsSentOfflineAndWithTrackingOffOnlyTheStart ()
+	public void NothingIsSentOfflineOrWithTrackingOff ()
 	{
 		StringWriter output = Game.CaptureOutput();
 		Game.StartReturning("0", "web", "http://www.example.com/game.html");
@@ -46,8 +46,8 @@ public class OnlineTests
 			PlayerHost.Start("web", "http://www.example.com/game.html", prefs);
 			PlayerHost.Wait(3);
 			PlayerHost.Press("ButtonAppStore");
-			Assert.Equal(2, Count(output, "path=\"/Init\""));
-			Assert.Equal(2, Count(output, "action=\"ScreenDPI\""));
+			Assert.Equal(1, Count(output, "path=\"/Init\""));
+			Assert.Equal(1, Count(output, "action=\"ScreenDPI\""));
 			Assert.Equal(1, Count(output, "path=\"/Title\""));
 			Assert.Equal(0, Count(output, "action=\"App Store\""));
 		}

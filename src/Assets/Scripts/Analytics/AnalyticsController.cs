@@ -51,7 +51,7 @@ public class AnalyticsController : MonoBehaviour
 		_trackingSessions = (sessionsInEditor || !Application.isEditor) && (!PlayerPrefs.HasKey("keyTrackingSessions") || PlayerPrefs.GetInt("keyTrackingSessions") == 1);
 		_trackingAnalytics = (analyticsInEditor || !Application.isEditor) && (!PlayerPrefs.HasKey("keyTrackingAnalytics") || PlayerPrefs.GetInt("keyTrackingAnalytics") == 1);
 		
-		Init();
+		if (_trackingAnalytics) Init();
 	}
 	
 	private static void Init()
