@@ -194,6 +194,7 @@ public abstract class AbstractTransmitterReceiver : AbstractElement, IElement, I
             if (diff > 0 && over > 0) {
                 signals.Add(s);
                 received[to] += over;
+                n += over;
 
                 if (to is AbstractTransmitterReceiver) {
                     (to as AbstractTransmitterReceiver).TestReceived(over, signals, received);

@@ -85,10 +85,11 @@ public class CellTransmitter : AbstractTransmitterReceiver
         }
         public void TestReceived(int sendAmount, List<Signal> signals, Dictionary<IReceiver, int> received)
         {
+            int totalSent = 0;
             for (int i = 0, icount = _cells.Count; i < icount; i++)
             {
                 CellTransmitter transmitter = _cells[i];
-                int j = 0, jcount = transmitter._outgoing.Count, totalSent = 0;
+                int j = 0, jcount = transmitter._outgoing.Count;
                 for (; j < jcount; j++)
                 {
                     Signal signal = transmitter._outgoing[j];
@@ -103,6 +104,7 @@ public class CellTransmitter : AbstractTransmitterReceiver
                     {
                         signals.Add(signal);
                         received[receiver] += canSend;
+                        totalSent += canSend;
                         if (receiver is AbstractTransmitterReceiver)
                         {
                             (receiver as AbstractTransmitterReceiver).TestReceived(canSend, signals, received);
