@@ -449,7 +449,8 @@ public static class LevelSerialiser {
 
     //sorth creationIDs. -ve celles head to end
     private static int CompareCreationIDs(AbstractElement e1, AbstractElement e2){
-        if (e1.creationID == -1)return 1;
+        if (e1.creationID == -1)return e2.creationID == -1 ? 0 : 1;
+        if (e2.creationID == -1)return -1;
         if (e1.creationID < e2.creationID){return -1;}
         if (e1.creationID > e2.creationID){return 1;}
         return 0;
@@ -465,7 +466,9 @@ public static class LevelSerialiser {
         if (elements.Count > 0)
         {
             elements.Sort(CompareCreationIDs);
-            nextCreationID = elements[elements.Count - 1].creationID + 1;
+            foreach (AbstractElement e in elements){
+                nextCreationID = Mathf.Max(nextCreationID, e.creationID + 1);
+            }
         }
 
         //fix dupliate or invalid ids to be highest
