@@ -26,7 +26,9 @@ public class SessionReplayer : MonoBehaviour {
                 this._lookup.Add(e.creationID, e);
             }
 
-            this.Invoke("HandleAction", 1.0f);
+            if (this._actions.Length > 0) {
+                this.Invoke("HandleAction", 1.0f);
+            }
         }
     }
 
