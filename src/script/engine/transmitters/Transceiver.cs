@@ -9,7 +9,7 @@ public class Transceiver : AbstractTransmitterReceiver
 {
     public int startAmount;
     [Range(1, 5)]
-    public int targetAmount = 10;
+    public int targetAmount = 1;
     public string lookupTag = string.Empty;
     public override void Setup(GameEngine engine)
     {
