@@ -83,6 +83,9 @@ public class ElementTests
 	{
 		Game.OpenLevel(60);
 		Game.Drag(0, 1);
+		// the cells share their packets: one cannot send to another
+		Game.Drag(1, 2);
+		Assert.Single(Game.Engine().signals);
 		Game.Drag(2, 3);
 		Assert.Equal(2, Game.Element<Receiver>(3).informationRecieved);
 		Assert.Equal(2, Game.Element<CellTransmitter>(1).informationAvailable);

@@ -170,7 +170,7 @@ public class GameEngine : MonoBehaviour {
     }
 
     public bool CanConnect(ITransmitter t, IReceiver r){
-        return !ReferenceEquals(r, t) && !r.HasInformationTarget && r.CanReceive(t.transmitterGroup) && !HasSignal(t, r);
+        return !ReferenceEquals(r, t) && !(t is CellTransmitter && r is CellTransmitter) && !r.HasInformationTarget && r.CanReceive(t.transmitterGroup) && !HasSignal(t, r);
     }
 
     public InformationPacket CreatePacket(AbstractElement start, InformationPacket parent = null, EngineUpdate iteration = null, float startAngle = -20f){
