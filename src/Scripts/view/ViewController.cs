@@ -53,12 +53,13 @@ public class ViewController : MonoBehaviour
     private void ShowLocation()
     {
         string name = targetLocation;
+        string scene = name == "GameReload" ? "Level" : name;
         // Leaving or reloading the level changes the scene: what the level made goes, the views stay
         if (currentLocation is ViewGame)
         {
-            Application.LoadLevel(name == "GameReload" ? "Level" : name);
+            Application.LoadLevel(scene);
         }
-        AbstractLocationView view = CreateView<AbstractLocationView>(locationPath + (name == "GameReload" ? "Level" : name), GameDefs.kLayerView);
+        AbstractLocationView view = CreateView<AbstractLocationView>(locationPath + scene, GameDefs.kLayerView);
         if (view == null)
         {
             Debug.LogError("No view for location " + name);
