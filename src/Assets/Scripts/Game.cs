@@ -79,7 +79,7 @@ public class GameEngine : MonoBehaviour {
             //apply the zoom of the camera
             Transform cameraTransform = GameObject.FindGameObjectWithTag("GameCamera").transform;
             Vector3 pos = cameraTransform.position;
-            float ortho = Mathf.Abs(pos.z) * 0.36f;
+            float ortho = Mathf.Abs(pos.z) * GameDefs.kPersToOrtho;
             cameraTransform.camera.orthographicSize = ortho;
             cameraTransform.GetComponent<tk2dCamera>().CameraSettings.orthographicSize = ortho;
             cameraTransform.GetComponent<tk2dCamera>().UpdateCameraMatrix();
@@ -524,7 +524,7 @@ public static class LevelSerialiser {
         //use the camera z if it exists
         float zoomZ = levelNode.Attributes["cameraZ"] != null ? float.Parse(levelNode.Attributes["cameraZ"].InnerText, CultureInfo.InvariantCulture) : -10f;
         tk2dCamera cam = cameraGame.GetComponent<tk2dCamera>();
-        float ortho = Mathf.Abs(zoomZ * 0.36f);
+        float ortho = Mathf.Abs(zoomZ * GameDefs.kPersToOrtho);
         //ensure it is apllied
         Vector3 pos = cameraGame.transform.position;
         pos.z = zoomZ;
