@@ -36,7 +36,7 @@ public class RecordedAction {
 
     public void Decode(string action) {
         string[] vals = action.Split(new char[] { ',' });
-        type = (RecordedActionType)(int)Enum.Parse(typeof(RecordedActionType), vals[0]);
+        type = (RecordedActionType)Enum.Parse(typeof(RecordedActionType), vals[0]);
         time = float.Parse(vals[1], CultureInfo.InvariantCulture);
         signals = new List<string>();
 

@@ -110,7 +110,7 @@ public abstract class AbstractTransmitterReceiver : AbstractElement, IElement, I
         return props;
     }
     public override void Deserialize(XmlNode node, Dictionary<int, AbstractElement> elementLookup) {
-        this.group = (ElementGroup)(Int32)Enum.Parse(typeof(ElementGroup), node.Attributes["elementGroup"].InnerText);
+        this.group = (ElementGroup)Enum.Parse(typeof(ElementGroup), node.Attributes["elementGroup"].InnerText);
     }
 
     public void AddOutgoingSignal(Signal signal) {
