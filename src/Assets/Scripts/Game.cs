@@ -517,7 +517,7 @@ public static class LevelSerialiser {
 
         List<AbstractElement> unaddedElements = new List<AbstractElement>();
         Dictionary<int, AbstractElement> idToElement = new Dictionary<int, AbstractElement>();
-        Dictionary<AbstractElement, XmlNode> idToxmlNode = new Dictionary<AbstractElement, XmlNode>();
+        Dictionary<AbstractElement, XmlNode> elementToXmlNode = new Dictionary<AbstractElement, XmlNode>();
 
         float version = float.Parse(levelNode.Attributes["version"].InnerText, CultureInfo.InvariantCulture);
 
@@ -557,7 +557,7 @@ public static class LevelSerialiser {
             }
 
             //store data to deserialise after
-            idToxmlNode.Add(element, node);
+            elementToXmlNode.Add(element, node);
 
             //set position, rotatation and scale. set the global so that all are at the same zoom (assume project set to same resolution)
             element.transform.localPosition = new Vector3(float.Parse(position[0], CultureInfo.InvariantCulture), float.Parse(position[1], CultureInfo.InvariantCulture), float.Parse(position[2], CultureInfo.InvariantCulture));
@@ -582,7 +582,7 @@ public static class LevelSerialiser {
         }
 
 		//then we can go back and deserialsie with knowledge of all children
-		foreach (KeyValuePair<AbstractElement, XmlNode> kvp in idToxmlNode){
+		foreach (KeyValuePair<AbstractElement, XmlNode> kvp in elementToXmlNode){
             kvp.Key.Deserialize(kvp.Value, idToElement);
         }
 
