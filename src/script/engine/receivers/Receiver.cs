@@ -88,7 +88,7 @@ public class Receiver : AbstractElement, IElement, IReceiver
     }
     private void CalculateReceived()
     {
-        int lastCost = informationRecieved;
+        int lastReceived = informationRecieved;
         informationRecieved = 0;
         for (int i = 0, icount = _incoming.Count; i < icount; i++)
         {
@@ -99,7 +99,7 @@ public class Receiver : AbstractElement, IElement, IReceiver
         {
             completionTime = Time.time;
         }
-        if (lastCost != informationRecieved && EventInformationChanged != null)
+        if (lastReceived != informationRecieved && EventInformationChanged != null)
         {
             EventInformationChanged(this);
         }
