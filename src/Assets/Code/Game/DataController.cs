@@ -232,8 +232,8 @@ public class DataController : MonoBehaviour
 	
 	private static XmlNode LoadXMLResource (string resource)
 	{
-		XmlDocument helpXmlDoc = new XmlDocument();
-		helpXmlDoc.LoadXml(Resources.Load<TextAsset>(resource).ToString());
-		return helpXmlDoc.LastChild;
+		XmlDocument xmlDoc = new XmlDocument();
+		xmlDoc.LoadXml(Resources.Load<TextAsset>(resource).ToString());
+		return xmlDoc.LastChild;
 	}
 }
