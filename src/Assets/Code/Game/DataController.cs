@@ -36,19 +36,19 @@ public class DataController : MonoBehaviour
 		int i = 0;
 		XmlNode allWorlds = LoadXMLResource("Data/" + file);
 
-		foreach (XmlNode worlds in allWorlds.ChildNodes) {
-			if (worlds is XmlComment) {
+		foreach (XmlNode worldNode in allWorlds.ChildNodes) {
+			if (worldNode is XmlComment) {
 				continue;
 			}
 
-			WorldVO world = new WorldVO(worlds);
+			WorldVO world = new WorldVO(worldNode);
 			_worlds.Add(world);
 			_worldLookup.Add(world.id, world);
 
 			i = 0;
 
-			int[] wLevels = new int[worlds.ChildNodes.Count];
-			foreach (XmlNode level in worlds.ChildNodes) {
+			int[] wLevels = new int[worldNode.ChildNodes.Count];
+			foreach (XmlNode level in worldNode.ChildNodes) {
 				if (level is XmlComment) {
 					continue;
 				}
