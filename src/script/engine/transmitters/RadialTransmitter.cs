@@ -88,19 +88,19 @@ public class RadialTransmitter : AbstractTransmitterReceiver
             }
             count++;
         }
-        int count2 = packets.Length, totalNeeded = 0;
-        _lastSplit = count2;
+        int packetCount = packets.Length, totalNeeded = 0;
+        _lastSplit = packetCount;
         for(int g = 0, gcount = receivers.Count; g< gcount; g++)
         {
             IReceiver receiver = receivers[g];
-            int neededAmount = Mathf.Min(receiver.informationTarget - receiver.informationRecieved, count2);
+            int neededAmount = Mathf.Min(receiver.informationTarget - receiver.informationRecieved, packetCount);
             totalNeeded += neededAmount;
         }
-        int count3 = 0;
-        for (int k = 0, kcount = totalNeeded - count2; k < kcount; k++)
+        int copied = 0;
+        for (int k = 0, kcount = totalNeeded - packetCount; k < kcount; k++)
         {
-            engine.CreatePacket(this, packets[count3 % count2], iteration, -20);
-            count3++;
+            engine.CreatePacket(this, packets[copied % packetCount], iteration, -20);
+            copied++;
         }
     }
     public override void UpdateSignals(EngineUpdate iteration)
