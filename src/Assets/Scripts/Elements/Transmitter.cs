@@ -144,7 +144,7 @@ public class Transmitter : AbstractElement, IElement, ITransmitter
 		InformationPacket[] packets = engine.GetPacketsAtElement(this);
 		List<InformationPacket> packetsLeft = new List<InformationPacket>(packets);
 		
-		int packetIndex = 0;
+		int packetsUsed = 0;
 		
 		for (int i = 0, j = _outgoing.Count; i < j; i++)
 		{
@@ -155,7 +155,7 @@ public class Transmitter : AbstractElement, IElement, ITransmitter
 			if (receiver.HasInformationTarget) continue;
 			
 			int toTake = receiver.informationTarget - receiver.informationRecieved;
-			int amount = Mathf.Min(toTake, packets.Length - packetIndex);
+			int amount = Mathf.Min(toTake, packets.Length - packetsUsed);
 			
 			if (toTake > 0 && amount > 0)
 			{
@@ -168,7 +168,7 @@ public class Transmitter : AbstractElement, IElement, ITransmitter
 					newPackets[k] = newPacket;
 					packetsLeft.Remove(newPacket);
 					
-					packetIndex ++;
+					packetsUsed ++;
 				}
 				
 				signal.AddPackets(newPackets, iteration, true);
