@@ -298,10 +298,10 @@ public class PlayerController : MonoBehaviour
 			}
 		}
 
-		WorldVO lWorld = lockedWorld != null && IsWorldUnlocked(lockedWorld) ? lockedWorld : null;
-		if (lWorld != null) {
+		WorldVO unlockedWorld = lockedWorld != null && IsWorldUnlocked(lockedWorld) ? lockedWorld : null;
+		if (unlockedWorld != null) {
 			// Track unlocking this world
-			AnalyticsController.TrackWorldUnlocked(lWorld);
+			AnalyticsController.TrackWorldUnlocked(unlockedWorld);
 		}
 
 		if (IsWorldComplete(prevWorld) && !worldAlreadyComplete) {
@@ -310,7 +310,7 @@ public class PlayerController : MonoBehaviour
 		}
 
 		AchievementController.UpdateAchievements(level.worldID);
-		result.SetData(prevSavedStars, GetStars(), lWorld, levelAlreadyComplete, prevLockedNext, (!hadNetworkTrophies && AchievementController.HasTrophyNetworks), (!hadStarTrophies && AchievementController.HasTrophyStars));
+		result.SetData(prevSavedStars, GetStars(), unlockedWorld, levelAlreadyComplete, prevLockedNext, (!hadNetworkTrophies && AchievementController.HasTrophyNetworks), (!hadStarTrophies && AchievementController.HasTrophyStars));
 		
 		Save();
 	}
