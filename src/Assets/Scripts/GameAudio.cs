@@ -124,8 +124,8 @@ public class GameAudio : MonoBehaviour
 		_swapper1 = Resources.Load<AudioClip> (kComponents + "swapper-orange-to-white");
 		_swapper2 = Resources.Load<AudioClip> (kComponents + "swapper-white-to-orange");
 		
-		_negative = Resources.Load<AudioClip> ("Audio/Events/negative-NONO") as AudioClip;
-		_negativeLoop = Resources.Load<AudioClip> ("Audio/Loops/negative-loop") as AudioClip;
+		_negative = Resources.Load<AudioClip> ("Audio/Events/negative-NONO");
+		_negativeLoop = Resources.Load<AudioClip> ("Audio/Loops/negative-loop");
 		
 		yield return null;
 		
@@ -618,7 +618,7 @@ public class GameAudio : MonoBehaviour
 
 	public float GetPitch()
 	{
-		int index = Mathf.FloorToInt ((float)(_timbreIndex % kTimbresLength / 2));
+		int index = Mathf.FloorToInt (_timbreIndex % kTimbresLength / 2);
 		return kPitchZones [Mathf.Clamp (index, 0, kPitchZones.Length - 1)];
 	}
 
