@@ -99,7 +99,7 @@ public static class AchievementController
 			if (PlayerController.IsLevelComplete(level)) total ++;
 		}
 		
-		total /= (float)world.levels.Length;
+		total /= world.levels.Length;
 		total *= 100f;
 		
 		if (total >= 100f && !PlayerPrefs.HasKey(achievementID))
@@ -112,8 +112,8 @@ public static class AchievementController
 	
 	private static void TestStarsComplete()
 	{
-		float total = (float)PlayerController.GetStars();
-		total /= (float)DataController.GetTotalStars();
+		float total = PlayerController.GetStars();
+		total /= DataController.GetTotalStars();
 		total *= 100f;
 		
 		if (total >= 100)
