@@ -20,10 +20,10 @@ public class AudioController : MonoBehaviour
 			return !PlayerPrefs.HasKey("keyAudioMusic") || PlayerPrefs.GetInt("keyAudioMusic") == 1;
 		}
 		set {
-			bool changed = IsMusicEnabled;
+			bool wasEnabled = IsMusicEnabled;
 			PlayerPrefs.SetInt("keyAudioMusic", (value) ? 1 : 0);
 
-			if (value != changed) {
+			if (value != wasEnabled) {
 				if (EventMusicToggled != null) {
 					EventMusicToggled();
 				}
