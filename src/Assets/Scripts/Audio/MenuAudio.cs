@@ -215,13 +215,13 @@ public class MenuAudio : MonoBehaviour {
 
 	protected void Update()
 	{
-		var muted = AudioController.IsMusicEnabled ? 1 : 0;
+		var musicScale = AudioController.IsMusicEnabled ? 1 : 0;
 
 		if ( _playingTitles || _playerTrophyBig ){
-			_sourceTitle.volume = volumeScaleTitles*muted;
+			_sourceTitle.volume = volumeScaleTitles*musicScale;
 		}
 		if ( _playingComplete ){
-			_sourceComplete.volume = volumeScaleComplete*muted;
+			_sourceComplete.volume = volumeScaleComplete*musicScale;
 		}
 
 		if (_playingLevels) {
@@ -252,10 +252,10 @@ public class MenuAudio : MonoBehaviour {
 
 	private void UpdateSourceVolumes(bool stopAll = false) {
 		
-		var muted = AudioController.IsMusicEnabled ? volumeScaleLevels : 0;
+		var musicScale = AudioController.IsMusicEnabled ? volumeScaleLevels : 0;
 		for (int i = 0, l = _worldSources.Length; i < l; i++) {
 			var sc = _worldSources [i];
-			sc.source.volume = sc.scale * muted;
+			sc.source.volume = sc.scale * musicScale;
 			if ( stopAll ){
 				StopSource(sc.source);
 			}
