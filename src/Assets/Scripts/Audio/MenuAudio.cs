@@ -100,7 +100,7 @@ public class MenuAudio : MonoBehaviour {
 	private bool _playingTitles;
 	private bool _playingGame;
 	
-	private bool _playerTrophyBig;
+	private bool _playingTrophyBig;
 	
 	private bool _gameActive;
 	private float _lastGameInteraction;
@@ -217,7 +217,7 @@ public class MenuAudio : MonoBehaviour {
 	{
 		var musicScale = AudioController.IsMusicEnabled ? 1 : 0;
 
-		if ( _playingTitles || _playerTrophyBig ){
+		if ( _playingTitles || _playingTrophyBig ){
 			_sourceTitle.volume = volumeScaleTitles*musicScale;
 		}
 		if ( _playingComplete ){
@@ -317,7 +317,7 @@ public class MenuAudio : MonoBehaviour {
 		
 		FadeLevelsOut();
 		
-		_playerTrophyBig = true;
+		_playingTrophyBig = true;
 		
 		StopSource(_sourceTitle);
 		_sourceTitle.pitch = 1;
@@ -337,7 +337,7 @@ public class MenuAudio : MonoBehaviour {
 	
 	public void StopTrophyOverlay() {
 		
-		if ( _playerTrophyBig ){
+		if ( _playingTrophyBig ){
 			if( _tweenTitle != null ) {
 				HOTween.Kill( _tweenTitle );
 			}
@@ -357,7 +357,7 @@ public class MenuAudio : MonoBehaviour {
 	}
 	
 	void HandleTrophyOverlayComplete() {
-		_playerTrophyBig = false;
+		_playingTrophyBig = false;
 		StopSource(_sourceTitle);
 	}
 
