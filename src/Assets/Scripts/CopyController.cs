@@ -51,8 +51,8 @@ public class CopyController : MonoBehaviour
 			string name = node.Attributes["name"].InnerText;
 			int j = 0;
 			HelpVO[] vo = new HelpVO[node.ChildNodes.Count];
-			foreach (XmlNode vre in node.ChildNodes) {
-				vo[j] = new HelpVO(vre, name);
+			foreach (XmlNode pageNode in node.ChildNodes) {
+				vo[j] = new HelpVO(pageNode, name);
 				j++;
 			}
 			_helpGroups.Add(name, vo);
