@@ -8,7 +8,7 @@ using Xunit;
 public class LevelMapTests
 {
 	/*****************************************************************************************************/
-	// jobs
+	// playing the map
 
 	[Fact]
 	public void MapShowsEachWorldAndGoesHome ()
