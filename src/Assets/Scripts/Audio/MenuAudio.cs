@@ -100,7 +100,7 @@ public class MenuAudio : MonoBehaviour {
 	private bool _playingTitles;
 	private bool _playingGame;
 	
-	private bool _playerTrophyBig;
+	private bool _playingTrophyBig;
 	
 	private bool _gameActive;
 	private float _lastGameInteraction;
@@ -215,13 +215,13 @@ public class MenuAudio : MonoBehaviour {
 
 	protected void Update()
 	{
-		var muted = AudioController.IsMusicEnabled ? 1 : 0;
+		var musicScale = AudioController.IsMusicEnabled ? 1 : 0;
 
-		if ( _playingTitles || _playerTrophyBig ){
-			_sourceTitle.volume = volumeScaleTitles*muted;
+		if ( _playingTitles || _playingTrophyBig ){
+			_sourceTitle.volume = volumeScaleTitles*musicScale;
 		}
 		if ( _playingComplete ){
-			_sourceComplete.volume = volumeScaleComplete*muted;
+			_sourceComplete.volume = volumeScaleComplete*musicScale;
 		}
 
 		if (_playingLevels) {
@@ -252,10 +252,10 @@ public class MenuAudio : MonoBehaviour {
 
 	private void UpdateSourceVolumes(bool stopAll = false) {
 		
-		var muted = AudioController.IsMusicEnabled ? volumeScaleLevels : 0;
+		var musicScale = AudioController.IsMusicEnabled ? volumeScaleLevels : 0;
 		for (int i = 0, l = _worldSources.Length; i < l; i++) {
 			var sc = _worldSources [i];
-			sc.source.volume = sc.scale * muted;
+			sc.source.volume = sc.scale * musicScale;
 			if ( stopAll ){
 				StopSource(sc.source);
 			}
@@ -317,7 +317,7 @@ public class MenuAudio : MonoBehaviour {
 		
 		FadeLevelsOut();
 		
-		_playerTrophyBig = true;
+		_playingTrophyBig = true;
 		
 		StopSource(_sourceTitle);
 		_sourceTitle.pitch = 1;
@@ -337,7 +337,7 @@ public class MenuAudio : MonoBehaviour {
 	
 	public void StopTrophyOverlay() {
 		
-		if ( _playerTrophyBig ){
+		if ( _playingTrophyBig ){
 			if( _tweenTitle != null ) {
 				HOTween.Kill( _tweenTitle );
 			}
@@ -357,7 +357,7 @@ public class MenuAudio : MonoBehaviour {
 	}
 	
 	void HandleTrophyOverlayComplete() {
-		_playerTrophyBig = false;
+		_playingTrophyBig = false;
 		StopSource(_sourceTitle);
 	}
 
