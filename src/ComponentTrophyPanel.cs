@@ -94,7 +94,7 @@ public class ComponentTrophyPanel : AbstractScrollPanel
 	
 	public void Resize()
 	{
-		float cameraWidth = (float)Camera.main.pixelWidth / ApplicationController.scale;
+		float cameraWidth = Camera.main.pixelWidth / ApplicationController.scale;
 
 		width = cameraWidth * 1.5f;
 		spacing = 0;

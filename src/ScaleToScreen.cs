@@ -8,6 +8,6 @@ public class ScaleToScreen : MonoBehaviour
 	{
 		tk2dSlicedSprite slicedSprite = GetComponent<tk2dSlicedSprite>();
 			
-		slicedSprite.dimensions = new Vector2((float) Camera.main.pixelWidth / ApplicationController.scale, (float) Camera.main.pixelHeight / ApplicationController.scale);
+		slicedSprite.dimensions = new Vector2(Camera.main.pixelWidth / ApplicationController.scale, Camera.main.pixelHeight / ApplicationController.scale);
 	}
 }
