@@ -23,14 +23,12 @@ public class TutorialGeneric : AbstractTutorialDisplay
         _textStart = new List<Vector3>();
         _sprites = new List<tk2dSprite>();
 
-        Transform t;
         tk2dTextMesh text;
         tk2dSprite sprite;
         foreach (Transform child in transform)
         {
-            t = child as Transform;
-            text = t.GetComponent<tk2dTextMesh>();
-            sprite = t.GetComponent<tk2dSprite>();
+            text = child.GetComponent<tk2dTextMesh>();
+            sprite = child.GetComponent<tk2dSprite>();
 
             if (text != null)
             {
