@@ -138,9 +138,7 @@ public class ScreenBlur : MonoBehaviour
 
 	protected void OnPreRender()
 	{
-        bool effectActive = _effectActive;
-
-        if (effectActive && !_wasActive)
+        if (_effectActive && !_wasActive)
 		{
 			_wasActive = true;
 
@@ -148,7 +146,7 @@ public class ScreenBlur : MonoBehaviour
 
 			StartCoroutine(RoutineToggleRender(true));
 		}
-		else if (!effectActive && _wasActive)
+		else if (!_effectActive && _wasActive)
 		{
 			_wasActive = false;
 
