@@ -72,7 +72,7 @@ public class TutorialSignalsCreate : AbstractTutorialDisplay
         _fingerAnimation[clip].time = 0;
         _fingerAnimation.Sample();
         _fingerAnimation[clip].enabled = true;
-        _fingerAnimation.Play(); ;
+        _fingerAnimation.Play();
         SetAlphaEnabled(true);
     }
 
@@ -87,7 +87,7 @@ public class TutorialSignalsCreate : AbstractTutorialDisplay
             _fingerAnimation[clip].time = 0;
             _fingerAnimation.Sample();
             _fingerAnimation[clip].enabled = true;
-            _fingerAnimation.Play(); ;
+            _fingerAnimation.Play();
             yield return null;
 
             HOTween.Kill(this);
