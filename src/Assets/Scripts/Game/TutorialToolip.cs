@@ -472,12 +472,12 @@ public class TutorialToolip : MonoBehaviour
     private void AlignBits(float boxWidth, float boxHeight, float iconWidth, float buttonWidth, float iconOffset, float ox, float oy)
     {
         Bounds bounds = _spriteFill.renderer.bounds;
-        float top = base.transform.InverseTransformPoint(bounds.max).y;
+        float top = transform.InverseTransformPoint(bounds.max).y;
         float headerHeight = hasHeader ? _textHeader.renderer.bounds.size.y : 0;
         float textOffset = ox + iconOffset;
 
         //set positions
-        float buttonOffset = base.transform.InverseTransformPoint(_textBody.renderer.bounds.max).x + (padButton ? padding : 0);
+        float buttonOffset = transform.InverseTransformPoint(_textBody.renderer.bounds.max).x + (padButton ? padding : 0);
 
         _textHeader.transform.localPosition = UtilsGeneric.SnapToPixel(new Vector3(textOffset, top - padding, -1));
         _textBody.transform.localPosition = UtilsGeneric.SnapToPixel(new Vector3(textOffset, top - padding - headerHeight - (hasHeader ? 6 : 0), -1));
