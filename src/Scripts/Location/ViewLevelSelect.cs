@@ -639,7 +639,7 @@ public class ViewLevelSelect : AbstractLocationView
 				}
 			}
 			
-			yield return new WaitForSeconds(1.1665417f);
+			yield return new WaitForSeconds(MenuAudio.kLoopSectionLength);
 		}
 	}
 	
