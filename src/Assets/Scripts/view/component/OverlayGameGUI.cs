@@ -137,16 +137,16 @@ public class OverlayGameGUI : AbstractOverlayView
             return;
         }
 
-        tk2dSprite _spriteMenu = _buttonMenu.GetComponent<tk2dSprite>();
-        tk2dSprite _spriteReplay = _buttonReplay.GetComponent<tk2dSprite>();
-        tk2dSprite _spriteHelp = _buttonHelp.GetComponent<tk2dSprite>();
+        tk2dSprite spriteMenu = _buttonMenu.GetComponent<tk2dSprite>();
+        tk2dSprite spriteReplay = _buttonReplay.GetComponent<tk2dSprite>();
+        tk2dSprite spriteHelp = _buttonHelp.GetComponent<tk2dSprite>();
 
-        HOTween.Kill(_spriteMenu);
-        HOTween.Kill(_spriteReplay);
-        HOTween.Kill(_spriteHelp);
-        HOTween.To(_spriteMenu, 0.3f, new TweenParms().Prop("color", UtilsColor.SetAlpha(_spriteMenu.color, 0f)).Ease(EaseType.EaseInQuad));
-        HOTween.To(_spriteHelp, 0.3f, new TweenParms().Prop("color", UtilsColor.SetAlpha(_spriteHelp.color, 0f)).Ease(EaseType.EaseInQuad).Delay(0.1f));
-        HOTween.To(_spriteReplay, 0.3f, new TweenParms().Prop("color", UtilsColor.SetAlpha(_spriteReplay.color, 0f)).Ease(EaseType.EaseInQuad).Delay(0.2f));
+        HOTween.Kill(spriteMenu);
+        HOTween.Kill(spriteReplay);
+        HOTween.Kill(spriteHelp);
+        HOTween.To(spriteMenu, 0.3f, new TweenParms().Prop("color", UtilsColor.SetAlpha(spriteMenu.color, 0f)).Ease(EaseType.EaseInQuad));
+        HOTween.To(spriteHelp, 0.3f, new TweenParms().Prop("color", UtilsColor.SetAlpha(spriteHelp.color, 0f)).Ease(EaseType.EaseInQuad).Delay(0.1f));
+        HOTween.To(spriteReplay, 0.3f, new TweenParms().Prop("color", UtilsColor.SetAlpha(spriteReplay.color, 0f)).Ease(EaseType.EaseInQuad).Delay(0.2f));
 
         int ii = _signalIcons.Count - 1;
         int jj = 0;
