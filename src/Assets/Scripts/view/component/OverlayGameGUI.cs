@@ -108,11 +108,11 @@ public class OverlayGameGUI : AbstractOverlayView
 
         // figure out where they need to go
 
-        int nm = _signalIcons.Count;
+        int index = _signalIcons.Count;
 
         ComponentSignalIcon icon = UtilsGeneric.InstantiateResource<ComponentSignalIcon>("Prefabs/View/Components/PrefabSignalIcon");
         icon.transform.parent = _containerSignals;
-        icon.transform.localPosition = new Vector3(-15 + nm * -20, -30, -5);
+        icon.transform.localPosition = new Vector3(-15 + index * -20, -30, -5);
         icon.Show();
 
         _signalIcons.Add(icon);
