@@ -27,7 +27,7 @@ public class ViewLevelSelect : AbstractLocationView
 	tk2dSlicedSprite _spriteOverlay;
 	ComponentScrollbar _scrollbar;
 	
-	int _particlIndex;
+	int _particleIndex;
 	int _particlesMax;
 	
 	Transform _containerLevelSets;
@@ -620,7 +620,7 @@ public class ViewLevelSelect : AbstractLocationView
 	
 	IEnumerator RoutineParticles()
 	{
-		_particlIndex = 0;
+		_particleIndex = 0;
 		
 		while(true)
 		{
@@ -628,14 +628,14 @@ public class ViewLevelSelect : AbstractLocationView
 			{
 				foreach (ComponentLevelSet set in _lookupSets.Values)
 				{
-					set.PlayButtonParticles(_particlIndex);
+					set.PlayButtonParticles(_particleIndex);
 				}
 				
-				_particlIndex++;
+				_particleIndex++;
 				
-				if (_particlIndex > _particlesMax)
+				if (_particleIndex > _particlesMax)
 				{
-					_particlIndex = 0;
+					_particleIndex = 0;
 				}
 			}
 			
