@@ -193,7 +193,7 @@ public class ComponentLevelButtonFlat : MonoBehaviour
 		this.button = GetComponent<tk2dButton>();
 	}
 
-	private string GetSprite(int worldID, int starsTarget, int starsTotal, bool locked)
+	private string GetSprite(int worldID, int starsTarget, int starsEarned, bool locked)
 	{
 		string name = string.Empty;
 
@@ -237,6 +237,6 @@ public class ComponentLevelButtonFlat : MonoBehaviour
 		else if ( locked )
 			return "LvlBtn_" + name + "_" + starsTarget + "_locked";
 		else
-			return "LvlBtn_" + name + "_" + starsTarget + "_" + starsTotal;
+			return "LvlBtn_" + name + "_" + starsTarget + "_" + starsEarned;
 	}
 }
