@@ -69,20 +69,20 @@ public class ComponentLevelButton : MonoBehaviour
 		Transform stars2 = _containerStars.FindChild("2Star");
 		Transform stars3 = _containerStars.FindChild("3Star");
 
-		Transform intialStars = level.objectives.Length == 2 ? stars3 : level.objectives.Length == 1 ? stars2 : stars1;
+		Transform initialStars = level.objectives.Length == 2 ? stars3 : level.objectives.Length == 1 ? stars2 : stars1;
 
-		stars1.gameObject.SetActive(stars1 == intialStars);
-		stars2.gameObject.SetActive(stars2 == intialStars);
-		stars3.gameObject.SetActive(stars3 == intialStars);
+		stars1.gameObject.SetActive(stars1 == initialStars);
+		stars2.gameObject.SetActive(stars2 == initialStars);
+		stars3.gameObject.SetActive(stars3 == initialStars);
 
 		int i = 0;
-		int max = intialStars.childCount;
+		int max = initialStars.childCount;
 
 		_stars = new tk2dSprite[max];
 
 		for (; i < max; i++)
 		{
-			tk2dSprite starSprite = intialStars.FindChild("Star"+(i+1)).GetComponent<tk2dSprite>();
+			tk2dSprite starSprite = initialStars.FindChild("Star"+(i+1)).GetComponent<tk2dSprite>();
 			_stars[i] = starSprite;
 			_stars[i].SetSprite("IconStarEmpty");
 			_stars[i].color = connectionColor;
