@@ -8,7 +8,7 @@ public class ComponentScrollbar : MonoBehaviour
 {
 
     private const float kMarginLeft = 60f;
-    private const float kMargineRight = 20f;
+    private const float kMarginRight = 20f;
     private tk2dSlicedSprite _spriteBar;
     private tk2dSlicedSprite _spriteHandle;
     private BoxCollider _collider;
@@ -69,7 +69,7 @@ public class ComponentScrollbar : MonoBehaviour
     private void SetupScroll()
     {
         // resize bg
-        float width = (Camera.main.pixelWidth / ApplicationController.scale) - (kMarginLeft + kMargineRight);
+        float width = (Camera.main.pixelWidth / ApplicationController.scale) - (kMarginLeft + kMarginRight);
         _spriteBar.dimensions = new Vector2(width, _spriteBar.dimensions.y);
         _collider.center = new Vector3(width * 0.5f, _collider.center.y, 0);
         _collider.size = new Vector3(width, _collider.size.y, 0);
