@@ -9,18 +9,18 @@ public static class MeshTopologyManager
 	public const string kMeshRadial = "mRadial";
 	public const string kMeshBooster = "mBooster";
 
-	private static Dictionary<string, MeshTopology> _tologies = new Dictionary<string, MeshTopology>();
+	private static Dictionary<string, MeshTopology> _topologies = new Dictionary<string, MeshTopology>();
 
 	public static MeshTopology GetTopologyForMesh( string meshID, Mesh mesh, MeshEdge.CompareType compareType = MeshEdge.CompareType.Points, bool createFaces = false, bool assignIDS = false )
 	{
-		if (_tologies.ContainsKey (meshID)) 
+		if (_topologies.ContainsKey (meshID)) 
 		{
-			return _tologies[meshID];
+			return _topologies[meshID];
 		}
 
 		MeshTopology tp = new MeshTopology (mesh, compareType, createFaces);
 		if( assignIDS ) tp.AssignPointIDs ();
-		_tologies.Add (meshID, tp);
+		_topologies.Add (meshID, tp);
 		return tp;
 	}
 }
