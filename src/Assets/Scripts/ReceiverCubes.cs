@@ -165,7 +165,7 @@ public class ReceiverCubes : MonoBehaviour, IOutlineTarget
 		// Create the outline
 		Mesh mesh = _cubes[0].GetComponent<MeshFilter>().mesh;
 		_verticeLookup = mesh.vertices;
-		_topologyOutline = MeshTopologyManager.GetTopologyForMesh("mReceiver", mesh, MeshEdge.CompareType.Indices, true, true);
+		_topologyOutline = MeshTopologyManager.GetTopologyForMesh(MeshTopologyManager.kMeshReceiver, mesh, MeshEdge.CompareType.Indices, true, true);
 
 		_display = display;
 		_display.outlinesThreaded.Allocate(10 * _cubes.Count);

@@ -32,7 +32,7 @@ public class SignalBoosterDisplay : AbstractElementDisplay, IOutlineTarget {
 		_renderer = _model.transform.FindChild("polySurface600").GetComponent<SkinnedMeshRenderer>();
 		_mesh = new Mesh();
 
-		_topology = MeshTopologyManager.GetTopologyForMesh("mBooster", _renderer.sharedMesh, MeshEdge.CompareType.Indices, true, false);
+		_topology = MeshTopologyManager.GetTopologyForMesh(MeshTopologyManager.kMeshBooster, _renderer.sharedMesh, MeshEdge.CompareType.Indices, true, false);
 		
 		_booster = GetComponent<SignalBooster>();
 		_booster.EventActivated += HandleActivated;

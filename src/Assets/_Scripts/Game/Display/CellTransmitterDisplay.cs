@@ -64,7 +64,7 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
         _fxComplete.transform.parent = transform;
 
         _mesh = new Mesh();
-        _topology = MeshTopologyManager.GetTopologyForMesh("mCell", _renderer.sharedMesh, MeshEdge.CompareType.Indices, true, false);
+        _topology = MeshTopologyManager.GetTopologyForMesh(MeshTopologyManager.kMeshCell, _renderer.sharedMesh, MeshEdge.CompareType.Indices, true, false);
     }
 
     public UnityEngine.Color32 color { get; set; }

@@ -229,7 +229,7 @@ public class RadialTransmitterDisplay : AbstractElementDisplay, IOutlineTarget {
 		_fxComplete.Setup(_display);
 
 		_mesh = _antennaParts.GetComponent<MeshFilter>().mesh;
-		_topology = MeshTopologyManager.GetTopologyForMesh("mRadial", _mesh, MeshEdge.CompareType.Indices, true);
+		_topology = MeshTopologyManager.GetTopologyForMesh(MeshTopologyManager.kMeshRadial, _mesh, MeshEdge.CompareType.Indices, true);
 		_verts = _mesh.vertices;
 
 		gameDisplay.outlinesThreaded.Allocate(140);
