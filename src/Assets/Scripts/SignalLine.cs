@@ -64,7 +64,7 @@ public class SignalLine
 		_mesh = new Mesh();
 		_buffer = new InputBuffer(5);
 
-		_frameWidth = _display.GetGUIPixelLength(512.0f);
+		_frameWidth = _display.GetGUIPixelLength(SignalRenderer.kFramesWidth);
 		_frameRadius = _display.GetGUIPixelLength(7.0f);
 
 		_points = new List<Rigidbody2D>();
@@ -195,7 +195,7 @@ public class SignalLine
 			_buffer.Capture(end);
 
 			float angle = Mathf.Atan2(to.y - from.y, to.x - from.x);
-			float n = _display.GetGUIPixelLength(4.0f);
+			float n = _display.GetGUIPixelLength(SignalRenderer.kFrameOffset);
 			_shift = !_isWave ? new Vector3(Mathf.Cos(angle + (Mathf.PI * 0.5f)) * n, Mathf.Sin(angle + (Mathf.PI * 0.5f)) * n, 0.0f) : Vector3.zero;
 
 			_position += _vo.speedStart * Time.deltaTime;
@@ -317,8 +317,8 @@ public class SignalLine
 		}
 
 		float uo = -_position;
-		float v0 = 1.0f - 0.0546875f * (f + 0.0f);
-		float v1 = 1.0f - 0.0546875f * (f + 1.0f);
+		float v0 = 1.0f - SignalRenderer.kVH * (f + 0.0f);
+		float v1 = 1.0f - SignalRenderer.kVH * (f + 1.0f);
 		float lu = uo < 0.0f ? 0.0f : uo;
 		float lv = length;
 
