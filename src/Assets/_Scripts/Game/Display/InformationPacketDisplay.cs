@@ -109,20 +109,20 @@ public class InformationPacketDisplay : MonoBehaviour
 
 		Vector3 delta = new Vector3(Mathf.Cos(finalAngle) * 1.4f, Mathf.Sin(finalAngle) * 1.4f, 0);
 
-		Vector3 test = initial;
-		Vector3 test2 = target;
+		Vector3 lineStart = initial;
+		Vector3 lineEnd = target;
 		if(from is ITransmitter)
-			test += delta;
+			lineStart += delta;
 		if(to is ITransmitter)
-			test2 -= delta;
+			lineEnd -= delta;
 
 		path.Add(transform.position);
 
 		if(radius > 0)
 			angle = MovePathTo(path, angle, finalAngle, initial);
 
-		path.Add(Vector3.Lerp(test, test2, kMoveTimeMin));
-		path.Add(Vector3.Lerp(test, test2, 0.8f));
+		path.Add(Vector3.Lerp(lineStart, lineEnd, kMoveTimeMin));
+		path.Add(Vector3.Lerp(lineStart, lineEnd, 0.8f));
 		radius = to is ITransmitter && !(to is RadialTransmitter) ? 1.4f : 0;
 
 		if(radius == 0)
