@@ -28,9 +28,7 @@ public class SignalBlockHexagonDisplay : AbstractElementDisplay {
 
 	protected void Update() {
 		if (gameDisplay != null) {
-			Material useMaterial = null;
-			useMaterial = gameDisplay.signals.material;
-			Graphics.DrawMesh(_mesh, Matrix4x4.identity, useMaterial, gameObject.layer);
+			Graphics.DrawMesh(_mesh, Matrix4x4.identity, gameDisplay.signals.material, gameObject.layer);
 		}
 	}
 

@@ -34,11 +34,7 @@ public class SignalBlockDisplay : AbstractElementDisplay  {
 	
 	protected void Update() {
 		if (gameDisplay != null) {
-			Material m = null;
-
-			m = gameDisplay.signals.material;
-
-			Graphics.DrawMesh(_mesh, Matrix4x4.identity, m, gameObject.layer);
+			Graphics.DrawMesh(_mesh, Matrix4x4.identity, gameDisplay.signals.material, gameObject.layer);
 		}
 	}
 
