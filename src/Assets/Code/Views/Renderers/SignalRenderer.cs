@@ -29,7 +29,7 @@ public class SignalRenderer : AbstractRenderer
 	private List<SignalRendererVO> _allocated;
 	private List<SignalRendererVO> _released;
 
-	public SignalRenderer (Material material, int layerName)
+	public SignalRenderer (Material material, int layer)
 	{
 		_material = material;
 
@@ -42,7 +42,7 @@ public class SignalRenderer : AbstractRenderer
 			_material.SetTexture ("_MainTex", Resources.Load<Texture2D> ("Textures/Game/Signals"));
 		}
 
-		_layer = layerName;
+		_layer = layer;
 		_mesh = new Mesh ();
 		_allocated = new List<SignalRendererVO> ();
 		_released = new List<SignalRendererVO> ();
