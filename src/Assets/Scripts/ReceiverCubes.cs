@@ -309,8 +309,8 @@ public class ReceiverCubes : MonoBehaviour, IOutlineTarget
 			List<MeshEdge> edges = _topologyOutline.GetSilouhetteEdgesFromFaces(_viewDirs[a]);
 			List<int> addedVertices = new List<int>();
 
-			Color32 _outlineColor = _colors[a];
-			_outlineColor.a = (byte)(255.0f * colorAlpha);
+			Color32 outlineColor = _colors[a];
+			outlineColor.a = (byte)(255.0f * colorAlpha);
 
 			for (int i = 0, count = edges.Count; i < count; i++)
 			{
@@ -322,7 +322,7 @@ public class ReceiverCubes : MonoBehaviour, IOutlineTarget
 				Vector3 p1 = _verticeLookup[me.vi1];
 				Vector3 p2 = _verticeLookup[me.vi2];
 
-				_display.outlinesThreaded.AddLine(p1, p2, _outlineColor, this, a);
+				_display.outlinesThreaded.AddLine(p1, p2, outlineColor, this, a);
 			}
 		}
 	}
