@@ -82,7 +82,7 @@ public class GameDisplayInput {
 								AbstractElementDisplay dis = otherElement.GetComponent<AbstractElementDisplay>();
 								if (dis != null) {
 									//show as available for miniland
-									bool available = (otherElement == (AbstractElement)(object)_dragOrigin) || (_dragOrigin.informationAvailable > 0 && otherElement is IReceiver && _engine.CanConnect(_dragOrigin, otherElement as IReceiver));
+									bool available = (otherElement == (AbstractElement)_dragOrigin) || (_dragOrigin.informationAvailable > 0 && otherElement is IReceiver && _engine.CanConnect(_dragOrigin, otherElement as IReceiver));
 									dis.ToggleAvailable(true, available, rindex);
 									if (available && otherElement is IReceiver) {
 										rindex++;
@@ -130,7 +130,7 @@ public class GameDisplayInput {
 				float minDist = float.MaxValue;
 				for (; j < el; j++) {
 					AbstractElement element = _engine.elements[j];
-					if (element == (AbstractElement)(object)_dragOrigin || (!(element is ITransmitter) && !(element is IReceiver))) {
+					if (element == (AbstractElement)_dragOrigin || (!(element is ITransmitter) && !(element is IReceiver))) {
 						continue;
 					}
 					float dist = Vector2.Distance(_display.GetGUIPosition(element.transform.position, false), _dragEndPoint);
