@@ -31,7 +31,7 @@ public class SwapperTransmitterDisplay : AbstractTransmitterReceiverDisplay {
 		set {
 			_groupColor2 = value;
 			if (_lastAmount == 0) {
-				_cubes.colorOutline = (Color32)_groupColor2;
+				_cubes.colorOutline = _groupColor2;
 				_cubes.UpdateOutlineColors();
 			}
 			_fxNeedsInfo.color = _groupColor2;

@@ -93,8 +93,8 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
 
         color = GameDefs.GetColorForGroup(_cell.transmitterGroup);
 
-        _sphere.renderer.material.SetColor("_Color", (Color)color);
-        _sphere.renderer.material.SetColor("_RimColor", (Color)color);
+        _sphere.renderer.material.SetColor("_Color", color);
+        _sphere.renderer.material.SetColor("_RimColor", color);
         _highlight.Setup(display);
         _glowActive.Setup(display);
         _fxComplete.Setup(_display);

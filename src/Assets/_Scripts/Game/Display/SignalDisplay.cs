@@ -202,7 +202,7 @@ public class SignalDisplay
 			}
 
 			_hasFinished = true;
-			HOTween.To(this, (float)_vo.speedChangeTime, new TweenParms().Prop("speed", _vo.speedNormal).Ease(EaseType.Linear));
+			HOTween.To(this, _vo.speedChangeTime, new TweenParms().Prop("speed", _vo.speedNormal).Ease(EaseType.Linear));
 		}
 	}
 
