@@ -198,9 +198,9 @@ public class GameDisplay : MonoBehaviour {
 			sw.Stop();
 
 			// Sleep
-			int timeSpent = targetTime - (int)sw.ElapsedMilliseconds;
-			timeSpent = Mathf.Clamp(timeSpent, 5, targetTime);
-			Thread.Sleep(timeSpent);
+			int sleepTime = targetTime - (int)sw.ElapsedMilliseconds;
+			sleepTime = Mathf.Clamp(sleepTime, 5, targetTime);
+			Thread.Sleep(sleepTime);
 		}
 	}
 
@@ -232,9 +232,9 @@ public class GameDisplay : MonoBehaviour {
 			sw.Stop();
 
 			// Sleep
-			int timeSpent = targetTime - (int)sw.ElapsedMilliseconds;
-			timeSpent = Mathf.Clamp(timeSpent, 5, targetTime);
-			Thread.Sleep(timeSpent);
+			int sleepTime = targetTime - (int)sw.ElapsedMilliseconds;
+			sleepTime = Mathf.Clamp(sleepTime, 5, targetTime);
+			Thread.Sleep(sleepTime);
 		}
 	}
 	#endregion
