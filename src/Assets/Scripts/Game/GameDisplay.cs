@@ -29,7 +29,7 @@ public class GameDisplay : MonoBehaviour {
 	private Dictionary<int, SignalDisplay> _signals;
 	private List<SignalDisplay> _signalDisplays;
 	private Dictionary<InformationPacket, InformationPacketDisplay> _packets;
-	private Thread _renderThread, _renderThread2;
+	private Thread _outlineThread, _signalThread;
 
 	private AbstractUpdateAction[] _updates;
 	private List<AbstractUpdateAction[]> _updatesCache;
@@ -66,14 +66,14 @@ public class GameDisplay : MonoBehaviour {
 
 		// Create threads
 		_threadsActive = true;
-		_renderThread = new Thread(RenderThread);
-		_renderThread.IsBackground = true;
-		_renderThread.Name = "IA_Render";
-		_renderThread.Start();
-		_renderThread2 = new Thread(RenderThread2);
-		_renderThread2.IsBackground = true;
-		_renderThread2.Name = "IA_Render2";
-		_renderThread2.Start();
+		_outlineThread = new Thread(OutlineThread);
+		_outlineThread.IsBackground = true;
+		_outlineThread.Name = "IA_Render";
+		_outlineThread.Start();
+		_signalThread = new Thread(SignalThread);
+		_signalThread.IsBackground = true;
+		_signalThread.Name = "IA_Render2";
+		_signalThread.Start();
 
 		input = new GameDisplayInput();
 		prompts = UtilsGeneric.InstantiateResource<GamePrompts>("Prefabs/Game/Tutorials/PrefabGamePrompts");
@@ -107,8 +107,8 @@ public class GameDisplay : MonoBehaviour {
 
 		_threadsActive = false;
 		ApplicationController.EventResolutionChanged -= HandleEventResolutionChanged;
-		try { if(_renderThread != null) _renderThread = null; } catch { }
-		try { if(_renderThread2 != null) _renderThread2 = null; } catch { }
+		try { if(_outlineThread != null) _outlineThread = null; } catch { }
+		try { if(_signalThread != null) _signalThread = null; } catch { }
 	}
 
 	protected void Update() {
@@ -179,7 +179,7 @@ public class GameDisplay : MonoBehaviour {
 	/// <summary>
 	/// Non-GUI outlines and cache
 	/// </summary>
-	private void RenderThread() {
+	private void OutlineThread() {
 		int targetTime = Mathf.FloorToInt(1000f / 60f);
 
 		while(_threadsActive) {
@@ -207,7 +207,7 @@ public class GameDisplay : MonoBehaviour {
 	/// <summary>
 	/// Signals
 	/// </summary>
-	private void RenderThread2() {
+	private void SignalThread() {
 		float targetDelta = 1f / 60f;
 		int targetTime = Mathf.FloorToInt(targetDelta * 1000);
 		float prevStep = 0;
