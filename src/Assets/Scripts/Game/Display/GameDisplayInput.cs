@@ -60,11 +60,11 @@ public class GameDisplayInput {
 					if (!(element is IReceiver || element is ITransmitter)) {
 						continue;
 					}
-					ITransmitter o = element as ITransmitter;
+					ITransmitter transmitter = element as ITransmitter;
 					if (Vector2.Distance(element.transform.position, local) < 1.0f) {
 						//set the drag origin - which exists as a transmitter yes? (cell/cytoskeleton/antibody)
-						_dragOrigin = o;
-						if (_dragOrigin == null || _dragOrigin.informationAvailable == 0 || (!o.HasSignalsEnabled)) {
+						_dragOrigin = transmitter;
+						if (_dragOrigin == null || _dragOrigin.informationAvailable == 0 || (!transmitter.HasSignalsEnabled)) {
 							element.GetComponent<AbstractElementDisplay>().Shake();
 							_display.prompts.LogInvalidTap(element);
 							_dragCleared = true;
@@ -72,7 +72,7 @@ public class GameDisplayInput {
 						} else {
 							//setup the draw line and centre rotate
 							_dragOrigin.SetActivated(true);
-							_display.signalDrawLine.Setup(o);
+							_display.signalDrawLine.Setup(transmitter);
 						}
 						if (_dragOrigin != null && _dragOrigin.HasSignalsEnabled && _dragOrigin.informationAvailable > 0) {
 							int ll = _engine.elements.Count;
