@@ -60,9 +60,9 @@ public static class UtilsCamera
 	public static Vector3 SwapPointSpace( Camera from, Camera to, Vector3 point, Matrix4x4 localToWorld, Matrix4x4 worldToLocal )
 	{
 		// this needs converting to and from.. (which has probably been considered...)
-		Matrix4x4 _1 = MVP (from, localToWorld);
-		Matrix4x4 _2 = MVPi (to, worldToLocal);
-		point = _1.MultiplyPoint( point );
-		return _2.MultiplyPoint( point );
+		Matrix4x4 mvp = MVP (from, localToWorld);
+		Matrix4x4 mvpi = MVPi (to, worldToLocal);
+		point = mvp.MultiplyPoint( point );
+		return mvpi.MultiplyPoint( point );
 	}
 }
