@@ -182,10 +182,10 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
         for (int i = 0, ic = edges.Count; i < ic; ++i)
         {
             var edge = edges[i];
-            var vi1 = _verticeLookup[edge.vi1];
-            var vi2 = _verticeLookup[edge.vi2];
+            var v1 = _verticeLookup[edge.vi1];
+            var v2 = _verticeLookup[edge.vi2];
 
-            _display.outlinesThreaded.AddLine(vi1, vi2, color, this, 0);
+            _display.outlinesThreaded.AddLine(v1, v2, color, this, 0);
         }
     }
 
