@@ -219,8 +219,7 @@ public class InformationPacketDisplay : MonoBehaviour
 			Debug.DrawLine(path[i], path[i + 1], Color.green, 2f);
 		}
 
-		float ret = Mathf.Clamp(isRemove ? time / kRemoveSpeed : time / kSpeed, kMoveTimeMin, kMoveTimeMax);
-		return ret;
+		return Mathf.Clamp(isRemove ? time / kRemoveSpeed : time / kSpeed, kMoveTimeMin, kMoveTimeMax);
 	}
 
 	private float MovePathTo(List<Vector3> path, float current, float target, Vector3 c)
