@@ -266,7 +266,7 @@ public class DisplayUpdate {
 
 
 			MoveType lastType = MoveType.Jump;
-			float moveTime = 1.3f;
+			float moveTime = InformationPacketDisplay.kMoveTimeMax;
 			float rotateTime = 0;
 			float delayOffset = 0;
 			bool moveSet = false;
