@@ -47,7 +47,7 @@ public class SignalBlockHexagonDisplay : AbstractElementDisplay {
 	}
 
 	private void CreateOutline() {
-		float texScale = gameDisplay.GetGUIPixelLength(512f);
+		float texScale = gameDisplay.GetGUIPixelLength(SignalRenderer.kFramesWidth);
 		float outlineLength = gameDisplay.GetGUIPixelLength(14);
 		float textureStart = 130f / 256f;
 		float textureEnd = 102f / 256f;

@@ -53,7 +53,7 @@ public class SignalBlockCircleDisplay : AbstractElementDisplay {
 	}
 
 	private void CreateOutline() {
-		float texSize = gameDisplay.GetGUIPixelLength(512f); // In GUI land we assume we are mapped perfectly 1:1 with the renderer
+		float texSize = gameDisplay.GetGUIPixelLength(SignalRenderer.kFramesWidth); // In GUI land we assume we are mapped perfectly 1:1 with the renderer
 		float thickPx = gameDisplay.GetGUIPixelLength(14f);
 		float v0 = 0.5078125f;
 		float v1 = 0.3984375f;

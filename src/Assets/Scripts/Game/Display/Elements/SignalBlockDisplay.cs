@@ -86,7 +86,7 @@ public class SignalBlockDisplay : AbstractElementDisplay  {
 		float outx = Mathf.Cos(angle + Mathf.PI / 2.0f) * thickPx;
 		float outy = Mathf.Sin(angle + Mathf.PI / 2.0f) * thickPx;
 		
-		float texSize = gameDisplay.GetGUIPixelLength(512f); // In GUI land we assume we are mapped perfectly 1:1 with the renderer
+		float texSize = gameDisplay.GetGUIPixelLength(SignalRenderer.kFramesWidth); // In GUI land we assume we are mapped perfectly 1:1 with the renderer
 		float length = Vector3.Distance(start, end);
 		
 		vertices[0] = start + new Vector3(outx,  outy,  0f); // 00
