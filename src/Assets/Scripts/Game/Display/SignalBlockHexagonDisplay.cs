@@ -28,9 +28,7 @@ public class SignalBlockHexagonDisplay : AbstractElementDisplay {
 
 	protected void Update() {
 		if (gameDisplay != null) {
-			Material useMaterial = null;
-			useMaterial = gameDisplay.signals.material;
-			Graphics.DrawMesh(_mesh, Matrix4x4.identity, useMaterial, gameObject.layer);
+			Graphics.DrawMesh(_mesh, Matrix4x4.identity, gameDisplay.signals.material, gameObject.layer);
 		}
 	}
 
@@ -49,7 +47,7 @@ public class SignalBlockHexagonDisplay : AbstractElementDisplay {
 	}
 
 	private void CreateOutline() {
-		float texScale = gameDisplay.GetGUIPixelLength(512f);
+		float texScale = gameDisplay.GetGUIPixelLength(SignalRenderer.kFramesWidth);
 		float outlineLength = gameDisplay.GetGUIPixelLength(14);
 		float textureStart = 130f / 256f;
 		float textureEnd = 102f / 256f;

@@ -64,7 +64,7 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
         _fxComplete.transform.parent = transform;
 
         _mesh = new Mesh();
-        _topology = MeshTopologyManager.GetTopologyForMesh("mCell", _renderer.sharedMesh, MeshEdge.CompareType.Indices, true, false);
+        _topology = MeshTopologyManager.GetTopologyForMesh(MeshTopologyManager.kMeshCell, _renderer.sharedMesh, MeshEdge.CompareType.Indices, true, false);
     }
 
     public UnityEngine.Color32 color { get; set; }
@@ -93,8 +93,8 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
 
         color = GameDefs.GetColorForGroup(_cell.transmitterGroup);
 
-        _sphere.renderer.material.SetColor("_Color", (Color)color);
-        _sphere.renderer.material.SetColor("_RimColor", (Color)color);
+        _sphere.renderer.material.SetColor("_Color", color);
+        _sphere.renderer.material.SetColor("_RimColor", color);
         _highlight.Setup(display);
         _glowActive.Setup(display);
         _fxComplete.Setup(_display);
@@ -182,10 +182,10 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
         for (int i = 0, ic = edges.Count; i < ic; ++i)
         {
             var edge = edges[i];
-            var vi1 = _verticeLookup[edge.vi1];
-            var vi2 = _verticeLookup[edge.vi2];
+            var v1 = _verticeLookup[edge.vi1];
+            var v2 = _verticeLookup[edge.vi2];
 
-            _display.outlinesThreaded.AddLine(vi1, vi2, color, this, 0);
+            _display.outlinesThreaded.AddLine(v1, v2, color, this, 0);
         }
     }
 

@@ -34,11 +34,7 @@ public class SignalBlockDisplay : AbstractElementDisplay  {
 	
 	protected void Update() {
 		if (gameDisplay != null) {
-			Material m = null;
-
-			m = gameDisplay.signals.material;
-
-			Graphics.DrawMesh(_mesh, Matrix4x4.identity, m, gameObject.layer);
+			Graphics.DrawMesh(_mesh, Matrix4x4.identity, gameDisplay.signals.material, gameObject.layer);
 		}
 	}
 
@@ -90,7 +86,7 @@ public class SignalBlockDisplay : AbstractElementDisplay  {
 		float outx = Mathf.Cos(angle + Mathf.PI / 2.0f) * thickPx;
 		float outy = Mathf.Sin(angle + Mathf.PI / 2.0f) * thickPx;
 		
-		float texSize = gameDisplay.GetGUIPixelLength(512f); // In GUI land we assume we are mapped perfectly 1:1 with the renderer
+		float texSize = gameDisplay.GetGUIPixelLength(SignalRenderer.kFramesWidth); // In GUI land we assume we are mapped perfectly 1:1 with the renderer
 		float length = Vector3.Distance(start, end);
 		
 		vertices[0] = start + new Vector3(outx,  outy,  0f); // 00

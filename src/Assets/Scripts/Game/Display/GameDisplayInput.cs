@@ -60,11 +60,11 @@ public class GameDisplayInput {
 					if (!(element is IReceiver || element is ITransmitter)) {
 						continue;
 					}
-					ITransmitter o = element as ITransmitter;
+					ITransmitter transmitter = element as ITransmitter;
 					if (Vector2.Distance(element.transform.position, local) < 1.0f) {
 						//set the drag origin - which exists as a transmitter yes? (cell/cytoskeleton/antibody)
-						_dragOrigin = o;
-						if (_dragOrigin == null || _dragOrigin.informationAvailable == 0 || (!o.HasSignalsEnabled)) {
+						_dragOrigin = transmitter;
+						if (_dragOrigin == null || _dragOrigin.informationAvailable == 0 || (!transmitter.HasSignalsEnabled)) {
 							element.GetComponent<AbstractElementDisplay>().Shake();
 							_display.prompts.LogInvalidTap(element);
 							_dragCleared = true;
@@ -72,7 +72,7 @@ public class GameDisplayInput {
 						} else {
 							//setup the draw line and centre rotate
 							_dragOrigin.SetActivated(true);
-							_display.signalDrawLine.Setup(o);
+							_display.signalDrawLine.Setup(transmitter);
 						}
 						if (_dragOrigin != null && _dragOrigin.HasSignalsEnabled && _dragOrigin.informationAvailable > 0) {
 							int ll = _engine.elements.Count;
@@ -82,7 +82,7 @@ public class GameDisplayInput {
 								AbstractElementDisplay dis = otherElement.GetComponent<AbstractElementDisplay>();
 								if (dis != null) {
 									//show as available for miniland
-									bool available = (otherElement == (AbstractElement)(object)_dragOrigin) || (_dragOrigin.informationAvailable > 0 && otherElement is IReceiver && _engine.CanConnect(_dragOrigin, otherElement as IReceiver));
+									bool available = (otherElement == (AbstractElement)_dragOrigin) || (_dragOrigin.informationAvailable > 0 && otherElement is IReceiver && _engine.CanConnect(_dragOrigin, otherElement as IReceiver));
 									dis.ToggleAvailable(true, available, rindex);
 									if (available && otherElement is IReceiver) {
 										rindex++;
@@ -130,7 +130,7 @@ public class GameDisplayInput {
 				float minDist = float.MaxValue;
 				for (; j < el; j++) {
 					AbstractElement element = _engine.elements[j];
-					if (element == (AbstractElement)(object)_dragOrigin || (!(element is ITransmitter) && !(element is IReceiver))) {
+					if (element == (AbstractElement)_dragOrigin || (!(element is ITransmitter) && !(element is IReceiver))) {
 						continue;
 					}
 					float dist = Vector2.Distance(_display.GetGUIPosition(element.transform.position, false), _dragEndPoint);
