@@ -25,7 +25,7 @@ public abstract class AbstractElementDisplay : MonoBehaviour, IElementCollider
 
     public virtual bool HitTestLine(Vector3 start, Vector3 end, ref Vector3 hitPoint, bool receiving)
     {
-        return UtilsMath.CircleIntersection(start, end, _display.GetGUIPosition(this.transform.position), _display.GetGUILength(1.1f), ref hitPoint);
+        return UtilsMath.CircleIntersection(start, end, _display.GetGUIPosition(this.transform.position), _display.GetGUILength(GameDefs.kHaloRadiusW), ref hitPoint);
     }
     
     public virtual void SetupDisplay(GameDisplay display)
@@ -35,7 +35,7 @@ public abstract class AbstractElementDisplay : MonoBehaviour, IElementCollider
         {
             elementCollider = this;
         }
-        dropRadius = 1.1f;
+        dropRadius = GameDefs.kHaloRadiusW;
         IsSetup = true;
     }
 

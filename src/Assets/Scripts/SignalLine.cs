@@ -44,10 +44,10 @@ public class SignalLine
 			Vector3 from = Vector3.Lerp(_cachedFrom, _cachedTo, _recoil);
 			Vector3 secondLast = _points[_points.Count - 2].position;
 
-			if (Vector2.Distance(secondLast, _cachedFromGame) < 1.1f)
+			if (Vector2.Distance(secondLast, _cachedFromGame) < GameDefs.kHaloRadiusW)
 			{
 				float a = Mathf.Atan2(secondLast.y - _cachedFromGame.y, secondLast.x - _cachedFromGame.x);
-				secondLast = _cachedFromGame + new Vector3(Mathf.Cos(a) * 1.1f, Mathf.Sin(a) * 1.1f, 0.0f);
+				secondLast = _cachedFromGame + new Vector3(Mathf.Cos(a) * GameDefs.kHaloRadiusW, Mathf.Sin(a) * GameDefs.kHaloRadiusW, 0.0f);
 			}
 
 			Draw(_cachedFrom, from, _cachedColor, false, true);

@@ -143,7 +143,7 @@ public class GameDisplayInput {
 				Vector3 rspoint = _lastActivated != null ? _display.GetGUIPosition(_lastActivated.transform.position, false) : _dragEndPoint;
 				Vector3 connectedAt = _display.signalDrawLine.Draw(fromDist, rspoint, GameDefs.GetColorForGroup(_dragOrigin.transmitterGroup), _lastActivated != null, false);
 
-				if (_display.signalDrawLine.length > _display.GetGUILength(1.1f)) {
+				if (_display.signalDrawLine.length > _display.GetGUILength(GameDefs.kHaloRadiusW)) {
 					GameAudio.instance.PlaySignalDrag(_dragOrigin.transmitterGroup, _display.signalDrawLine.length);
 				} else {
 					GameAudio.instance.StopSignalDrag();
@@ -186,7 +186,7 @@ public class GameDisplayInput {
 				}
 
 				//move the particles
-				Transform to2 = _lastActivated != null ? _lastActivated.transform : Vector2.Distance(from, _dragEndPoint) < _display.GetGUILength(1.1f) ? _dragOrigin.transform : null;
+				Transform to2 = _lastActivated != null ? _lastActivated.transform : Vector2.Distance(from, _dragEndPoint) < _display.GetGUILength(GameDefs.kHaloRadiusW) ? _dragOrigin.transform : null;
 				_display.signalDrawLine.particlesDrag.MoveTo(to2 != null ? _display.GetGUIPosition(to2.transform.position, false) : connectedAt, to2, _dragOrigin, _lastActivated);
 
 

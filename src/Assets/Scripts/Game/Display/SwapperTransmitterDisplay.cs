@@ -87,7 +87,7 @@ public class SwapperTransmitterDisplay : AbstractTransmitterReceiverDisplay {
 
 		if (_convert != null) {
 			var angle = -90 * Mathf.Deg2Rad;
-			var offset = gameDisplay.GetGUILength(1.1f, true);
+			var offset = gameDisplay.GetGUILength(GameDefs.kHaloRadiusW, true);
 			var scale = Mathf.Clamp(offset / 40, 0.5f, 1);
 			var pos2 = new Vector3(Mathf.Cos(angle) * offset, Mathf.Sin(angle) * offset, 0);
 

@@ -96,7 +96,7 @@ public class TransmitterDisplay : AbstractElementDisplay {
 		}
 
 		if (_spriteGlow != null) {
-			var scale = gameDisplay.GetGUILength(1.1f, true) / 50;
+			var scale = gameDisplay.GetGUILength(GameDefs.kHaloRadiusW, true) / GameDefs.kHaloPixelForScale;
 			_spriteGlow.scale = Vector3.one * scale;
 		}
 

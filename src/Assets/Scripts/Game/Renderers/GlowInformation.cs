@@ -129,7 +129,7 @@ public class GlowInformation : MonoBehaviour {
   
   // Update position
   public void UpdatePosition() {
-    float scale = _display.GetGUILength(1.1f, true) / 42.0f;
+    float scale = _display.GetGUILength(GameDefs.kHaloRadiusW, true) / 42.0f;
     transform.localScale = _startScale * scale;
   }
   

@@ -46,7 +46,7 @@ public class HighlightRenderer : AbstractRenderer {
   
   // Resize
   public void Resize() {
-    float scale = _display.GetGUILength(1.1f, false) / 50.0f;
+    float scale = _display.GetGUILength(GameDefs.kHaloRadiusW, false) / GameDefs.kHaloPixelForScale;
     _particles.transform.localScale = Vector3.one * scale;
   }
   

@@ -12,7 +12,7 @@ public class ParticleInfoNeeded : MonoBehaviour {
   
   // Setup particle
   public void Setup(GameDisplay display, Color color) {
-    float scale = display.GetGUILength(1.1f, false)/ 50.0f;
+    float scale = display.GetGUILength(GameDefs.kHaloRadiusW, false)/ GameDefs.kHaloPixelForScale;
     transform.localScale *= scale;
     
     _color = UtilsColor.SetBrightness(color, 0.6f);

@@ -55,7 +55,7 @@ public class ParticleSignalDrag : MonoBehaviour {
       Awake();
     }
     
-    _scale = display.GetGUILength(1.1f, false)/ 50.0f;
+    _scale = display.GetGUILength(GameDefs.kHaloRadiusW, false)/ GameDefs.kHaloPixelForScale;
   }
   
   // Toggle active

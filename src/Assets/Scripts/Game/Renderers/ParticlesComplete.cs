@@ -23,7 +23,7 @@ public class ParticlesComplete : MonoBehaviour {
   
   // Play
   public void Play(Color color) {
-    float scale = _display.GetGUILength(1.1f, false) / 50.0f;
+    float scale = _display.GetGUILength(GameDefs.kHaloRadiusW, false) / GameDefs.kHaloPixelForScale;
     transform.localScale = Vector3.one * scale;
     
     particleSystem.startColor = UtilsColor.SetAlpha(color, particleSystem.startColor.a);

@@ -71,7 +71,7 @@ public class CellTransmitterDisplay : AbstractElementDisplay, IOutlineTarget
 
     public override bool HitTestLine(Vector3 start, Vector3 end, ref Vector3 hitPoint, bool receiving)
     {
-        return UtilsMath.CircleIntersection(start, end, _display.GetGUIPosition(transform.position, false), _display.GetGUILength(receiving ? 1.1f : 0.35f, false), ref hitPoint);
+        return UtilsMath.CircleIntersection(start, end, _display.GetGUIPosition(transform.position, false), _display.GetGUILength(receiving ? GameDefs.kHaloRadiusW : GameDefs.kCellRadius, false), ref hitPoint);
     }
 
     protected void OnDestroy()

@@ -45,7 +45,7 @@ public class GhostPacketDisplay : MonoBehaviour
 
 	protected void Update()
 	{
-		transform.position = target.transform.position + new Vector3(Mathf.Cos(packet.angleRadians) * 1.4f, Mathf.Sin(packet.angleRadians) * 1.4f, 0);
+		transform.position = target.transform.position + new Vector3(Mathf.Cos(packet.angleRadians) * GameDefs.kHaloRadiusInfo, Mathf.Sin(packet.angleRadians) * GameDefs.kHaloRadiusInfo, 0);
 	}
 
 	public override int GetHashCode()

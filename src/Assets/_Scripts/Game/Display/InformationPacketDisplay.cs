@@ -26,7 +26,7 @@ public class InformationPacketDisplay : MonoBehaviour
 
 	public void Setup(InformationPacket packet, GameEngine engine, GameDisplay display)
 	{
-		radius = 1.4f;
+		radius = GameDefs.kHaloRadiusInfo;
 		_packet = packet;
 		_target = _packet.start;
 
@@ -54,7 +54,7 @@ public class InformationPacketDisplay : MonoBehaviour
 		HOTween.Kill(_model);
 
 		_target = to;
-		radius = to is ITransmitter && !(to is RadialTransmitter) ? 1.4f : 0;
+		radius = to is ITransmitter && !(to is RadialTransmitter) ? GameDefs.kHaloRadiusInfo : 0;
 		_model.color = GameDefs.GetColorForGroup(_target is ITransmitter ? (_target as ITransmitter).transmitterGroup : (_target as IReceiver).receiverGroup);
 
 		if(radius > 0)
@@ -99,7 +99,7 @@ public class InformationPacketDisplay : MonoBehaviour
 		Vector3 target = to.transform.position;
 
 		if(from != _target)
-			transform.position = from is ITransmitter ? initial + new Vector3(Mathf.Cos(_packet.angleRadians) * 1.4f, Mathf.Sin(_packet.angleRadians) * 1.4f, 0) : initial;
+			transform.position = from is ITransmitter ? initial + new Vector3(Mathf.Cos(_packet.angleRadians) * GameDefs.kHaloRadiusInfo, Mathf.Sin(_packet.angleRadians) * GameDefs.kHaloRadiusInfo, 0) : initial;
 
 		List<Vector3> path = new List<Vector3>();
 
@@ -107,7 +107,7 @@ public class InformationPacketDisplay : MonoBehaviour
 
 		float finalAngle = Mathf.Atan2(target.y - initial.y, target.x - initial.x);
 
-		Vector3 delta = new Vector3(Mathf.Cos(finalAngle) * 1.4f, Mathf.Sin(finalAngle) * 1.4f, 0);
+		Vector3 delta = new Vector3(Mathf.Cos(finalAngle) * GameDefs.kHaloRadiusInfo, Mathf.Sin(finalAngle) * GameDefs.kHaloRadiusInfo, 0);
 
 		Vector3 lineStart = initial;
 		Vector3 lineEnd = target;
@@ -123,7 +123,7 @@ public class InformationPacketDisplay : MonoBehaviour
 
 		path.Add(Vector3.Lerp(lineStart, lineEnd, kMoveTimeMin));
 		path.Add(Vector3.Lerp(lineStart, lineEnd, 0.8f));
-		radius = to is ITransmitter && !(to is RadialTransmitter) ? 1.4f : 0;
+		radius = to is ITransmitter && !(to is RadialTransmitter) ? GameDefs.kHaloRadiusInfo : 0;
 
 		if(radius == 0)
 		{

@@ -245,6 +245,6 @@ public class RadialTransmitterDisplay : AbstractElementDisplay, IOutlineTarget {
 		var p = UtilsGeneric.InstantiateResource<ParticlesBroadcastEdge>("Prefabs/Game/Display/PrefabFXBroadcastEdgeLoop");
 		p.transform.parent = this.transform;
 		p.transform.position = _radiusDisplay.transform.position;
-		p.Setup(ir, _display.GetGUILength(1.1f));
+		p.Setup(ir, _display.GetGUILength(GameDefs.kHaloRadiusW));
 	}
 }

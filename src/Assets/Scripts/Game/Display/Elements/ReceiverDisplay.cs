@@ -44,7 +44,7 @@ public class ReceiverDisplay : AbstractElementDisplay {
 	public override bool HitTestLine(Vector3 start, Vector3 end, ref Vector3 hitPoint, bool receiving) {
 		hitPoint = start;
 		
-		float l = _display.GetGUILength(1.35f);
+		float l = _display.GetGUILength(GameDefs.kHaloRadiusSquareW);
 		l = Mathf.Sqrt(l*l + l*l) * 0.5f;
 		Vector3 p = _display.GetGUIPosition(transform.position, false);
 		
@@ -136,7 +136,7 @@ public class ReceiverDisplay : AbstractElementDisplay {
 
 	public override void SetupDisplay(GameDisplay display) {
 		base.SetupDisplay(display);
-		dropRadius = 1.35f;
+		dropRadius = GameDefs.kHaloRadiusSquareW;
 
 		_cubes = GetResource<ReceiverCubes>("Prefabs/Game/Models/PrefabReceiverCubes" + _receiver.informationTarget);
 		_cubes.transform.parent = transform;

@@ -45,7 +45,7 @@ public class GlowActive : MonoBehaviour {
 	}
 
 	public void UpdatePosition() {
-		var scale = _display.GetGUILength(1.1f, true) / 50;
+		var scale = _display.GetGUILength(GameDefs.kHaloRadiusW, true) / GameDefs.kHaloPixelForScale;
 		_sprite.transform.localScale = Vector3.one * scale;
 	}
 
