@@ -228,7 +228,7 @@ public class GamePrompts : MonoBehaviour {
 			camRect.height -= 120;
 
 			Vector3 world = _display.GetGUIPosition (target.transform.position, true);
-			float tooltipOffset = _display.GetGUILength (1.1f, true);
+			float tooltipOffset = _display.GetGUILength (GameDefs.kHaloRadiusW, true);
 
 			Vector3 tooltipContainsCheck = world + new Vector3 (0, tooltipOffset * 2, 0);
 			if (!camRect.Contains (tooltipContainsCheck))
